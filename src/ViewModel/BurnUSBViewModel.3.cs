@@ -1,0 +1,388 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using DiscUtils;
+using DiscUtils.Udf;
+using USBRecoveryCreator.Model;
+using USBRecoveryCreator.Utilities;
+using System.Windows;
+using System.Diagnostics;
+using File = USBRecoveryCreator.Model.File;
+
+namespace USBRecoveryCreator.ViewModel
+{
+    public partial class BurnUSBViewModel : BaseViewModel, IDisposable
+    {
+        #region Private Methods
+
+        /// <summary>
+        /// Method to extract the ISO to the given path
+        /// </summary>
+        private void ExtractISO(string ISOName, string ExtractionPath, BackgroundWorker copyBackgroundworker, DoWorkEventArgs e)
+        {
+            try
+            {
+                using (FileStream fs = System.IO.File.Open(ISOName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    UdfReader reader = new UdfReader(fs, 2048);
+                    iterator = 100 / (double)_counter;
+                    ExtractDirectory(reader.Root, ExtractionPath + "\\", "", copyBackgroundworker, e);
+                }
+            }
+            catch (Exception e1)
+            {
+                if (e != null)
+                    e.Cancel = true;
+                if (Constants.IsExtensiveLog)
+                    Logger.LogException("Unable to Extract ISO Files", e1);
+                Logger.Log("Unable to Extract ISO Files");
+            }
+        }
+
+        /// <summary>
+        /// Method to extract directory and then take action to copy each file from within the iso
+        /// </summary>
+        private void ExtractDirectory(DiscDirectoryInfo Dinfo, string RootPath, string PathinISO, BackgroundWorker copyBackgroundWorker, DoWorkEventArgs e)
+        {
+
+            try
+            {
+                if (PathinISO != null)
+                {
+                    PathinISO = PathinISO + "\\" + Dinfo.Name;
+                }
+                RootPath = RootPath + "\\" + Dinfo.Name;
+
+                AppendDirectory(RootPath);
+                foreach (var dinfo in Dinfo.GetDirectories())
+                {
+                    if (MessageStatus != Constants.USBUnplugged && MessageStatus != Constants.CopyFailed)
+                    {
+                        ExtractDirectory(dinfo, RootPath, PathinISO, copyBackgroundWorker, e);
+                    }
+                }
+
+                foreach (var finfo in Dinfo.GetFiles())
+                {
+                    loopCounter++;
+                    if (copyBackgroundWorker.CancellationPending == true)
+                    {
+                        if (e != null)
+                            e.Cancel = true;
+                        ResetStatusProperties();
+                        return;
+                    }
+
+                    // Set the buffer to 16MB
+                    int bufferSize = 16 * 1024 * 1024;
+                    byte[] buffer = new byte[bufferSize];
+                    int read = 0;
+
+                    if (finfo.Length > 4294967295 && currentActivePartition.ToUpper() == "FAT32")
+                    {
+
+                        if (copyBackgroundWorker.CancellationPending == true)
+                        {
+                            if (e != null)
+                                e.Cancel = true;
+                            ResetStatusProperties();
+                            return;
+                        }
+
+                        MessageStatus = Constants.FileSizeExceededwithFAT32;
+
+                        if (isCommandline)
+                            break;
+                        else
+                        {
+                            if (e != null)
+                                e.Cancel = true;
+                            copyBackgroundWorker.CancelAsync();
+                            System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                             {
+                                 MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FileSizeExceededwithFAT32"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
+                                 SendProgresstoDDS(6, Constants.FileSizeExceededwithFAT32, "Copy file");
+                                 Logger.Log(Constants.FileSizeExceededwithFAT32);
+                                 IsCreateUSBEnable = true;
+                                 mainVM.IsLoaderVisible = "Hidden";
+                                 mainVM.IsMessageFlyoutVisible = true;
+                                 ResetStatusProperties();
+                             }));
+                            break;
+                        }
+                    }
+
+                    // Use file stream read/write to increase speed
+                    using (Stream ReadStream = finfo.OpenRead())
+                    using (FileStream ws = new FileStream(RootPath + "\\" + finfo.Name, FileMode.Create, FileAccess.Write))
+                    {
+                        do
+                        {
+                            read = ReadStream.Read(buffer, 0, bufferSize);
+                            if (read == 0)
+                                break;
+
+                            ws.Write(buffer, 0, read);
+                            totalBytesRead = totalBytesRead + read;
+                            dProgressPercentage = (totalBytesRead * 100) / maxBytes;
+
+                            if (!isCommandline)
+                                createUSBWorker.ReportProgress((int)dProgressPercentage);
+                            else
+                                Console.Write("\rCopying...{0}%      ", Convert.ToInt32(dProgressPercentage));
+                                        
+                        }
+                        while (read >= bufferSize);
+                        
+                    }
+                }
+            }
+            catch (Exception e1)
+            {
+                TimeElapsed = string.Empty;
+                TimeRemaining = string.Empty;
+                MessageStatus = Constants.CopyFailed;
+                _isBurningCompleted = false;
+
+                if (isCommandline)
+                {
+                    USBDeviceInfo usbKey = new USBDeviceInfo(ConsoleSelectedUSB.DriveLetter);
+
+                    GetDiskInformation(usbKey);
+
+                    if (MessageStatus == Constants.DriveDetectionError || MessageStatus == Constants.USBUnplugged)
+                        MessageStatus = Constants.USBUnplugged;
+
+                }
+
+                if (Constants.IsExtensiveLog)
+                    Logger.LogException("Unable to extract files to directory", e1);
+                Logger.Log("Unable to extract files to directory");
+
+                if (!isCommandline)
+                {
+                    if (e != null)
+                        e.Cancel = true;
+                    copyBackgroundWorker.CancelAsync();
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                     {
+                         MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
+                         SendProgresstoDDS(6, e1.StackTrace, "Copy file");
+                         Logger.Log("An error occurred while copying files to USB key. Please restart the Copy process.");
+                         IsCreateUSBEnable = true;
+                         mainVM.IsLoaderVisible = "Hidden";
+                         mainVM.IsMessageFlyoutVisible = true;
+                         ResetStatusProperties();
+                     }));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Method to append directory to the given path
+        /// </summary>
+        public void AppendDirectory(string path)
+        {
+            if (createUSBWorker.CancellationPending == true)
+            {
+                ResetStatusProperties();
+                return;
+            }
+
+            try
+            {
+                if (!Directory.Exists(path))
+                    Directory.CreateDirectory(path);
+            }
+            catch (DirectoryNotFoundException e)
+            {
+                if (Constants.IsExtensiveLog)
+                    Logger.LogException("Directory not found exception", e);
+                Logger.Log("Directory not found exception");
+                AppendDirectory(Path.GetDirectoryName(path));
+            }
+            catch (PathTooLongException e)
+            {
+                if (Constants.IsExtensiveLog)
+                    Logger.LogException("Directory path too long exception", e);
+                Logger.Log("Directory path too long exception");
+                AppendDirectory(Path.GetDirectoryName(path));
+            }
+            catch (FileNotFoundException)
+            {
+                if (MessageStatus == Constants.USBUnplugged)
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// Method which searches for file count in an iso
+        /// </summary>
+        private void DirSearch(string sDir, bool isFileCount)
+        {
+            try
+            {
+                if (!(isFileCount))
+                {
+                    _counter = Directory.GetFiles(sDir).Count();
+                    isFileCount = true;
+                }
+                foreach (string d in Directory.GetDirectories(sDir))
+                {
+                    if (!(d.Contains("System Volume Information")))
+                    {
+                        foreach (string f in Directory.GetFiles(d, "*"))
+                        {
+                            if (!(f.Contains("System Volume Information")))
+                            {
+                                _counter = _counter + 1;
+                            }
+                        }
+                        DirSearch(d, isFileCount);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                if (Constants.IsExtensiveLog)
+                    Logger.LogException("File/Directory search Error", e);
+                Logger.Log("File/Directory search Error");
+            }
+
+
+        }
+
+        /// <summary>
+        /// Method to get the list of duplicate files based on checksum to perform necessary action 
+        /// </summary>
+        private void GetDuplicateFileList()
+        {
+            Recovery = new Recovery();
+            Recovery = objDDM.Recovery;
+            List<File> filelist = Recovery.FileList.GroupBy(i => new { i.Name, i.CopyPath }).Select(g => g.First()).ToList();
+            List<File> flist = filelist.Where(x => x.FileContentList.Count == 0).ToList().Select(m => new File { Name = System.IO.Path.Combine(m.CopyPath, m.Name), CopyPath = System.IO.Path.Combine(m.CopyPath, m.Name), ISOLevelMD5 = m.ISOLevelMD5, CheckSHA = m.CheckSHA }).ToList();
+            List<File> nlist = Recovery.FileList.Where(x => x.FileContentList.Count > 0).ToList();
+            List<FileContent> fc = new List<FileContent>();
+            foreach (File item in nlist)
+            {
+                fc.AddRange(item.FileContentList);
+                flist.AddRange(item.FileContentList.Select(p => new File { Name = p.Path, CopyPath = p.Path.StartsWith(".") ? p.Path.Substring(1) : p.Path, ISOLevelMD5 = p.MD5, CheckSHA = p.CheckSHA }));
+
+            }
+
+            flist.AddRange(Recovery.ManualFileList.Select(m => new File { Name = System.IO.Path.Combine(m.Copypath, m.Name), CopyPath = System.IO.Path.Combine(m.Copypath, m.Name), ISOLevelMD5 = m.ISOLevelMD5, CheckSHA = m.CheckSha }));
+            int n = flist.ToList().GroupBy(m => m.CopyPath).ToList().Count;
+            DuplicateList = flist.ToList().GroupBy(m => m.CopyPath).Where(x => x.Skip(1).Any()).SelectMany(g => g).ToList();
+        }
+
+        /// <summary>
+        /// Method to validate duplicate entries based on checksum and prepared a list to copy
+        /// </summary>
+        private bool ValidateDuplicateEntry(string path, string ValidateSource)
+        {
+            string TargetPath = string.Empty;
+            string md5value = string.Empty;
+            bool IsValidationSuccess = false;
+            USBRecoveryCreator.Model.File fileItem = null;
+
+            TargetPath = ValidateSource + path;
+
+            if (IsMETAFileValidation == false)
+            {
+                for (int i = 0; i < DuplicateList.Count; i++)
+                {
+                    fileItem = DuplicateList[i];
+                    if (TargetPath.Contains(fileItem.CopyPath))
+                    {
+                        if (DuplicateList[i].IsSelected == false)
+                        {
+                            md5value = md5Cyrpto.GetFileMD5Hash(TargetPath);
+
+                            if (md5value == fileItem.ISOLevelMD5)
+                            {
+                                DuplicateList.Where(x => x.CopyPath == path).ToList().ForEach(y => y.IsSelected = true);
+                                IsValidationSuccess = true;
+                                continue;
+                            }
+                            else
+                            {
+                                md5value = sha256.sha256_hash(TargetPath);
+                                if (md5value == fileItem.ISOLevelMD5)
+                                {
+                                    DuplicateList.Where(x => x.CopyPath == path).ToList().ForEach(y => y.IsSelected = true);
+                                    IsValidationSuccess = true;
+                                    continue;
+                                }
+                                else
+                                {
+                                    md5value = md5Cyrpto.GenerateCRCHash(TargetPath);
+                                    if (md5value == fileItem.ISOLevelMD5)
+                                    {
+                                        DuplicateList.Where(x => x.CopyPath == path).ToList().ForEach(y => y.IsSelected = true);
+                                        IsValidationSuccess = true;
+                                        continue;
+                                    }
+                                    else
+                                    {
+                                        Logger.Log("Validataion failed for " + md5value);
+
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            IsValidationSuccess = true;
+                            continue;
+                        }
+                    }
+                }
+            }
+
+            else
+            {
+                md5value = md5Cyrpto.GetFileMD5Hash(TargetPath);
+                File filematch = DuplicateList.Where(m => m.ISOLevelMD5 == md5value).FirstOrDefault();
+                if (filematch != null)
+                {
+                    DuplicateList.RemoveAll(m => m.CopyPath.Contains(path));
+                    IsValidationSuccess = true;
+                    return IsValidationSuccess;
+                }
+                else
+                {
+                    md5value = sha256.sha256_hash(TargetPath);
+                    File filematch1 = DuplicateList.Where(m => m.ISOLevelMD5 == md5value).FirstOrDefault();
+                    if (filematch1 != null)
+                    {
+                        DuplicateList.RemoveAll(m => m.CopyPath.Contains(path));
+                        IsValidationSuccess = true;
+                        return IsValidationSuccess;
+                    }
+                    else
+                    {
+                        md5value = md5Cyrpto.GenerateCRCHash(TargetPath);
+                        File filematch2 = DuplicateList.Where(m => m.ISOLevelMD5 == md5value).FirstOrDefault();
+                        if (filematch2 != null)
+                        {
+                            DuplicateList.RemoveAll(m => m.CopyPath.Contains(path));
+                            IsValidationSuccess = true;
+
+                        }
+                        else
+                        {
+                            Logger.Log("Validataion failed for " + md5value);
+
+                        }
+
+                    }
+                }
+            }
+
+            return IsValidationSuccess;
+        }
+        #endregion
+    }
+}
