@@ -253,6 +253,8 @@ namespace USBRecoveryCreator.Utilities
 
         public const string OK = "OK";
 
+        public const string COLON = ":";
+
         public const string BothIsoandZipExists = "META file has both ISO and Mddular files, which is invalid";
 
         public const string BothISOandOtherFilesExist = "META file has both ISO and Modular files, which is invalid";

@@ -62,7 +62,7 @@ namespace USBRecoveryCreator.ViewModel
 							string extension = Path.GetExtension(this.filesList[k].Name);
 							if (!System.IO.File.Exists(sourcePath) && Constants.IsDMT)
 							{
-								List<USBRecoveryCreator.Model.File> downloadList = this.MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
+								List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
 								USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
 								downloadFile.Partition = 1;
 								this.MyDownloadFile(downloadFile);
@@ -405,7 +405,7 @@ namespace USBRecoveryCreator.ViewModel
 													{
 														if (Constants.IsDMT)
 														{
-															List<USBRecoveryCreator.Model.File> downloadList = this.MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
+															List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
 															USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
 															downloadFile.Partition = 1;
 															this.MyDownloadFile(downloadFile);
@@ -489,7 +489,7 @@ namespace USBRecoveryCreator.ViewModel
 													{
 														if (Constants.IsDMT)
 														{
-															List<USBRecoveryCreator.Model.File> downloadList = this.MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
+															List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
 															USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
 															downloadFile.Partition = 1;
 															this.MyDownloadFile(downloadFile);
@@ -525,7 +525,7 @@ namespace USBRecoveryCreator.ViewModel
 										{
 											if (Constants.IsDMT)
 											{
-												List<USBRecoveryCreator.Model.File> downloadList = this.MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
+												List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
 												USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
 												downloadFile.Partition = 1;
 												this.MyDownloadFile(downloadFile);
@@ -768,7 +768,7 @@ namespace USBRecoveryCreator.ViewModel
 				}
 				if (Constants.IsDMT)
 				{
-					List<USBRecoveryCreator.Model.File> downloadList = this.MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
+					List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
 					USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
 					downloadFile.Partition = 1;
 					this.MyDownloadFile(downloadFile);

@@ -13,10 +13,8 @@ using USBRecoveryCreator.Utilities;
 using System.Management;
 using System.Windows.Threading;
 using SevenZip;
-using SevenZip.EventArguments;
 using System.Windows;
 using DiscUtils;
-using SevenZip.Sdk.Compression.Lzma;
 
 using System.Reflection;
 using System.Xml.Linq;

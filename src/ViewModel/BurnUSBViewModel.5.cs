@@ -244,7 +244,7 @@ namespace USBRecoveryCreator.ViewModel
     }
     if (deletelist > 0)
     {
-     MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FileNotFound"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", isPlayFAQHelpVisible: false, isOkGotItVisible: true, "", textContent: App.LanguageInfo["txtExit"]);
+     MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FileNotFound"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
 
      SendProgresstoDDS(7, "You have confirmed to delete the files. But the files are not present in expected location. They may have been manually deleted or moved to different location.", "USB creation finished");
      Logger.Log("You have confirmed to delete the files. But the files are not present in expected location. They may have been manually deleted or moved to different location.");
@@ -308,7 +308,7 @@ namespace USBRecoveryCreator.ViewModel
          {
           Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
           {
-           MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", isPlayFAQHelpVisible: false, isOkGotItVisible: true, "", textContent: App.LanguageInfo["txtExit"]);
+           MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
            SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
            Logger.Log("Recovery META file could not be validated. Please try another file.");
            mainVM.IsLoaderVisible = "Hidden";
@@ -343,7 +343,7 @@ namespace USBRecoveryCreator.ViewModel
         {
          Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
          {
-          MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", isPlayFAQHelpVisible: false, isOkGotItVisible: true, "", textContent: App.LanguageInfo["txtExit"]);
+          MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
           SendProgresstoDDS(1, ex.StackTrace, "Decryption complete");
           Logger.Log("Recovery META file could not be validated. Please try another file.");
           mainVM.IsLoaderVisible = "Hidden";
@@ -363,7 +363,7 @@ namespace USBRecoveryCreator.ViewModel
        {
         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
         {
-         MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", isPlayFAQHelpVisible: false, isOkGotItVisible: true, "", textContent: App.LanguageInfo["txtExit"]);
+         MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
          SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
          Logger.Log("Recovery META file could not be validated. Please try another file.");
          mainVM.IsLoaderVisible = "Hidden";
@@ -392,7 +392,7 @@ namespace USBRecoveryCreator.ViewModel
          {
           Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
           {
-           MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", isPlayFAQHelpVisible: false, isOkGotItVisible: true, "", textContent: App.LanguageInfo["txtExit"]);
+           MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
            SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
            Logger.Log("Recovery META file could not be validated. Please try another file.");
            IsCreateUSBEnable = true;
@@ -411,7 +411,7 @@ namespace USBRecoveryCreator.ViewModel
         {
          Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
          {
-          MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", isPlayFAQHelpVisible: false, isOkGotItVisible: true, "", textContent: App.LanguageInfo["txtExit"]);
+          MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
           SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
           Logger.Log("Recovery META file could not be validated. Please try another file.");
           IsCreateUSBEnable = true;
@@ -431,7 +431,7 @@ namespace USBRecoveryCreator.ViewModel
       {
        Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
        {
-        MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", isPlayFAQHelpVisible: false, isOkGotItVisible: true, "", textContent: App.LanguageInfo["txtExit"]);
+        MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
         SendProgresstoDDS(1, ex.StackTrace, "Decryption complete");
         Logger.Log("Recovery META file could not be validated. Please try another file.");
         IsCreateUSBEnable = true;
@@ -458,7 +458,7 @@ namespace USBRecoveryCreator.ViewModel
     {
      Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
      {
-      MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFileType"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", isPlayFAQHelpVisible: false, isOkGotItVisible: true, "", textContent: App.LanguageInfo["txtExit"]);
+      MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFileType"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
       SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
       Logger.Log("Recovery META file could not be validated. Please try another file.");
       mainVM.IsLoaderVisible = "Hidden";

@@ -124,7 +124,7 @@ namespace USBRecoveryCreator.ViewModel
                     {
                         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
-                           GetUsbDrive();
+                           GetUSBDriveList();
                         }));
                     }
                     else
@@ -145,7 +145,7 @@ namespace USBRecoveryCreator.ViewModel
                             ResetStatusProperties();
                             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                             {
-                                GetUsbDrive();
+                                GetUSBDriveList();
                             }));
                         }
                         else
@@ -182,7 +182,7 @@ namespace USBRecoveryCreator.ViewModel
                         ResetStatusProperties();
                         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
-                            GetUsbDrive();
+                            GetUSBDriveList();
                         }));
                     }
                     else
@@ -258,15 +258,7 @@ namespace USBRecoveryCreator.ViewModel
                                 }
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                                 {
-                                    ResetWizardButtons();
-                                    mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.CanGoToNext = false;
-                                    mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.ValidateStatus = UIConstants.invalid;
-                                    mainVM.CreateUSBWizardUserControlVM.SubquentViewVisibility = Visibility.Visible;
-                                    mainVM.CreateUSBWizardUserControlVM.StartPageVisibility = Visibility.Hidden;
-                                    mainVM.CreateUSBWizardUserControlVM.Setups(false);
-                                    mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.UsbWriterTabVisibility = Visibility.Hidden;
-                                    mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.CanGoToPrevious = true;
-                                    mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.NavigationTabPosition = "Left";
+                                    ShowInsufficientPartitionStorageMessage();
                                 }));
                             }
                             retVal = false;
@@ -288,15 +280,7 @@ namespace USBRecoveryCreator.ViewModel
                         }
                         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                         {
-                            ResetWizardButtons();
-                            mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.CanGoToNext = false;
-                            mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.ValidateStatus = UIConstants.invalid;
-                            mainVM.CreateUSBWizardUserControlVM.SubquentViewVisibility = Visibility.Visible;
-                            mainVM.CreateUSBWizardUserControlVM.StartPageVisibility = Visibility.Hidden;
-                            mainVM.CreateUSBWizardUserControlVM.Setups(false);
-                            mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.UsbWriterTabVisibility = Visibility.Hidden;
-                            mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.CanGoToPrevious = true;
-                            mainVM.CreateUSBWizardUserControlVM.CreateUSBWizardModel.NavigationTabPosition = "Left";
+                            ShowInsufficientUSBStorageMessage();
                         }));
                     }
                     retVal = false;

@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using USBRecoveryCreator.Model;
 using USBRecoveryCreator.Utilities;
+using File = System.IO.File;
 using DiscUtils;
 
 namespace USBRecoveryCreator.ViewModel

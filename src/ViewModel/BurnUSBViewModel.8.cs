@@ -35,7 +35,7 @@ namespace USBRecoveryCreator.ViewModel
         /// <summary>
         /// Sends the keys.
         /// </summary>
-        private void SendKeys()
+        private void SendEnterToConsole()
         {
             Process[] pp = Process.GetProcessesByName("cmd");
 
