@@ -153,7 +153,7 @@ namespace USBRecoveryCreator.ViewModel
                     {
                         IsCancelEnabled = false;
                         mainViewModel.MessageBoxVM.MessageStatus = "Cancel";
-                        MessageProperties(App.LanguageInfo["txtDownload"], App.LanguageInfo["CancelDownload"], "", Constants.QuestionSymbol, "MessageBodyBgBlueColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtOnlyNO"]);
+                        MessageProperties(App.LanguageInfo["txtDownload"], App.LanguageInfo["CancelDownloadConfirmation"], "", Constants.QuestionSymbol, "MessageBodyBgBlueColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtOnlyNO"]);
                         mainViewModel.IsMessageFlyoutVisible = true;
                     }
                     catch (Exception ex)
