@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading;
 using Microsoft.Win32.SafeHandles;
 
 namespace USBRecoveryCreator.Utilities
@@ -34,6 +35,10 @@ namespace USBRecoveryCreator.Utilities
         private const uint FileBegin = 0;
         private const uint IoctlDiskGetLengthInfo = 0x0007405C;
         private const uint IoctlDiskUpdateProperties = 0x00070140;
+        private const uint IoctlVolumeGetVolumeDiskExtents = 0x00560000;
+        private const int VolumeDiskExtentsSize = 32;
+        private const int MountTimeoutMs = 30000;
+        private const int MountPollMs = 500;
         #endregion
 
         #region Native Methods
@@ -60,6 +65,10 @@ namespace USBRecoveryCreator.Utilities
         [DllImport("kernel32.dll", SetLastError = true)]
         private static extern bool DeviceIoControl(SafeFileHandle device, uint ioControlCode, IntPtr inBuffer,
             uint inBufferSize, IntPtr outBuffer, uint outBufferSize, out uint bytesReturned, IntPtr overlapped);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        private static extern bool DeviceIoControl(SafeFileHandle device, uint ioControlCode, IntPtr inBuffer,
+            uint inBufferSize, byte[] outBuffer, uint outBufferSize, out uint bytesReturned, IntPtr overlapped);
         #endregion
 
         #region Public Methods
@@ -117,7 +126,8 @@ namespace USBRecoveryCreator.Utilities
 
         /// <summary>
         /// Writes up to four primary partitions into the drive's MBR, one after the other from sector 63,
-        /// with the boot signature and a disk signature, and lets Windows re-read it.
+        /// with the boot signature and a disk signature, and lets Windows re-read it; returns once the first
+        /// partition's volume is mounted (or the wait has run out).
         /// </summary>
         /// <param name="sizesMB">Partition sizes in MB; 0 = the rest of the disk. A partition is cut at the disk's end.</param>
         /// <param name="fileSystems">0 = FAT32 (type 0x0C), 1 = NTFS/exFAT (type 0x07).</param>
@@ -129,10 +139,12 @@ namespace USBRecoveryCreator.Utilities
         {
             try
             {
+                byte[] mbr;
+                int written = 0;
                 using (SafeFileHandle drive = OpenDrive(driveId, GenericRead | GenericWrite))
                 {
                     long diskSectors = GetDiskLength(drive) / SectorSize;
-                    byte[] mbr = ReadSectors(drive, 0, 1);
+                    mbr = ReadSectors(drive, 0, 1);
 
                     if (BitConverter.ToUInt32(mbr, DiskSignatureOffset) == 0)
                     {
@@ -141,7 +153,6 @@ namespace USBRecoveryCreator.Utilities
                     }
                     Array.Clear(mbr, PartitionTableOffset, MaxPartitions * PartitionEntrySize);
 
-                    int written = 0;
                     long start = FirstPartitionSector;
                     for (int i = 0; i < Math.Min(count, MaxPartitions); i++)
                     {
@@ -171,8 +182,12 @@ namespace USBRecoveryCreator.Utilities
                     mbr[BootSignatureOffset + 1] = 0xAA;
                     WriteSectors(drive, 0, mbr);
                     UpdateProperties(drive);
-                    return written;
                 }
+                if (written > 0)
+                {
+                    WaitForVolume(driveId, mbr);
+                }
+                return written;
             }
             catch (Exception ex)
             {
@@ -188,7 +203,8 @@ namespace USBRecoveryCreator.Utilities
         /// <summary>
         /// Rotates the first <paramref name="count"/> MBR entries by <paramref name="step"/>, so that with step 1 the
         /// next partition becomes the first entry (the one Windows mounts on a removable drive); count calls with
-        /// step 1 bring the table back to its first order. Windows re-reads the table.
+        /// step 1 bring the table back to its first order. Windows re-reads the table; returns once the new first
+        /// partition's volume is mounted (or the wait has run out).
         /// </summary>
         /// <param name="driveId">WMI DeviceID of the disk.</param>
         /// <param name="step">How many entries to rotate by.</param>
@@ -199,9 +215,10 @@ namespace USBRecoveryCreator.Utilities
             try
             {
                 count = Math.Min(count, MaxPartitions);
+                byte[] mbr;
                 using (SafeFileHandle drive = OpenDrive(driveId, GenericRead | GenericWrite))
                 {
-                    byte[] mbr = ReadSectors(drive, 0, 1);
+                    mbr = ReadSectors(drive, 0, 1);
                     byte[] entries = new byte[count * PartitionEntrySize];
                     Buffer.BlockCopy(mbr, PartitionTableOffset, entries, 0, entries.Length);
                     for (int i = 0; i < count; i++)
@@ -212,6 +229,7 @@ namespace USBRecoveryCreator.Utilities
                     WriteSectors(drive, 0, mbr);
                     UpdateProperties(drive);
                 }
+                WaitForVolume(driveId, mbr);
                 return 1;
             }
             catch (Exception ex)
@@ -374,6 +392,40 @@ namespace USBRecoveryCreator.Utilities
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error(), "IOCTL_DISK_UPDATE_PROPERTIES");
             }
+        }
+
+        /// <summary>
+        /// Waits until Windows has mounted the volume of the MBR's first entry again: a drive letter whose volume
+        /// lies on this disk with that entry's start and length. Polls every MountPollMs for up to MountTimeoutMs.
+        /// </summary>
+        /// <param name="driveId">WMI DeviceID of the disk, ending in its number (\\.\PHYSICALDRIVEn).</param>
+        /// <param name="mbr">The MBR just written.</param>
+        /// <returns>true when the volume is mounted; false when the wait ran out.</returns>
+        private static bool WaitForVolume(string driveId, byte[] mbr)
+        {
+            uint diskNumber = uint.Parse(driveId.Substring(driveId.TrimEnd("0123456789".ToCharArray()).Length));
+            long offset = BitConverter.ToUInt32(mbr, PartitionTableOffset + 8) * (long)SectorSize;
+            long length = BitConverter.ToUInt32(mbr, PartitionTableOffset + 12) * (long)SectorSize;
+            Stopwatch watch = Stopwatch.StartNew();
+            do
+            {
+                foreach (string root in Environment.GetLogicalDrives())
+                {
+                    using (SafeFileHandle volume = CreateFile(@"\\.\" + root.TrimEnd('\\'), 0, FileShareRead | FileShareWrite, IntPtr.Zero, OpenExisting, 0, IntPtr.Zero))
+                    {
+                        byte[] extents = new byte[VolumeDiskExtentsSize];
+                        if (!volume.IsInvalid
+                            && DeviceIoControl(volume, IoctlVolumeGetVolumeDiskExtents, IntPtr.Zero, 0, extents, (uint)extents.Length, out uint bytesReturned, IntPtr.Zero)
+                            && BitConverter.ToUInt32(extents, 8) == diskNumber && BitConverter.ToInt64(extents, 16) == offset && BitConverter.ToInt64(extents, 24) == length)
+                        {
+                            return true;
+                        }
+                    }
+                }
+                Thread.Sleep(MountPollMs);
+            } while (watch.ElapsedMilliseconds < MountTimeoutMs);
+            Logger.Log("The volume of " + driveId + " was not mounted again within " + MountTimeoutMs / 1000 + " s");
+            return false;
         }
 
         /// <summary>

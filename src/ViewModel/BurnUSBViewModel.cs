@@ -981,6 +981,7 @@ namespace USBRecoveryCreator.ViewModel
                         {
                             FilePath = dialog.FileName;
                             IsNewMetaFile = false;
+                            ResetStatusProperties();
                             GetRecoveryInfo();
                             if (MessageStatus == Constants.ValidMETAFile && objDDM != null)
                             {
@@ -1091,7 +1092,6 @@ namespace USBRecoveryCreator.ViewModel
                      && !string.Equals(new DriveInfo(usb.DriveLetter).VolumeLabel.Replace(" ", string.Empty), firstLabel, StringComparison.OrdinalIgnoreCase); i++)
                 {
                     USBComponentManager.ChangeActivePartition(usb.DriveID, 1, partitionList.Count);
-                    Thread.Sleep(2000);
                 }
                 currentActivePartition = partitionList[0].Format;
             }
