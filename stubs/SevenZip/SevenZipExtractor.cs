@@ -9,18 +9,20 @@ using SharpCompress.Readers;
 namespace SevenZip
 {
     /// <summary>
-    /// Reads an archive (7z, zip and the other formats SharpCompress knows), with or without a password.
+    /// Reads an archive (7z, zip and the other formats SharpCompress knows), with or without a password. Each call
+    /// opens the archive file and closes it before it returns, so the file is never held open between calls.
     /// </summary>
-    public class SevenZipExtractor : IDisposable
+    public class SevenZipExtractor
     {
         #region Fields
-        private readonly IArchive archive;
+        private readonly string archivePath;
+        private readonly string password;
         private ReadOnlyCollection<ArchiveFileInfo> archiveFileData;
         #endregion
 
         #region Constructors
         /// <summary>
-        /// Opens an archive that has no password.
+        /// An archive that has no password.
         /// </summary>
         /// <param name="archivePath">Path of the archive.</param>
         public SevenZipExtractor(string archivePath) : this(archivePath, null)
@@ -28,20 +30,14 @@ namespace SevenZip
         }
 
         /// <summary>
-        /// Opens an archive with its password.
+        /// An archive with its password.
         /// </summary>
         /// <param name="archivePath">Path of the archive.</param>
         /// <param name="password">Password of the archive.</param>
         public SevenZipExtractor(string archivePath, string password)
         {
-            try
-            {
-                archive = ArchiveFactory.OpenArchive(archivePath, new ReaderOptions { Password = password });
-            }
-            catch (Exception ex)
-            {
-                throw new ExtractionFailedException("Unable to open archive " + archivePath, ex);
-            }
+            this.archivePath = archivePath;
+            this.password = password;
         }
         #endregion
 
@@ -57,10 +53,13 @@ namespace SevenZip
                 {
                     try
                     {
-                        archiveFileData = archive.Entries
-                            .Select(entry => new ArchiveFileInfo { FileName = entry.Key, IsDirectory = entry.IsDirectory })
-                            .ToList()
-                            .AsReadOnly();
+                        using (IArchive archive = OpenArchive())
+                        {
+                            archiveFileData = archive.Entries
+                                .Select(entry => new ArchiveFileInfo { FileName = entry.Key, IsDirectory = entry.IsDirectory })
+                                .ToList()
+                                .AsReadOnly();
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -82,8 +81,8 @@ namespace SevenZip
         {
             try
             {
-                IArchiveEntry entry = archive.Entries.First(x => x.Key == fileName);
-                using (Stream entryStream = entry.OpenEntryStream())
+                using (IArchive archive = OpenArchive())
+                using (Stream entryStream = archive.Entries.First(x => x.Key == fileName).OpenEntryStream())
                 {
                     entryStream.CopyTo(stream);
                 }
@@ -95,11 +94,11 @@ namespace SevenZip
         }
 
         /// <summary>
-        /// Closes the archive.
+        /// Opens the archive file with the password; the caller closes it.
         /// </summary>
-        public void Dispose()
+        private IArchive OpenArchive()
         {
-            archive.Dispose();
+            return ArchiveFactory.OpenArchive(archivePath, new ReaderOptions { Password = password, LeaveStreamOpen = false });
         }
         #endregion
     }
