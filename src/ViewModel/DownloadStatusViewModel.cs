@@ -347,6 +347,7 @@ namespace USBRecoveryCreator.ViewModel
                     Constants.IsDMT = true;
                     mainViewModel.ContentControlView = new BurnUSB();
                     mainViewModel.objBurnUSBVM = new BurnUSBViewModel(mainViewModel, MainViewModel.GlobalDDMObject);
+                    mainViewModel.objBurnUSBVM.StateChanged += DoStateChanged;
                     mainViewModel.ContentControlView.DataContext = mainViewModel.objBurnUSBVM;
                     MenuItems objMenuItems = new MenuItems();
                     objMenuItems.ShowHide(mainViewModel, Constants.SelectUSBTab);
@@ -360,6 +361,13 @@ namespace USBRecoveryCreator.ViewModel
                     Logger.LogException("There was error after downloading the recovery files :", ex);
                 }
             }
+        }
+
+        /// <summary>
+        /// Handler of the BurnUSB view model's StateChanged; subscribing to it starts the USB detection.
+        /// </summary>
+        private void DoStateChanged(UsbStateChangedEventArgs e)
+        {
         }
 
         private void MessageProperties(string heading, string message, string note, string symbol, string color, bool yesVisible, bool exitVisible, string yes, string exit)

@@ -217,12 +217,14 @@ namespace USBRecoveryCreator.ViewModel
                 AddMenuItem("Login", App.LanguageInfo["txtSignIn"]);
                 AddMenuItem("Select Orders", App.LanguageInfo["SelectOrder"]);
                 AddMenuItem("Select download location", App.LanguageInfo["txtSelectDownload"]);
-                AddMenuItem("Download Status", "Download Status");
+                AddMenuItem("Download Status", App.LanguageInfo["txtDownload"]);
+                AddMenuItem(Constants.SelectUSBTab, App.LanguageInfo["txtSelectUSB"]);
+                AddMenuItem(Constants.CreateUSBTab, App.LanguageInfo["txtCreateRecoveryUSB"]);
             }
             else if (menuType == "UCT")
             {
-                AddMenuItem(Constants.SelectRecoveryTab, Constants.SelectRecoveryTab);
-                AddMenuItem(Constants.SelectUSBTab, Constants.SelectUSBTab);
+                AddMenuItem(Constants.SelectRecoveryTab, App.LanguageInfo["txtSelectRecovery"]);
+                AddMenuItem(Constants.SelectUSBTab, App.LanguageInfo["txtSelectUSB"]);
                 AddMenuItem(Constants.CreateUSBTab, App.LanguageInfo["txtCreateRecoveryUSB"]);
             }
             IsMenuItemsVisible = "Visible";
