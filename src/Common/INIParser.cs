@@ -30,9 +30,10 @@ namespace USBRecoveryCreator.Common
     /// </code>
     /// <para>Partition fields: ID, Format, FileSystem, Label, Size (MB, 0 = the rest of the key).
     /// File fields: Name, CopyPath, ISOLevelMD5, CheckSHA, Key, Source, SType, DownloadStatus, IsSelected,
-    /// Partition, Copy, Type, Size (KB). FileContent fields: File (the Name of its file in [Files]), Path, MD5,
+    /// Partition, Copy, Type, Size (MB when Type is 0, KB when Type is 1; MB for every file of a key without
+    /// manual files). FileContent fields: File (the Name of its file in [Files]), Path, MD5,
     /// CheckSHA, SType, Size. ManualFile fields: Name, Copypath, ISOLevelMD5, CheckSha, OsTag, Partition,
-    /// FContent. FContent must be the last field: it takes the rest of the line, with \n for a line break.
+    /// FContent. A text field that a line leaves out reads as empty. FContent must be the last field: it takes the rest of the line, with \n for a line break.
     /// Numbers are written with '.' as decimal point. A file content naming no file of [Files], a field that is
     /// not a property of the item, a bad number or a line without '=' makes the file malformed.</para>
     /// </summary>
@@ -180,6 +181,7 @@ namespace USBRecoveryCreator.Common
 
         /// <summary>
         /// Sets the item's properties named by the fields; an unknown name or a bad number is a FormatException.
+        /// A text property that no field names reads as empty.
         /// </summary>
         private static T Fill<T>(T item, Dictionary<string, string> fields)
         {
@@ -191,6 +193,11 @@ namespace USBRecoveryCreator.Common
                     throw new FormatException("Unknown field " + field.Key + " of " + typeof(T).Name);
                 }
                 property.SetValue(item, Convert.ChangeType(field.Value, property.PropertyType, CultureInfo.InvariantCulture));
+            }
+            foreach (PropertyInfo property in typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                         .Where(x => x.PropertyType == typeof(string) && x.GetValue(item) == null))
+            {
+                property.SetValue(item, string.Empty);
             }
             return item;
         }

@@ -12,9 +12,13 @@ namespace USBRecoveryCreator.Utilities
         /// Decodes a File.Key: Base64 of the IV-prefixed AES-CBC ciphertext of the UTF-8 password.
         /// </summary>
         /// <param name="key">The File.Key value.</param>
-        /// <returns>The archive password.</returns>
+        /// <returns>The archive password; empty for an empty key.</returns>
         public string decode(string key)
         {
+            if (key.Length == 0)
+            {
+                return string.Empty;
+            }
             return Encoding.UTF8.GetString(AESCryptography.Decrypt(Convert.FromBase64String(key)));
         }
     }

@@ -28,7 +28,8 @@ namespace USBRecoveryCreator.ViewModel
    String tempFilePath = string.Empty;
    try
    {
-    string ProgramDataLocation = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\Lenovo\USBRecoveryCreator";
+    string ProgramDataLocation = Constants.userRomingFolderRootPath;
+    Directory.CreateDirectory(ProgramDataLocation);
     tempFilePath = Path.Combine(ProgramDataLocation, manualFile.Name);
     string fileData = manualFile.FContent.ToString().Replace("\r\n", "\n").Replace("\n", "\r\n");
     if (System.IO.File.Exists(tempFilePath))

@@ -1188,7 +1188,9 @@ namespace USBRecoveryCreator.ViewModel
         }
 
         /// <summary>
-        /// Checks a recovery file against its SHA-256 (CheckSHA, when it has Constants.SHA256Length) or its MD5.
+        /// Checks a recovery file as the validation of the recovery files does: against its SHA-256 (CheckSHA, when it
+        /// has Constants.SHA256Length), else its MD5 (ISOLevelMD5 of Constants.MD5Length), else its CRC (ISOLevelMD5 as
+        /// 4 hex digits).
         /// </summary>
         /// <param name="file">The recovery file.</param>
         /// <param name="isFinalFile">true: the file beside the META file (drivePath), before it is copied;
@@ -1208,9 +1210,14 @@ namespace USBRecoveryCreator.ViewModel
                     {
                         isValid = string.Equals(sha256.sha256_hash(path), file.CheckSHA, StringComparison.OrdinalIgnoreCase);
                     }
-                    else
+                    else if (file.ISOLevelMD5 != null && file.ISOLevelMD5.Length == Constants.MD5Length)
                     {
                         isValid = string.Equals(md5Cyrpto.GetFileMD5Hash(path), file.ISOLevelMD5, StringComparison.OrdinalIgnoreCase);
+                    }
+                    else
+                    {
+                        string crc = USBComponentManager.GenerateFileInformation(path, false).ToString("X").PadLeft(Constants.CRCLength, '0');
+                        isValid = string.Equals(crc, file.ISOLevelMD5, StringComparison.OrdinalIgnoreCase);
                     }
                 }
                 if (!isValid)

@@ -33,6 +33,8 @@ namespace USBRecoveryCreator.Tests
             Assert.Equal(1, ddm.Recovery.FileList[1].Copy);
             Assert.Equal(@"\DRIVERS", ddm.Recovery.FileList[1].CopyPath);
             Assert.Equal("92eb5ffee6ae2fec3ad71c777531578f", ddm.Recovery.FileList[1].ISOLevelMD5);
+            // Text fields that a line leaves out read as empty.
+            Assert.Equal(string.Empty, ddm.Recovery.FileList[1].CheckSHA);
             FileContent content = Assert.Single(ddm.Recovery.FileList[0].FileContentList);
             Assert.Equal(@"\sources\install.wim", content.Path);
             Assert.Equal("MB", content.SType);
@@ -43,6 +45,7 @@ namespace USBRecoveryCreator.Tests
             Assert.Equal(@"\RECOVERY", manualFile.Copypath);
             Assert.Equal(2, manualFile.Partition);
             Assert.Equal("W11", manualFile.OsTag);
+            Assert.Equal(string.Empty, manualFile.CheckSha);
             Assert.Equal("line 1;a=b\nline 2", manualFile.FContent);
         }
 

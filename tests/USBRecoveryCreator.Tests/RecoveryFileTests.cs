@@ -54,6 +54,13 @@ namespace USBRecoveryCreator.Tests
         }
 
         [Fact]
+        public void ArchiveKeyDecodesToItsPasswordAndEmptyKeyToNone()
+        {
+            Assert.Equal("secret", new Cypher().decode("GDvcSvGUajV48U81iKAOdClUeH9mdwc/Z5HX8nEMn1M="));
+            Assert.Equal(string.Empty, new Cypher().decode(string.Empty));
+        }
+
+        [Fact]
         public void LstFileListsPathsWithTheirMD5()
         {
             var entries = RecoveryParser.ParseLST(Data("sample.lst"));
