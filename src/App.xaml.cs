@@ -143,7 +143,6 @@ namespace USBRecoveryCreator
                 return;
             }
 
-            Constants.IsCommandline = true;
             Constants.IsDMT = false;
             BurnUSBViewModel burnUSBVM = new BurnUSBViewModel(new MainViewModel(), new DDM());
             string[] operationArgs = args.Skip(1).ToArray();

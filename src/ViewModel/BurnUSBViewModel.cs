@@ -1,14 +1,19 @@
 using DiscUtils.Udf;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media.Effects;
+using System.Windows.Threading;
+using USBRecoveryCreator.Common;
 using USBRecoveryCreator.Model;
 using USBRecoveryCreator.Utilities;
 using File = System.IO.File;
@@ -505,16 +510,6 @@ namespace USBRecoveryCreator.ViewModel
             }
         }
     }
-}
-
-
-namespace USBRecoveryCreator.ViewModel
-{
-    using System.Collections.Generic;
-    using System.Collections.ObjectModel;
-    using System.Runtime.InteropServices;
-    using System.Windows.Threading;
-    using USBRecoveryCreator.Common;
 
     /// <summary>
     /// The part of BurnUSBViewModel the other parts use: constructor, state, bound properties, commands and helpers.

@@ -82,7 +82,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return App.LanguageInfo["txtBack"];
+                return App.LanguageInfo["txtCancel"];
             }
         }
 

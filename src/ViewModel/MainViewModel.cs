@@ -53,15 +53,6 @@ namespace USBRecoveryCreator.ViewModel
             return NetworkInterface.GetIsNetworkAvailable();
         }
 
-        /// <summary>
-        /// Reads the text of an XML file.
-        /// </summary>
-        /// <param name="path">path of the file</param>
-        public static string LoadXMLtoString(string path)
-        {
-            return System.IO.File.ReadAllText(path);
-        }
-
         #endregion
 
         #region Constructor
@@ -71,7 +62,7 @@ namespace USBRecoveryCreator.ViewModel
         /// </summary>
         public MainViewModel()
         {
-            MessageBoxVM = new MessageBoxViewModel(this);
+            MessageBoxVM = new MessageBoxViewModel(this) { objDDM = GlobalDDMObject };
             resourceDictionary = new ResourceDictionary();
             if (SystemParameters.HighContrast)
             {
