@@ -30,8 +30,10 @@ namespace USBRecoveryCreator.Tests
                 languageInfo = LanguageParser.ParseLanguageXML(stream);
             }
 
+            // LanguageInfo["key"] in the code, {x:Static app:App.LanguageInfo}, Path=[key] in the views.
             List<string> usedKeys = Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories)
-                .SelectMany(file => Regex.Matches(System.IO.File.ReadAllText(file), "LanguageInfo\\[\"([^\"]+)\"\\]").Cast<Match>())
+                .Concat(Directory.GetFiles(src, "*.xaml", SearchOption.AllDirectories))
+                .SelectMany(file => Regex.Matches(System.IO.File.ReadAllText(file), "LanguageInfo(?:\\[\"|\\}, Path=\\[)([^\"\\]]+)").Cast<Match>())
                 .Select(match => match.Groups[1].Value)
                 .Distinct()
                 .ToList();
