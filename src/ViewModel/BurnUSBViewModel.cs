@@ -1211,8 +1211,7 @@ namespace USBRecoveryCreator.ViewModel
                     }
                     else
                     {
-                        string crc = USBComponentManager.GenerateFileInformation(path, false).ToString("X").PadLeft(Constants.CRCLength, '0');
-                        isValid = string.Equals(crc, file.ISOLevelMD5, StringComparison.OrdinalIgnoreCase);
+                        isValid = string.Equals(md5Cyrpto.GenerateCRCHash(path), file.ISOLevelMD5, StringComparison.OrdinalIgnoreCase);
                     }
                 }
                 if (!isValid)
