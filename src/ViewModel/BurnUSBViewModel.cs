@@ -91,7 +91,8 @@ namespace USBRecoveryCreator.ViewModel
                     bool driveStatus = USBComponentManager.CheckDriveStatus(driveId);
                     if(driveStatus == false)
                     {
-                        MessageStatus = Constants.Driveisinuse;
+                        // The command line checks PartitionFailed; the message flyout checks Driveisinuse.
+                        MessageStatus = isCommandline ? Constants.PartitionFailed : Constants.Driveisinuse;
                         if (!isCommandline)
                         {
                             if (e != null)
@@ -107,6 +108,7 @@ namespace USBRecoveryCreator.ViewModel
                                 mainVM.IsMessageFlyoutVisible = true;
                             }));
                         }
+                        return;
                     }                   
                     //Clean existing partitions
                     USBComponentManager.DeletePartitions(driveId);
@@ -131,6 +133,7 @@ namespace USBRecoveryCreator.ViewModel
                                 mainVM.IsMessageFlyoutVisible = true;
                             }));
                         }
+                        return;
                     }
                     else
                     {
@@ -240,6 +243,7 @@ namespace USBRecoveryCreator.ViewModel
                             {
                                 MessageStatus = Constants.PartitionFailed;
                                 Logger.Log(Constants.PartitionFailed);
+                                return;
                             }
                             else
                             {
