@@ -395,9 +395,13 @@ namespace USBRecoveryCreator.ViewModel
                 bool driveStatus = USBComponentManager.CheckDriveStatus(SelectedUSB.DriveID);
                 if (driveStatus == false)
                 {
-                    MessageStatus = Constants.Driveisinuse;
+                    // The command line checks FormatFailed; the message flyout checks Driveisinuse.
+                    MessageStatus = isCommandline ? Constants.FormatFailed : Constants.Driveisinuse;
                     if (!isCommandline)
                     {
+                        if (e != null)
+                            e.Cancel = true;
+
                         Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                         {
                             MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["Driveisinuse"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
@@ -408,6 +412,7 @@ namespace USBRecoveryCreator.ViewModel
                             mainVM.IsMessageFlyoutVisible = true;
                         }));
                     }
+                    return;
                 }
 
                 for (int i = 0; i < partitionInfo.Count; i++)
