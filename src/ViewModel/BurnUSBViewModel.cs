@@ -297,6 +297,10 @@ namespace USBRecoveryCreator.ViewModel
                 {
                     Console.Write("\rFormatting....{0}%     ", 100);
                 }
+                else
+                {
+                    MessageStatus = Constants.FormatFailed;
+                }
             }
             catch (Exception ex)
             {
@@ -441,7 +445,8 @@ namespace USBRecoveryCreator.ViewModel
                         var patitionNo = partitionInfo[i].ID;
                         format = partitionInfo[i].Format;
                         label = partitionInfo[i].Label.Replace(" ", "");
-                        USBDriveFormatter.FormatDrive(letter, label, format, true);
+                        if (!USBDriveFormatter.FormatDrive(letter, label, format, true))
+                            throw new Exception(Constants.FormatFailed);
                     }
                     else
                     {
@@ -463,7 +468,8 @@ namespace USBRecoveryCreator.ViewModel
                         }
                         try
                         {
-                            USBDriveFormatter.FormatDrive(letter, label, format, true);
+                            if (!USBDriveFormatter.FormatDrive(letter, label, format, true))
+                                throw new Exception(Constants.FormatFailed);
                         }
                         catch (Exception ex)
                         {
@@ -472,6 +478,7 @@ namespace USBRecoveryCreator.ViewModel
                                 Logger.LogException("Unable to format partition", ex);
                             }                            
                             Logger.Log("Unable to format partition");
+                            throw;
                         }
                     }
                 }
