@@ -33,6 +33,7 @@ namespace USBRecoveryCreator.ViewModel
             }
             catch (Exception e1)
             {
+                MessageStatus = Constants.CopyFailed;
                 if (e != null)
                     e.Cancel = true;
                 if (Constants.IsExtensiveLog)

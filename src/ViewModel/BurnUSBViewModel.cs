@@ -353,6 +353,7 @@ namespace USBRecoveryCreator.ViewModel
                         }
                         catch (Exception ex)
                         {
+                            MessageStatus = Constants.CopyFailed;
                             if (Constants.IsExtensiveLog)
                             {
                                 Logger.LogException("Unable to extract and copy files to single partition usb key", ex);
