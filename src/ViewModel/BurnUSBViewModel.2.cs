@@ -478,7 +478,7 @@ namespace USBRecoveryCreator.ViewModel
 																	});
 																}
 															}
-															while (bytesRead >= bufferSize);
+															while (bytesRead > 0);
 														}
 													}
 												}

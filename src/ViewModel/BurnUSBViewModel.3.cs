@@ -135,7 +135,7 @@ namespace USBRecoveryCreator.ViewModel
                                 Console.Write("\rCopying...{0}%      ", Convert.ToInt32(dProgressPercentage));
                                         
                         }
-                        while (read >= bufferSize);
+                        while (read > 0);
                         
                     }
                 }
