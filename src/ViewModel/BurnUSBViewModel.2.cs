@@ -428,8 +428,8 @@ namespace USBRecoveryCreator.ViewModel
 																}), "Copy file");
 																Logger.Log("Recovery file {0} does not exist in the same location as the META file.");
 																this.IsCreateUSBEnable = true;
-																this.mainVM.IsLoaderVisible = "Visible";
-																this.mainVM.IsMessageFlyoutVisible = false;
+																this.mainVM.IsLoaderVisible = "Hidden";
+																this.mainVM.IsMessageFlyoutVisible = true;
 															}));
 														}
 													}
@@ -512,8 +512,8 @@ namespace USBRecoveryCreator.ViewModel
 																}), "Copy file");
 																Logger.Log("Recovery file {0} does not exist in the same location as the META file.");
 																this.IsCreateUSBEnable = true;
-																this.mainVM.IsLoaderVisible = "Visible";
-																this.mainVM.IsMessageFlyoutVisible = false;
+																this.mainVM.IsLoaderVisible = "Hidden";
+																this.mainVM.IsMessageFlyoutVisible = true;
 															}));
 														}
 													}
@@ -565,8 +565,8 @@ namespace USBRecoveryCreator.ViewModel
 													}), "Copy file");
 													Logger.Log("Recovery file {0} does not exist in the same location as the META file.");
 													this.IsCreateUSBEnable = true;
-													this.mainVM.IsLoaderVisible = "Visible";
-													this.mainVM.IsMessageFlyoutVisible = false;
+													this.mainVM.IsLoaderVisible = "Hidden";
+													this.mainVM.IsMessageFlyoutVisible = true;
 												}));
 											}
 											break;
