@@ -410,6 +410,7 @@ namespace USBRecoveryCreator.ViewModel
 															downloadFile.Partition = 1;
 															this.MyDownloadFile(downloadFile);
 															m--;
+															continue;
 														}
 														else
 														{
@@ -494,6 +495,7 @@ namespace USBRecoveryCreator.ViewModel
 															downloadFile.Partition = 1;
 															this.MyDownloadFile(downloadFile);
 															m--;
+															continue;
 														}
 														else
 														{
