@@ -533,6 +533,28 @@ namespace USBRecoveryCreator.ViewModel
 												this.MyDownloadFile(downloadFile);
 												m--;
 											}
+											else
+											{
+												this.fileName = file.Name;
+												this.MessageStatus = Constants.CorruptedISO;
+												if (!this.isCommandline)
+												{
+													if (e != null)
+													{
+														e.Cancel = true;
+													}
+													copyBackgroundWorker.CancelAsync();
+													Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
+													{
+														this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["InvalidISOFile"], file.Name), string.Empty, Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, string.Empty, App.LanguageInfo["txtExit"]);
+														this.IsCreateUSBEnable = true;
+														this.mainVM.IsLoaderVisible = "Hidden";
+														this.mainVM.IsMessageFlyoutVisible = true;
+													}));
+												}
+												Logger.Log("SHA 2 Validation failed");
+												break;
+											}
 											Logger.Log("SHA 2 Validation failed");
 										}
 									}
