@@ -759,11 +759,16 @@ namespace USBRecoveryCreator.ViewModel
 						{
 							USBComponentManager.ChangeActivePartition(this.SelectedUSB.DriveID, 1, partitionList.Count);
 						}
-						if (!this.IsUSBUnPlugged)
+						// In the window a failed or cancelled copy sets e.Cancel (the command line checks MessageStatus): the key is not complete.
+						if (!this.IsUSBUnPlugged && (e == null || !e.Cancel))
 						{
 							this.progressPercentage = 100;
 							this._isBurningCompleted = true;
 							this.isShowHideUSBWindow = true;
+						}
+						else
+						{
+							this._isBurningCompleted = false;
 						}
 					}
 				}
