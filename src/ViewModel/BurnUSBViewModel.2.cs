@@ -376,10 +376,12 @@ namespace USBRecoveryCreator.ViewModel
 														FileStream entryStream = null;
 														if (!archiveEntry.IsDirectory)
 														{
-															entryStream = System.IO.File.OpenWrite(Path.Combine(targetPath, archiveEntry.FileName));
-															sevenZipExtractor.ExtractFile(archiveEntry.FileName, entryStream);
-															this.totalBytesRead += entryStream.Length;
-															entryStream.Close();
+															using (entryStream = System.IO.File.OpenWrite(Path.Combine(targetPath, archiveEntry.FileName)))
+															{
+																sevenZipExtractor.ExtractFile(archiveEntry.FileName, entryStream);
+																this.totalBytesRead += entryStream.Length;
+																entryStream.Close();
+															}
 															this.dProgressPercentage = this.totalBytesRead * 100L / this.maxBytes;
 															Logger.Log(string.Format("Copying Progress {0} and current file {1}", this.dProgressPercentage, this.fileName));
 															if (!this.isCommandline)
