@@ -124,6 +124,16 @@ namespace USBRecoveryCreator.ViewModel
                     e.Cancel = true;
                 }
                 worker.CancelAsync();
+                MessageStatus = Constants.CopyFailed;
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
+                {
+                    MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
+                    SendProgresstoDDS(6, ex.StackTrace, ex.Message);
+                    IsCreateUSBEnable = true;
+                    mainVM.IsLoaderVisible = "Hidden";
+                    mainVM.IsMessageFlyoutVisible = true;
+                    ResetStatusProperties();
+                }));
             }
             catch (Exception ex)
             {
@@ -137,6 +147,16 @@ namespace USBRecoveryCreator.ViewModel
                     e.Cancel = true;
                 }
                 worker.CancelAsync();
+                MessageStatus = Constants.CopyFailed;
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
+                {
+                    MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
+                    SendProgresstoDDS(6, ex.StackTrace, ex.Message);
+                    IsCreateUSBEnable = true;
+                    mainVM.IsLoaderVisible = "Hidden";
+                    mainVM.IsMessageFlyoutVisible = true;
+                    ResetStatusProperties();
+                }));
             }
         }
 
