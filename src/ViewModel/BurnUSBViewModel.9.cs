@@ -505,6 +505,7 @@ namespace USBRecoveryCreator.ViewModel
                 if (File.Exists(path))
                 {
                     File.Delete(path);
+                    File.Move(filename, path);
                 }
                 else
                 {
