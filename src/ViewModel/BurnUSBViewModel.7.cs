@@ -287,6 +287,7 @@ namespace USBRecoveryCreator.ViewModel
                                                 ErrorFileList = new ObservableCollection<LST>(DistinctLSTList.Where(x => x.IsFileLevelMD5Valid == "Invalid" || x.IsFileLevelMD5Valid == "Missing").ToList());
                                                 if (ErrorFileList.Count > 0)
                                                 {
+                                                    returnCode = (int)applicationExitCode.Failure;
                                                     Console.WriteLine("\nUSB validation failed. \n List of files that failed MD5/CRC check are displayed below:");
                                                     if (createLog)
                                                     {
@@ -661,6 +662,7 @@ namespace USBRecoveryCreator.ViewModel
                                         ErrorFileList = new ObservableCollection<LST>(DistinctLSTList.Where(x => x.IsFileLevelMD5Valid == "Invalid" || x.IsFileLevelMD5Valid == "Missing").ToList());
                                         if (ErrorFileList.Count > 0)
                                         {
+                                            returnCode = (int)applicationExitCode.Failure;
                                             Console.WriteLine("\nUSB validation failed. \n List of files that failed MD5/CRC check are displayed below:");
                                             if (createLog)
                                             {
@@ -1207,6 +1209,7 @@ namespace USBRecoveryCreator.ViewModel
                                                 ErrorFileList = new ObservableCollection<LST>(DistinctLSTList.Where(x => x.IsFileLevelMD5Valid == "Invalid" || x.IsFileLevelMD5Valid == "Missing").ToList());
                                                 if (ErrorFileList.Count > 0)
                                                 {
+                                                    returnCode = (int)applicationExitCode.Failure;
                                                     Console.WriteLine("\nUSB validation failed. \n List of files that failed MD5/CRC check are displayed below:");
                                                     if (createLog)
                                                     {
@@ -1577,6 +1580,7 @@ namespace USBRecoveryCreator.ViewModel
 
                                     if (ErrorFileList.Count > 0)
                                     {
+                                        returnCode = (int)applicationExitCode.Failure;
                                         Console.WriteLine("\nUSB validation failed. \n List of files that failed MD5/CRC check are displayed below:");
                                         if (createLog)
                                         {
@@ -1905,6 +1909,7 @@ namespace USBRecoveryCreator.ViewModel
 
                                         if (ErrorFileList.Count > 0)
                                         {
+                                            returnCode = (int)applicationExitCode.Failure;
                                             Console.WriteLine("\nUSB validation failed. \n List of files that failed MD5/CRC check are displayed below:");
                                             if (createLog)
                                             {

@@ -465,6 +465,7 @@ namespace USBRecoveryCreator.ViewModel
                         ErrorFileList = new ObservableCollection<LST>(DistinctLSTList.Where(x => x.IsFileLevelMD5Valid == "Invalid" || x.IsFileLevelMD5Valid == "Missing").ToList());
                         if (ErrorFileList.Count > 0)
                         {                         
+                            returnCode = (int)applicationExitCode.Failure;
                             Console.WriteLine("\nUSB validation failed. \n List of files that failed MD5 check are displayed below:");
                             if (createLog)
                             {
@@ -493,10 +494,11 @@ namespace USBRecoveryCreator.ViewModel
                     }
                     else
                     {
-                        Console.WriteLine(Constants.USBUnplugged);
+                        returnCode = (int)applicationExitCode.Failure;
+                        Console.WriteLine(MessageStatus);
                         if (createLog)
                         {
-                            Logger.LogCommandStatements(Constants.USBUnplugged,logAssemblyPath, logFileName, false);
+                            Logger.LogCommandStatements(MessageStatus,logAssemblyPath, logFileName, false);
                         }
                     }                                                                   
                 }
