@@ -602,6 +602,11 @@ namespace USBRecoveryCreator.ViewModel
                                                                         er);
                                                                 }
                                                                 Logger.Log("There was an exception while generating CRC/MD5");
+                                                                DistinctLSTList.Add(new LST
+                                                                {
+                                                                    Name = metaFilePathp,
+                                                                    IsFileLevelMD5Valid = "Invalid"
+                                                                });
                                                             }
                                                         }
                                                     }
@@ -1018,6 +1023,11 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 }
                                                                                 Logger.Log(
                                                                                     "There was an exception while generating CRC/MD5");
+                                                                                DistinctLSTList.Add(new LST
+                                                                                {
+                                                                                    Name = fileContent.Path,
+                                                                                    IsFileLevelMD5Valid = "Invalid"
+                                                                                });
                                                                             }
                                                                         }
                                                                     }
@@ -1369,6 +1379,11 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 }
                                                                                 Logger.Log(
                                                                                     "There was an exception while generating CRC/MD5");
+                                                                                DistinctLSTList.Add(new LST
+                                                                                {
+                                                                                    Name = fileContent.Path,
+                                                                                    IsFileLevelMD5Valid = "Invalid"
+                                                                                });
                                                                             }
                                                                         }
                                                                     }
@@ -1871,6 +1886,11 @@ namespace USBRecoveryCreator.ViewModel
                                                                         }
                                                                         Logger.Log(
                                                                             "There was an exception while generating CRC/MD5");
+                                                                        DistinctLSTList.Add(new LST
+                                                                        {
+                                                                            Name = metaFilePathp,
+                                                                            IsFileLevelMD5Valid = "Invalid"
+                                                                        });
                                                                     }
                                                                 }
                                                             }
@@ -2224,6 +2244,11 @@ namespace USBRecoveryCreator.ViewModel
                                                                 }
                                                                 Logger.Log(
                                                                     "There was an exception while generating CRC/MD5");
+                                                                DistinctLSTList.Add(new LST
+                                                                {
+                                                                    Name = metaFilePathp,
+                                                                    IsFileLevelMD5Valid = "Invalid"
+                                                                });
                                                             }
                                                         }
                                                     }
