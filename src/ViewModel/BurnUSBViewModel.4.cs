@@ -706,7 +706,7 @@ namespace USBRecoveryCreator.ViewModel
 
                                                                     if (!isCommandline)
                                                                     {
-                                                                        if (fileContent.CheckSHA != null)
+                                                                        if (!string.IsNullOrEmpty(fileContent.CheckSHA))
                                                                         {
                                                                             if (fileContent.CheckSHA.Length == Constants.SHA256Length)
                                                                             {
@@ -1033,7 +1033,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     }
                                                                     else
                                                                     {
-                                                                        if (fileContent.CheckSHA != null)
+                                                                        if (!string.IsNullOrEmpty(fileContent.CheckSHA))
                                                                         {
                                                                             if (fileContent.CheckSHA.Length ==
                                                                                 Constants.SHA256Length)
