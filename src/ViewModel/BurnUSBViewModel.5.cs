@@ -82,7 +82,7 @@ namespace USBRecoveryCreator.ViewModel
 
       try
       {
-       if (i.Attributes != FileAttributes.System && i.Attributes != FileAttributes.Hidden && i.Name != "System Volume Information")
+       if ((i.Attributes & FileAttributes.System) != FileAttributes.System && (i.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden && i.Name != "System Volume Information")
        {
         loopCounter = loopCounter + 1;
         fileName = i.FullName;

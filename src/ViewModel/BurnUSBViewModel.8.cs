@@ -297,7 +297,7 @@ namespace USBRecoveryCreator.ViewModel
                         VerifiedNumber++;
                         try
                         {
-                            if (fi.Attributes != FileAttributes.System && fi.Attributes != FileAttributes.Hidden && fi.Name != "System Volume Information")
+                            if ((fi.Attributes & FileAttributes.System) != FileAttributes.System && (fi.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden && fi.Name != "System Volume Information")
                             {
                                 loopCounter++;
                                 fileName = fi.FullName.ToUpper(CultureInfo.InvariantCulture);
