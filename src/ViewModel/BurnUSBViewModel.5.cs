@@ -472,9 +472,9 @@ namespace USBRecoveryCreator.ViewModel
 
   private void GetDiskInformation(USBDeviceInfo disk)
   {
-   try
-   {
-    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate () {
+   Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate () {
+    try
+    {
      USBInfo.Clear();
      ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("associators of {Win32_LogicalDisk.DeviceID='" +
          disk.DriveLetter + "'} " +
@@ -536,17 +536,17 @@ namespace USBRecoveryCreator.ViewModel
        }));
       }
      }
-    }));
-   }
-   catch (Exception ex)
-   {
-    MessageStatus = Constants.DriveDetectionError;
-    if (Constants.IsExtensiveLog)
-    {
-     Logger.LogException("Unable to identify attached/removed USB drive information", ex);
     }
-    Logger.Log("Unable to identify attached/removed USB drive information");
-   }
+    catch (Exception ex)
+    {
+     MessageStatus = Constants.DriveDetectionError;
+     if (Constants.IsExtensiveLog)
+     {
+      Logger.LogException("Unable to identify attached/removed USB drive information", ex);
+     }
+     Logger.Log("Unable to identify attached/removed USB drive information");
+    }
+   }));
    Thread.Sleep(2000);
   }
 
