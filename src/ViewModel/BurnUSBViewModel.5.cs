@@ -560,22 +560,25 @@ namespace USBRecoveryCreator.ViewModel
      USBSelectedIndex = -1;
      IsCreateUSBEnable = false;
     }
-    ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB' and (MediaType='Removable media other than floppy' or MediaType='Removable media')");
+    using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_DiskDrive WHERE InterfaceType='USB' and (MediaType='Removable media other than floppy' or MediaType='Removable media')");
+    using ManagementObjectCollection drives = searcher.Get();
     USBDeviceInfo objUSBDeviceInfo = null;
-    foreach (ManagementObject drive in searcher.Get())
+    foreach (ManagementObject drive in drives)
     {
      objUSBDeviceInfo = new USBDeviceInfo();
      objUSBDeviceInfo.Name = drive["Model"].ToString();
      objUSBDeviceInfo.USBSize = ConvertBytetoGB(Convert.ToDouble(drive["Size"])).ToString();
      objUSBDeviceInfo.DriveID = drive["DeviceID"].ToString();
 
-     ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + drive["DeviceID"].ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
+     using ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + drive["DeviceID"].ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
+     using ManagementObjectCollection partitions = searcher1.Get();
 
-     foreach (ManagementObject partition in searcher1.Get())
+     foreach (ManagementObject partition in partitions)
      {
-      ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"].ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
+      using ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"].ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
+      using ManagementObjectCollection logicalDrives = searcher2.Get();
 
-      foreach (ManagementObject logicalDrive in searcher2.Get())
+      foreach (ManagementObject logicalDrive in logicalDrives)
       {
        objUSBDeviceInfo.DriveLetter = logicalDrive["Caption"].ToString();
       }
