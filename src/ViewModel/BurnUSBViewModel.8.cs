@@ -741,7 +741,7 @@ namespace USBRecoveryCreator.ViewModel
                     long downloadSize = existLen + fileLength;
                     totalDownloaded += existLen;
 
-                    if (existLen < downloadSize)
+                    if (existLen < downloadSize || fileLength == -1)
                     {
                         DateTime before = DateTime.Now;
 
@@ -764,6 +764,8 @@ namespace USBRecoveryCreator.ViewModel
                             }
                             else
                             {
+                                totalDownloaded += read;
+                                saveFileStream.Write(buffer, 0, read);
                                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                                 {
                                     MessageProperties(App.LanguageInfo["InternetFailureHeader"], App.LanguageInfo["InternetFailure"], "", Constants.ExclamatorySymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
@@ -839,6 +841,12 @@ namespace USBRecoveryCreator.ViewModel
                     Logger.LogException(exception.Message, exception);
                 }
 
+                if (saveFileStream != null)
+                    saveFileStream.Close();
+                if (httpWebResponse != null)
+                    httpWebResponse.Close();
+                if (objFile.Partition > 3)
+                    return;
                 var index1 = objFile.Partition + 1;
                 objFile.Partition = index1;
                 MyDownloadFile(objFile);
@@ -852,6 +860,8 @@ namespace USBRecoveryCreator.ViewModel
 
                 Logger.Log(exception.Message);
                 httpWebRequest = null;
+                if (httpWebResponse != null)
+                    httpWebResponse.Close();
                 httpWebResponse = null;
                 if (saveFileStream != null)
                 {
@@ -900,7 +910,25 @@ namespace USBRecoveryCreator.ViewModel
                         {
                             RenameTempFile(destfileloc, tmppath);
                         }
+                        else
+                        {
+                            System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)delegate ()
+                            {
+                                MessageStatus = "ValidationFailed";
+                                MessageProperties(App.LanguageInfo["ValidationFailed"], String.Format(App.LanguageInfo["RecoveryFileValidationFailed"], objFile.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], "");
+                                mainVM.IsMessageFlyoutVisible = true;
+                            });
+                        }
                     }
+                }
+                else
+                {
+                    System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)delegate ()
+                    {
+                        MessageStatus = "ValidationFailed";
+                        MessageProperties(App.LanguageInfo["ValidationFailed"], String.Format(App.LanguageInfo["RecoveryFileValidationFailed"], objFile.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], "");
+                        mainVM.IsMessageFlyoutVisible = true;
+                    });
                 }
             }
         }
