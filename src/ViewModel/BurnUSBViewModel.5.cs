@@ -513,7 +513,7 @@ namespace USBRecoveryCreator.ViewModel
        }
        if (isCommandline)
        {
-        if (disk.Name == string.Empty)
+        if (string.IsNullOrEmpty(disk.Name))
         {
          disk = null;
          MessageStatus = Constants.InvalidUSBDrive;
