@@ -214,7 +214,8 @@ namespace USBRecoveryCreator.ViewModel
                                                             MessageStatus == Constants.CorruptedISO ||
                                                             MessageStatus == Constants.EmptyISO ||
                                                             MessageStatus == Constants.FileSizeExceededwithFAT32 ||
-                                                            MessageStatus == "Failed to extract Recovery file.")
+                                                            MessageStatus == "Failed to extract Recovery file." ||
+                                                            MessageStatus == "Failed to extract file: {0}")
                                                     {
                                                         returnCode = (int)applicationExitCode.Failure;
 
@@ -367,7 +368,8 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 MessageStatus == Constants.CorruptedISO ||
                                                                                 MessageStatus == Constants.EmptyISO ||
                                                                                 MessageStatus == Constants.FileSizeExceededwithFAT32 ||
-                                                                                MessageStatus == "Failed to extract Recovery file.")
+                                                                                MessageStatus == "Failed to extract Recovery file." ||
+                                                                                MessageStatus == "Failed to extract file: {0}")
                                                             {
                                                                 returnCode = (int)applicationExitCode.Failure;
                                                                 if (createLog)
@@ -801,7 +803,8 @@ namespace USBRecoveryCreator.ViewModel
                                                                 MessageStatus == Constants.CorruptedISO ||
                                                                 MessageStatus == Constants.EmptyISO ||
                                                                 MessageStatus == Constants.FileSizeExceededwithFAT32 ||
-                                                                MessageStatus == "Failed to extract Recovery file.")
+                                                                MessageStatus == "Failed to extract Recovery file." ||
+                                                                MessageStatus == "Failed to extract file: {0}")
                                             {
                                                 returnCode = (int)applicationExitCode.Failure;
                                                 if (createLog)
@@ -1298,7 +1301,8 @@ namespace USBRecoveryCreator.ViewModel
                                                                     MessageStatus == Constants.CorruptedISO ||
                                                                     MessageStatus == Constants.EmptyISO ||
                                                                     MessageStatus == Constants.FileSizeExceededwithFAT32 ||
-                                                                    MessageStatus == "Failed to extract Recovery file.")
+                                                                    MessageStatus == "Failed to extract Recovery file." ||
+                                                                    MessageStatus == "Failed to extract file: {0}")
                                                             {
                                                                 returnCode = (int)applicationExitCode.Failure;
 
