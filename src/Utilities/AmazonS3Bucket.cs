@@ -61,13 +61,11 @@ namespace USBRecoveryCreator.Utilities
                             response = s3Client.PutObject(request);
                             if (response != null)
                             {
-                                return true;
+                                App.logUploadStatus = LogFileUploadStatus.Uploaded.ToString();
+                                logUploaded = true;
                             }
                         }
                     }
-
-                    App.logUploadStatus = LogFileUploadStatus.Uploaded.ToString();
-                    logUploaded = true;
                 }
                 else
                 {
