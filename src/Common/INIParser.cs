@@ -15,7 +15,8 @@ namespace USBRecoveryCreator.Common
     /// FileList, ManualFileList, INIFileContentsHeading), the key names the item (Partition1, Partition2 ...),
     /// the value holds the item's fields as Name=Value pairs separated by ';', the names being the Model's
     /// property names. Blank lines and lines starting with ';' or '#' are skipped; section names, keys and
-    /// field names are not case-sensitive; unknown sections are skipped.</para>
+    /// field names are not case-sensitive; the lines of unknown sections (and those before the first section) are
+    /// skipped unread.</para>
     /// <code>
     /// [Partitions]
     /// Partition1=ID=1;Format=FAT32;FileSystem=FAT32;Label=BOOT;Size=1024
@@ -35,7 +36,7 @@ namespace USBRecoveryCreator.Common
     /// CheckSHA, SType, Size. ManualFile fields: Name, Copypath, ISOLevelMD5, CheckSha, OsTag, Partition,
     /// FContent. A text field that a line leaves out reads as empty. FContent must be the last field: it takes the rest of the line, with \n for a line break.
     /// Numbers are written with '.' as decimal point. A file content naming no file of [Files], a field that is
-    /// not a property of the item, a bad number or a line without '=' makes the file malformed.</para>
+    /// not a property of the item, a bad number or a line without '=' in one of the four sections makes the file malformed.</para>
     /// </summary>
     public static class INIParser
     {
@@ -84,6 +85,12 @@ namespace USBRecoveryCreator.Common
                     if (line.StartsWith("[") && line.EndsWith("]"))
                     {
                         section = line.Substring(1, line.Length - 2).Trim();
+                        continue;
+                    }
+
+                    if (!IsSection(section, Constants.PartitionList) && !IsSection(section, Constants.FileList)
+                        && !IsSection(section, Constants.ManualFileList) && !IsSection(section, Constants.INIFileContentsHeading))
+                    {
                         continue;
                     }
 

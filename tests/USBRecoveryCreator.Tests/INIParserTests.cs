@@ -60,5 +60,15 @@ namespace USBRecoveryCreator.Tests
         {
             Assert.Null(INIParser.ParseINI(Data("nopartitions.ini")));
         }
+
+        [Fact]
+        public void UnknownSectionIsSkippedWithoutReadingItsLines()
+        {
+            DDM ddm = INIParser.ParseINI(Data("unknownsection.ini"));
+
+            Assert.NotNull(ddm);
+            Partition partition = Assert.Single(ddm.Recovery.PartitionList);
+            Assert.Equal("BOOT", partition.Label);
+        }
     }
 }
