@@ -331,6 +331,7 @@ namespace USBRecoveryCreator.ViewModel
                     objDDM.Entitlement = _objEntitlement;
                     objDDM.Metrics = _objMetrics;
 
+                    MainViewModel.GlobalDDMObject.EntitlementResponse = null;
                     string EntitlementResponse = WebServices.PostEntitlement(objDDM);
                     if (!string.IsNullOrEmpty(EntitlementResponse))
                     {
