@@ -289,7 +289,7 @@ namespace USBRecoveryCreator.ViewModel
                     }));
                 }
             }
-            else
+            else if (Internetstatus)
             {
                 SignInEnabled = true;
                 Logger.Log("Communication with the Evritra Support site has been interrupted." +
