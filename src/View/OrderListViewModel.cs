@@ -356,7 +356,7 @@ namespace USBRecoveryCreator.View
                             {
                                 obj.DownloadResponse.Recovery.FileList.ForEach(x =>
                                 {
-                                    var source = x.Source.Contains("&amp;").ToString().Replace("&amp;", "&");
+                                    x.Source = x.Source.Replace("&amp;", "&");
                                 });
                             }
                             MainViewModel.GlobalDDMObject.DownloadResponse = obj.DownloadResponse;
