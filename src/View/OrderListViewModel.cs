@@ -337,6 +337,7 @@ namespace USBRecoveryCreator.View
         {
             try
             {
+                MainViewModel.GlobalDDMObject.DownloadResponse = null;
                 if (objorder.id != null)
                 {
                     Internetstatus = MainViewModel.IsInternetAvailable();
