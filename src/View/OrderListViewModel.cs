@@ -207,7 +207,7 @@ namespace USBRecoveryCreator.View
                         Logger.Log("Communication with the Evritra Support site has been interrupted.Ensure Evritra Support site is running successfully.");
                     }
                 }
-                else
+                else if (Internetstatus)
                 {
                     Application.Current.Dispatcher.BeginInvoke((Action)delegate ()
                     {
