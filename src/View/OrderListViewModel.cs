@@ -453,7 +453,7 @@ namespace USBRecoveryCreator.View
                     }
                     catch (Exception ex)
                     {
-
+                        Logger.LogException(ex.Message, ex);
                     }
                 }, () =>
                 {
