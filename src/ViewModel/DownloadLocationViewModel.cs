@@ -148,8 +148,8 @@ namespace USBRecoveryCreator.ViewModel
 
                     if(result == System.Windows.Forms.DialogResult.OK)
                     {
-                        DriveInfo info = new DriveInfo(dlg.SelectedPath);
-                        if (info.DriveType != DriveType.Removable)
+                        DriveInfo info = dlg.SelectedPath.StartsWith(@"\\") ? null : new DriveInfo(dlg.SelectedPath);
+                        if (info != null && info.DriveType != DriveType.Removable)
                         {
                             string _txtDownloadLocation = dlg.SelectedPath;
 
