@@ -143,7 +143,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get { return _browseFolderCommand ?? (_browseFolderCommand = new RelayCommand(() =>
                 {
-                    FolderBrowserDialog dlg = new FolderBrowserDialog();
+                    using FolderBrowserDialog dlg = new FolderBrowserDialog();
                     var result = dlg.ShowDialog();
 
                     if(result == System.Windows.Forms.DialogResult.OK)
