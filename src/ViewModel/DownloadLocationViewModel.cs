@@ -279,6 +279,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             try
             {
+                availablesizeinKB = 0;
                 totalsize = GetRecoveryInfoFileSize();
                 ulong FreeBytesAvailableToCaller;
                 ulong FreeExistingSpace;
