@@ -269,7 +269,7 @@ namespace USBRecoveryCreator.ViewModel
 
                 {
                     mainViewModel.MessageBoxVM.RequestPage = "Login";
-                    MessageProperties(string.Format(App.LanguageInfo["InsufficientStorage"], ConvertKiloBytetoGB(totalsize) + " GB"), "", "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], "");
+                    MessageProperties(App.LanguageInfo["txtSelectDownload"], App.LanguageInfo["DownloadLocationError"], "", Constants.ExclamatorySymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], "");
                     mainViewModel.IsMessageFlyoutVisible = true;
                 }));
             }
