@@ -190,7 +190,22 @@ namespace USBRecoveryCreator.ViewModel
 
                          if (!Directory.Exists(TxtDownloadLocation))
                          {
-                             Directory.CreateDirectory(TxtDownloadLocation);
+                             try
+                             {
+                                 Directory.CreateDirectory(TxtDownloadLocation);
+                             }
+                             catch (Exception ex)
+                             {
+                                 Logger.Log("Unable to create the download location.");
+                                 if (Constants.IsExtensiveLog)
+                                 {
+                                     Logger.LogException("Unable to create the download location.", ex);
+                                 }
+                                 mainViewModel.MessageBoxVM.MessageStatus = "DownloadLocation";
+                                 MessageProperties(App.LanguageInfo["txtSelectDownload"], App.LanguageInfo["DownloadLocationError"], "", Constants.ExclamatorySymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], "");
+                                 mainViewModel.IsMessageFlyoutVisible = true;
+                                 return;
+                             }
                          }
                          mainViewModel.IsLoaderVisible = "Visible";
                          _loaderWorker.RunWorkerAsync();
