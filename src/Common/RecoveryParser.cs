@@ -14,7 +14,6 @@ namespace USBRecoveryCreator.Common
     public static class RecoveryParser
     {
         private static string SerializedString = string.Empty;
-        private static string XmlData = string.Empty;
 
         public static T XMLDeserialize<T>(string rawXml)
         {
@@ -39,6 +38,7 @@ namespace USBRecoveryCreator.Common
 
         public static string Serialize<T>(T source)
         {
+            string xmlData = string.Empty;
             try
             {
 
@@ -50,7 +50,7 @@ namespace USBRecoveryCreator.Common
                         xsSubmit.Serialize(writer, source);
                         
                     }
-                    XmlData = sww.ToString();
+                    xmlData = sww.ToString();
                 }
             }
             catch (Exception ex)
@@ -61,7 +61,7 @@ namespace USBRecoveryCreator.Common
                 }
                 Logger.Log("Deserialization of data failed");
             }
-            return XmlData;
+            return xmlData;
         }
 
         public static List<LST> ParseLST(string fileName)
