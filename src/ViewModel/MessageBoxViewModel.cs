@@ -851,6 +851,8 @@ namespace USBRecoveryCreator.ViewModel
         public void FailedPopup(string message)
         {
             AlertMessage = message;
+            AlertSymbol = Constants.CrossSymbol;
+            BackgroundColor = (Brush)mainVM.resourceDictionary["FailureMessageBoxBackgroundColorBrush"];
             OnPropertyChanged("AlertMessage");
             OnPropertyChanged("SymbolText");
             OnPropertyChanged("BackgroundColor");
