@@ -125,15 +125,7 @@ namespace USBRecoveryCreator.ViewModel
                 }
                 worker.CancelAsync();
                 MessageStatus = Constants.CopyFailed;
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
-                {
-                    MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-                    SendProgresstoDDS(6, ex.StackTrace, ex.Message);
-                    IsCreateUSBEnable = true;
-                    mainVM.IsLoaderVisible = "Hidden";
-                    mainVM.IsMessageFlyoutVisible = true;
-                    ResetStatusProperties();
-                }));
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => ShowStageFailedMessage(ex)));
             }
             catch (Exception ex)
             {
@@ -148,15 +140,7 @@ namespace USBRecoveryCreator.ViewModel
                 }
                 worker.CancelAsync();
                 MessageStatus = Constants.CopyFailed;
-                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
-                {
-                    MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-                    SendProgresstoDDS(6, ex.StackTrace, ex.Message);
-                    IsCreateUSBEnable = true;
-                    mainVM.IsLoaderVisible = "Hidden";
-                    mainVM.IsMessageFlyoutVisible = true;
-                    ResetStatusProperties();
-                }));
+                Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => ShowStageFailedMessage(ex)));
             }
         }
 
@@ -517,6 +501,19 @@ namespace USBRecoveryCreator.ViewModel
         private static void OnTimedEvent(object source, ElapsedEventArgs e)
         {
             UtilizationStatus.Track_CPU_Network_Utilization();
+        }
+
+        /// <summary>
+        /// Shows the copy-failed message for an exception that ended a stage of the key creation, and resets the run.
+        /// </summary>
+        private void ShowStageFailedMessage(Exception ex)
+        {
+            MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
+            SendProgresstoDDS(6, ex.StackTrace, ex.Message);
+            IsCreateUSBEnable = true;
+            mainVM.IsLoaderVisible = "Hidden";
+            mainVM.IsMessageFlyoutVisible = true;
+            ResetStatusProperties();
         }
 
         private void ShowInsufficientPartitionStorageMessage()
