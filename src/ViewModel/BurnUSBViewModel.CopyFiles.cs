@@ -296,14 +296,14 @@ namespace USBRecoveryCreator.ViewModel
 					this.stopWatch.Start();
 					this.timeSpanElapsed = this.stopWatch.Elapsed;
 					this.TimeElapsed = App.LanguageInfo["txtElapsed"].ToString() + string.Format("{0:00}:{1:00}:{2:00}", this.timeSpanElapsed.Hours, this.timeSpanElapsed.Minutes, this.timeSpanElapsed.Seconds);
-					this.timeSpan = new TimeSpan(0, 0, (int)(this.maxBytes / (long)this.Buffer));
-					this.initTimeRemaining = this.timeSpan.ToString();
+					this.estimatedCopyTime = new TimeSpan(0, 0, (int)(this.maxBytes / this.copyBytesPerSecond));
+					this.initTimeRemaining = this.estimatedCopyTime.ToString();
 					this.TimeRemaining = App.LanguageInfo["txtRemaining"].ToString() + this.initTimeRemaining;
 					this.start = DateTime.Now;
 					this.ElapsedTime(this.maxBytes);
 					for (int l = 0; l < partitionList.Count; l++)
 					{
-						this.currentActivePartition = partitionList[l].Format;
+						this.currentPartitionFormat = partitionList[l].Format;
 						if (copyBackgroundWorker.CancellationPending)
 						{
 							if (e != null)

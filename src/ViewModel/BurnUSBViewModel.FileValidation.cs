@@ -102,7 +102,7 @@ namespace USBRecoveryCreator.ViewModel
                         else
                         {
                             DirSearch(SelectedUSB.DriveLetter, false);
-                            primaryPartitonCounter = i;
+                            currentPartitionIndex = i;
                         }
 
                         al.Add(_counter);
@@ -116,7 +116,7 @@ namespace USBRecoveryCreator.ViewModel
                     }
                     else
                     {
-                        iterator = 100.0 / _counter;
+                        percentPerFile = 100.0 / _counter;
 
                         for (int i = 0; i < objDDM.Recovery.PartitionList.Count; i++)
                         {
@@ -132,7 +132,7 @@ namespace USBRecoveryCreator.ViewModel
                                 }
                             }
 
-                            primaryPartitonCounter = i;
+                            currentPartitionIndex = i;
 
                             if (_counter != 0)
                             {
@@ -196,12 +196,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                     if (worker.WorkerReportsProgress)
                                                                     {
                                                                         Thread.Sleep(500);
-                                                                        worker.ReportProgress(Convert.ToInt32(loopCounter * iterator));
+                                                                        worker.ReportProgress(Convert.ToInt32(loopCounter * percentPerFile));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                    ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                     Console.Write("\rValidating ...{0}%    ", ProgressPercentage);
                                                                 }
                                                             }
@@ -213,7 +213,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     if (worker.WorkerReportsProgress)
                                                                     {
                                                                         Thread.Sleep(500);
-                                                                        worker.ReportProgress(Convert.ToInt32(VerifiedNumber * iterator));
+                                                                        worker.ReportProgress(Convert.ToInt32(VerifiedNumber * percentPerFile));
                                                                     }
                                                                     continue;
                                                                 }
@@ -332,12 +332,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                     if (worker.WorkerReportsProgress)
                                                                     {
                                                                         Thread.Sleep(500);
-                                                                        worker.ReportProgress(Convert.ToInt32(loopCounter * iterator));
+                                                                        worker.ReportProgress(Convert.ToInt32(loopCounter * percentPerFile));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                    ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                     Console.Write("\rValidating ...{0}%    ", ProgressPercentage);
                                                                 }
                                                             }
@@ -353,12 +353,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                             if (worker.WorkerReportsProgress)
                                                                             {
                                                                                 Thread.Sleep(500);
-                                                                                worker.ReportProgress(Convert.ToInt32(loopCounter * iterator));
+                                                                                worker.ReportProgress(Convert.ToInt32(loopCounter * percentPerFile));
                                                                             }
                                                                         }
                                                                         else
                                                                         {
-                                                                            ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                            ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                             Console.Write("\rValidating ...{0}%    ", ProgressPercentage);
                                                                         }
                                                                         continue;
@@ -447,12 +447,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                     {
                                                                         Thread.Sleep(500);
                                                                         worker.ReportProgress(
-                                                                            Convert.ToInt32(loopCounter * iterator));
+                                                                            Convert.ToInt32(loopCounter * percentPerFile));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                    ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                     Console.Write("\rValidating ...{0}%    ", ProgressPercentage);
                                                                 }
                                                             }
@@ -477,12 +477,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                             {
                                                                                 Thread.Sleep(500);
                                                                                 worker.ReportProgress(
-                                                                                    Convert.ToInt32(loopCounter * iterator));
+                                                                                    Convert.ToInt32(loopCounter * percentPerFile));
                                                                             }
                                                                         }
                                                                         else
                                                                         {
-                                                                            ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                            ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                             Console.Write("\rValidating ...{0}%    ", ProgressPercentage);
                                                                         }
                                                                     }
@@ -530,12 +530,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                         {
                                                                             Thread.Sleep(500);
                                                                             worker.ReportProgress(
-                                                                                Convert.ToInt32(loopCounter * iterator));
+                                                                                Convert.ToInt32(loopCounter * percentPerFile));
                                                                         }
                                                                     }
                                                                     else
                                                                     {
-                                                                        ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                        ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                         Console.Write("\rValidating ...{0}%    ", ProgressPercentage);
                                                                     }
                                                                 }
@@ -558,12 +558,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                             {
                                                                                 Thread.Sleep(500);
                                                                                 worker.ReportProgress(
-                                                                                    Convert.ToInt32(loopCounter * iterator));
+                                                                                    Convert.ToInt32(loopCounter * percentPerFile));
                                                                             }
                                                                         }
                                                                         else
                                                                         {
-                                                                            ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                            ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                             Console.Write("\rValidating ...{0}%    ", ProgressPercentage);
                                                                         }
                                                                     }
@@ -721,12 +721,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                                             if (worker.WorkerReportsProgress)
                                                                                             {
                                                                                                 Thread.Sleep(1500);
-                                                                                                worker.ReportProgress(Convert.ToInt32(loopCounter * iterator));
+                                                                                                worker.ReportProgress(Convert.ToInt32(loopCounter * percentPerFile));
                                                                                             }
                                                                                         }
                                                                                         else
                                                                                         {
-                                                                                            ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                                            ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                                             Console.Write("\rValidating USB...{0}%    ", ProgressPercentage);
                                                                                         }
                                                                                     }
@@ -749,12 +749,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 if (worker.WorkerReportsProgress)
                                                                                                 {
                                                                                                     Thread.Sleep(500);
-                                                                                                    worker.ReportProgress(Convert.ToInt32(loopCounter * iterator));
+                                                                                                    worker.ReportProgress(Convert.ToInt32(loopCounter * percentPerFile));
                                                                                                 }
                                                                                             }
                                                                                             else
                                                                                             {
-                                                                                                ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                                                                                ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                                                                                 Console.Write("\rValidating ...{0}%    ", ProgressPercentage);
                                                                                             }
                                                                                         }
@@ -804,14 +804,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                             worker.ReportProgress(
                                                                                                 Convert.ToInt32(
                                                                                                     loopCounter *
-                                                                                                    iterator));
+                                                                                                    percentPerFile));
                                                                                         }
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         ProgressPercentage =
                                                                                             Convert.ToInt32(loopCounter *
-                                                                                                            iterator);
+                                                                                                            percentPerFile);
                                                                                         Console.Write(
                                                                                             "\rValidating USB...{0}%    ",
                                                                                             ProgressPercentage);
@@ -839,14 +839,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 worker.ReportProgress(
                                                                                                     Convert.ToInt32(
                                                                                                         loopCounter *
-                                                                                                        iterator));
+                                                                                                        percentPerFile));
                                                                                             }
                                                                                         }
                                                                                         else
                                                                                         {
                                                                                             ProgressPercentage =
                                                                                                 Convert.ToInt32(
-                                                                                                    loopCounter * iterator);
+                                                                                                    loopCounter * percentPerFile);
                                                                                             Console.Write(
                                                                                                 "\rValidating ...{0}%    ",
                                                                                                 ProgressPercentage);
@@ -920,14 +920,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 worker.ReportProgress(
                                                                                                     Convert.ToInt32(
                                                                                                         loopCounter *
-                                                                                                        iterator));
+                                                                                                        percentPerFile));
                                                                                             }
                                                                                         }
                                                                                         else
                                                                                         {
                                                                                             ProgressPercentage =
                                                                                                 Convert.ToInt32(
-                                                                                                    loopCounter * iterator);
+                                                                                                    loopCounter * percentPerFile);
                                                                                             Console.Write(
                                                                                                 "\rValidating ...{0}%    ",
                                                                                                 ProgressPercentage);
@@ -957,7 +957,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                         Convert
                                                                                                             .ToInt32(
                                                                                                                 loopCounter *
-                                                                                                                iterator));
+                                                                                                                percentPerFile));
                                                                                                 }
                                                                                             }
                                                                                             else
@@ -965,7 +965,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 ProgressPercentage =
                                                                                                     Convert.ToInt32(
                                                                                                         loopCounter *
-                                                                                                        iterator);
+                                                                                                        percentPerFile);
                                                                                                 Console.Write(
                                                                                                     "\rValidating ...{0}%    ",
                                                                                                     ProgressPercentage);
@@ -1053,14 +1053,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 worker.ReportProgress(
                                                                                                      Convert.ToInt32(
                                                                                                          loopCounter *
-                                                                                                         iterator));
+                                                                                                         percentPerFile));
                                                                                             }
                                                                                         }
                                                                                         else
                                                                                         {
                                                                                             ProgressPercentage =
                                                                                                 Convert.ToInt32(
-                                                                                                    loopCounter * iterator);
+                                                                                                    loopCounter * percentPerFile);
                                                                                             Console.Write(
                                                                                                 "\rValidating USB...{0}%    ",
                                                                                                 ProgressPercentage);
@@ -1089,7 +1089,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                     worker.ReportProgress(
                                                                                                         Convert.ToInt32(
                                                                                                             loopCounter *
-                                                                                                            iterator));
+                                                                                                            percentPerFile));
                                                                                                 }
                                                                                             }
                                                                                             else
@@ -1097,7 +1097,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 ProgressPercentage =
                                                                                                     Convert.ToInt32(
                                                                                                         loopCounter *
-                                                                                                        iterator);
+                                                                                                        percentPerFile);
                                                                                                 Console.Write(
                                                                                                     "\rValidating ...{0}%    ",
                                                                                                     ProgressPercentage);
@@ -1154,14 +1154,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                             worker.ReportProgress(
                                                                                                 Convert.ToInt32(
                                                                                                     loopCounter *
-                                                                                                    iterator));
+                                                                                                    percentPerFile));
                                                                                         }
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         ProgressPercentage =
                                                                                             Convert.ToInt32(loopCounter *
-                                                                                                            iterator);
+                                                                                                            percentPerFile);
                                                                                         Console.Write(
                                                                                             "\rValidating USB...{0}%    ",
                                                                                             ProgressPercentage);
@@ -1189,14 +1189,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 worker.ReportProgress(
                                                                                                     Convert.ToInt32(
                                                                                                         loopCounter *
-                                                                                                        iterator));
+                                                                                                        percentPerFile));
                                                                                             }
                                                                                         }
                                                                                         else
                                                                                         {
                                                                                             ProgressPercentage =
                                                                                                 Convert.ToInt32(
-                                                                                                    loopCounter * iterator);
+                                                                                                    loopCounter * percentPerFile);
                                                                                             Console.Write(
                                                                                                 "\rValidating ...{0}%    ",
                                                                                                 ProgressPercentage);
@@ -1269,14 +1269,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 worker.ReportProgress(
                                                                                                     Convert.ToInt32(
                                                                                                         loopCounter *
-                                                                                                        iterator));
+                                                                                                        percentPerFile));
                                                                                             }
                                                                                         }
                                                                                         else
                                                                                         {
                                                                                             ProgressPercentage =
                                                                                                 Convert.ToInt32(
-                                                                                                    loopCounter * iterator);
+                                                                                                    loopCounter * percentPerFile);
                                                                                             Console.Write(
                                                                                                 "\rValidating ...{0}%    ",
                                                                                                 ProgressPercentage);
@@ -1305,7 +1305,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                     worker.ReportProgress(
                                                                                                         Convert.ToInt32(
                                                                                                             loopCounter *
-                                                                                                            iterator));
+                                                                                                            percentPerFile));
                                                                                                 }
                                                                                             }
                                                                                             else
@@ -1313,7 +1313,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 ProgressPercentage =
                                                                                                     Convert.ToInt32(
                                                                                                         loopCounter *
-                                                                                                        iterator);
+                                                                                                        percentPerFile);
                                                                                                 Console.Write(
                                                                                                     "\rValidating ...{0}%    ",
                                                                                                     ProgressPercentage);
@@ -1423,14 +1423,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                     worker.ReportProgress(
                                                                                         Convert.ToInt32(
                                                                                             loopCounter *
-                                                                                            iterator));
+                                                                                            percentPerFile));
                                                                                 }
                                                                             }
                                                                             else
                                                                             {
                                                                                 ProgressPercentage =
                                                                                     Convert.ToInt32(loopCounter *
-                                                                                                    iterator);
+                                                                                                    percentPerFile);
                                                                                 Console.Write(
                                                                                     "\rValidating USB...{0}%    ",
                                                                                     ProgressPercentage);
@@ -1459,14 +1459,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                         worker.ReportProgress(
                                                                                             Convert.ToInt32(
                                                                                                 loopCounter *
-                                                                                                iterator));
+                                                                                                percentPerFile));
                                                                                     }
                                                                                 }
                                                                                 else
                                                                                 {
                                                                                     ProgressPercentage =
                                                                                         Convert.ToInt32(
-                                                                                            loopCounter * iterator);
+                                                                                            loopCounter * percentPerFile);
                                                                                     Console.Write(
                                                                                         "\rValidating ...{0}%    ",
                                                                                         ProgressPercentage);
@@ -1592,14 +1592,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                         worker.ReportProgress(
                                                                                             Convert.ToInt32(
                                                                                                 loopCounter *
-                                                                                                iterator));
+                                                                                                percentPerFile));
                                                                                     }
                                                                                 }
                                                                                 else
                                                                                 {
                                                                                     ProgressPercentage =
                                                                                         Convert.ToInt32(loopCounter *
-                                                                                                        iterator);
+                                                                                                        percentPerFile);
                                                                                     Console.Write(
                                                                                         "\rValidating USB...{0}%    ",
                                                                                         ProgressPercentage);
@@ -1628,14 +1628,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                             worker.ReportProgress(
                                                                                                 Convert.ToInt32(
                                                                                                     loopCounter *
-                                                                                                    iterator));
+                                                                                                    percentPerFile));
                                                                                         }
                                                                                     }
                                                                                     else
                                                                                     {
                                                                                         ProgressPercentage =
                                                                                             Convert.ToInt32(
-                                                                                                loopCounter * iterator);
+                                                                                                loopCounter * percentPerFile);
                                                                                         Console.Write(
                                                                                             "\rValidating ...{0}%    ",
                                                                                             ProgressPercentage);
@@ -1695,13 +1695,13 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 Thread.Sleep(2000);
                                                                                 worker.ReportProgress(
                                                                                     Convert.ToInt32(loopCounter *
-                                                                                                    iterator));
+                                                                                                    percentPerFile));
                                                                             }
                                                                         }
                                                                         else
                                                                         {
                                                                             ProgressPercentage = Convert.ToInt32(
-                                                                                loopCounter * iterator);
+                                                                                loopCounter * percentPerFile);
                                                                             Console.Write("\rValidating ...{0}%    ",
                                                                                 ProgressPercentage);
                                                                         }
@@ -1728,14 +1728,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                     worker.ReportProgress(
                                                                                         Convert.ToInt32(
                                                                                             loopCounter *
-                                                                                            iterator));
+                                                                                            percentPerFile));
                                                                                 }
                                                                             }
                                                                             else
                                                                             {
                                                                                 ProgressPercentage =
                                                                                     Convert.ToInt32(
-                                                                                        loopCounter * iterator);
+                                                                                        loopCounter * percentPerFile);
                                                                                 Console.Write(
                                                                                     "\rValidating ...{0}%    ",
                                                                                     ProgressPercentage);
@@ -1799,13 +1799,13 @@ namespace USBRecoveryCreator.ViewModel
                                                                                     Thread.Sleep(500);
                                                                                     worker.ReportProgress(
                                                                                         Convert.ToInt32(loopCounter *
-                                                                                                        iterator));
+                                                                                                        percentPerFile));
                                                                                 }
                                                                             }
                                                                             else
                                                                             {
                                                                                 ProgressPercentage = Convert.ToInt32(
-                                                                                    loopCounter * iterator);
+                                                                                    loopCounter * percentPerFile);
                                                                                 Console.Write("\rValidating ...{0}%    ",
                                                                                     ProgressPercentage);
                                                                             }
@@ -1832,14 +1832,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                         worker.ReportProgress(
                                                                                             Convert.ToInt32(
                                                                                                 loopCounter *
-                                                                                                iterator));
+                                                                                                percentPerFile));
                                                                                     }
                                                                                 }
                                                                                 else
                                                                                 {
                                                                                     ProgressPercentage =
                                                                                         Convert.ToInt32(
-                                                                                            loopCounter * iterator);
+                                                                                            loopCounter * percentPerFile);
                                                                                     Console.Write(
                                                                                         "\rValidating ...{0}%    ",
                                                                                         ProgressPercentage);
@@ -1949,13 +1949,13 @@ namespace USBRecoveryCreator.ViewModel
                                                                         Thread.Sleep(2000);
                                                                         worker.ReportProgress(
                                                                             Convert.ToInt32(loopCounter *
-                                                                                            iterator));
+                                                                                            percentPerFile));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     ProgressPercentage = Convert.ToInt32(
-                                                                        loopCounter * iterator);
+                                                                        loopCounter * percentPerFile);
                                                                     Console.Write("\rValidating ...{0}%    ",
                                                                         ProgressPercentage);
                                                                 }
@@ -1982,14 +1982,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                             worker.ReportProgress(
                                                                                 Convert.ToInt32(
                                                                                     loopCounter *
-                                                                                    iterator));
+                                                                                    percentPerFile));
                                                                         }
                                                                     }
                                                                     else
                                                                     {
                                                                         ProgressPercentage =
                                                                             Convert.ToInt32(
-                                                                                loopCounter * iterator);
+                                                                                loopCounter * percentPerFile);
                                                                         Console.Write(
                                                                             "\rValidating ...{0}%    ",
                                                                             ProgressPercentage);
@@ -2047,13 +2047,13 @@ namespace USBRecoveryCreator.ViewModel
                                                                         Thread.Sleep(2000);
                                                                         worker.ReportProgress(
                                                                             Convert.ToInt32(loopCounter *
-                                                                                            iterator));
+                                                                                            percentPerFile));
                                                                     }
                                                                 }
                                                                 else
                                                                 {
                                                                     ProgressPercentage = Convert.ToInt32(
-                                                                        loopCounter * iterator);
+                                                                        loopCounter * percentPerFile);
                                                                     Console.Write("\rValidating ...{0}%    ",
                                                                         ProgressPercentage);
                                                                 }
@@ -2080,14 +2080,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                             worker.ReportProgress(
                                                                                 Convert.ToInt32(
                                                                                     loopCounter *
-                                                                                    iterator));
+                                                                                    percentPerFile));
                                                                         }
                                                                     }
                                                                     else
                                                                     {
                                                                         ProgressPercentage =
                                                                             Convert.ToInt32(
-                                                                                loopCounter * iterator);
+                                                                                loopCounter * percentPerFile);
                                                                         Console.Write(
                                                                             "\rValidating ...{0}%    ",
                                                                             ProgressPercentage);
@@ -2152,14 +2152,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                             Thread.Sleep(500);
                                                                             worker.ReportProgress(
                                                                                 Convert.ToInt32(loopCounter *
-                                                                                                iterator));
+                                                                                                percentPerFile));
                                                                         }
                                                                     }
                                                                     else
                                                                     {
                                                                         ProgressPercentage =
                                                                             Convert.ToInt32(
-                                                                                loopCounter * iterator);
+                                                                                loopCounter * percentPerFile);
                                                                         Console.Write("\rValidating ...{0}%    ",
                                                                             ProgressPercentage);
                                                                     }
@@ -2188,14 +2188,14 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 worker.ReportProgress(
                                                                                     Convert.ToInt32(
                                                                                         loopCounter *
-                                                                                        iterator));
+                                                                                        percentPerFile));
                                                                             }
                                                                         }
                                                                         else
                                                                         {
                                                                             ProgressPercentage =
                                                                                 Convert.ToInt32(
-                                                                                    loopCounter * iterator);
+                                                                                    loopCounter * percentPerFile);
                                                                             Console.Write(
                                                                                 "\rValidating ...{0}%    ",
                                                                                 ProgressPercentage);
@@ -2275,7 +2275,7 @@ namespace USBRecoveryCreator.ViewModel
                                     break;
                                 }
                             }
-                            primaryPartitonCounter = i;
+                            currentPartitionIndex = i;
                             if (objDDM.Recovery.PartitionList.Count > 1)
                                 USBComponentManager.ChangeActivePartition(SelectedUSB.DriveID, 1, objDDM.Recovery.PartitionList.Count);
                         }
@@ -2315,7 +2315,7 @@ namespace USBRecoveryCreator.ViewModel
                                 for (int i = 0; i < objDDM.Recovery.PartitionList.Count; i++)
                                 {
                                     GetFileCount(dir);
-                                    primaryPartitonCounter = i;
+                                    currentPartitionIndex = i;
                                     if (objDDM.Recovery.PartitionList.Count > 1)
                                         USBComponentManager.ChangeActivePartition(SelectedUSB.DriveID, 1, objDDM.Recovery.PartitionList.Count);
                                 }
@@ -2336,12 +2336,12 @@ namespace USBRecoveryCreator.ViewModel
                                             break;
                                         }
 
-                                        primaryPartitonCounter = i;
+                                        currentPartitionIndex = i;
                                         if (_counter != 0)
                                         {
                                             if (IsUSBUnPlugged == false)
                                             {
-                                                iterator = 100.0 / _counter;
+                                                percentPerFile = 100.0 / _counter;
 
                                                 ISProgressVisible = true;
 
@@ -2356,7 +2356,7 @@ namespace USBRecoveryCreator.ViewModel
                                                 break;
                                             }
                                         }
-                                        primaryPartitonCounter = i;
+                                        currentPartitionIndex = i;
                                         if (objDDM.Recovery.PartitionList.Count > 1)
                                             USBComponentManager.ChangeActivePartition(SelectedUSB.DriveID, 1, objDDM.Recovery.PartitionList.Count);
                                     }

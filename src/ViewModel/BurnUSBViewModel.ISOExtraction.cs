@@ -27,7 +27,7 @@ namespace USBRecoveryCreator.ViewModel
                 using (FileStream fs = System.IO.File.Open(ISOName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     UdfReader reader = new UdfReader(fs, 2048);
-                    iterator = 100 / (double)_counter;
+                    percentPerFile = 100 / (double)_counter;
                     ExtractDirectory(reader.Root, ExtractionPath + "\\", "", copyBackgroundworker, e);
                 }
             }
@@ -81,7 +81,7 @@ namespace USBRecoveryCreator.ViewModel
                     byte[] buffer = new byte[bufferSize];
                     int read = 0;
 
-                    if (finfo.Length > 4294967295 && currentActivePartition.ToUpper() == "FAT32")
+                    if (finfo.Length > 4294967295 && currentPartitionFormat.ToUpper() == "FAT32")
                     {
 
                         if (copyBackgroundWorker.CancellationPending == true)

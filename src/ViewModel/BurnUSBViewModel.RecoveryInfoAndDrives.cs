@@ -123,7 +123,7 @@ namespace USBRecoveryCreator.ViewModel
         if (worker.WorkerReportsProgress)
         {
          System.Threading.Thread.Sleep(500);
-         worker.ReportProgress(Convert.ToInt32(loopCounter * iterator));
+         worker.ReportProgress(Convert.ToInt32(loopCounter * percentPerFile));
         }
        }
       }

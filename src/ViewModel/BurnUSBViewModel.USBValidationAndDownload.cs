@@ -327,7 +327,7 @@ namespace USBRecoveryCreator.ViewModel
                                         DistinctLSTList.Add(new LST { Name = fileName, IsFileLevelMD5Valid = "Invalid" });
                                     }
                                 }
-                                ProgressPercentage = Convert.ToInt32(loopCounter * iterator);
+                                ProgressPercentage = Convert.ToInt32(loopCounter * percentPerFile);
                                 Console.Write("\rValidating USB...{0}%    ", ProgressPercentage);
                             }
                         }
@@ -411,7 +411,7 @@ namespace USBRecoveryCreator.ViewModel
                 for (int partition = 0; partition < objDDM.Recovery.PartitionList.Count; partition++)
                 {
                     GetFileCount(root);
-                    primaryPartitonCounter = partition;
+                    currentPartitionIndex = partition;
                     if (objDDM.Recovery.PartitionList.Count > 1)
                     {
                         USBComponentManager.ChangeActivePartition(SelectedUSB.DriveID, 1, objDDM.Recovery.PartitionList.Count);
@@ -426,18 +426,18 @@ namespace USBRecoveryCreator.ViewModel
                 {
                     for (int partition = 0; partition < objDDM.Recovery.PartitionList.Count; partition++)
                     {
-                        primaryPartitonCounter = partition;
+                        currentPartitionIndex = partition;
                         if (_counter != 0)
                         {
                             if (IsUSBUnPlugged)
                             {
                                 break;
                             }
-                            iterator = 100.0 / _counter;
+                            percentPerFile = 100.0 / _counter;
                             ISProgressVisible = true;
                             ValidateUSBFiles(root);
                         }
-                        primaryPartitonCounter = partition;
+                        currentPartitionIndex = partition;
                         if (objDDM.Recovery.PartitionList.Count > 1)
                         {
                             USBComponentManager.ChangeActivePartition(SelectedUSB.DriveID, 1, objDDM.Recovery.PartitionList.Count);
@@ -454,7 +454,7 @@ namespace USBRecoveryCreator.ViewModel
                     }
                 }
                 ProgressPercentage = 0;
-                loopCounter = 0; iterator = 0;
+                loopCounter = 0; percentPerFile = 0;
 
                 if (DistinctLSTList != null && _counter > 0)
                 {

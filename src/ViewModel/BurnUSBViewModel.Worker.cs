@@ -216,7 +216,7 @@ namespace USBRecoveryCreator.ViewModel
                 ProgressPercentage = 0;
                 ISProgressVisible = false;
                 loopCounter = 0;
-                iterator = 0;
+                percentPerFile = 0;
                 if (!IsNewMetaFile)
                 {
                     if (IsBurningCompleted)

@@ -554,7 +554,7 @@ namespace USBRecoveryCreator.ViewModel
         /// <summary>
         /// Format of the partition being written (checked against FAT32's 4 GB file limit).
         /// </summary>
-        private string currentActivePartition = string.Empty;
+        private string currentPartitionFormat = string.Empty;
 
         /// <summary>
         /// Step the worker runs (e.Argument of CreateWorker_DoWork).
@@ -602,12 +602,12 @@ namespace USBRecoveryCreator.ViewModel
         /// </summary>
         private int _counter;
         private int loopCounter;
-        private int primaryPartitonCounter;
+        private int currentPartitionIndex;
 
         /// <summary>
         /// Percent per file (100 / _counter).
         /// </summary>
-        private double iterator;
+        private double percentPerFile;
 
         /// <summary>
         /// Sum of the partition sizes in GB.
@@ -620,7 +620,7 @@ namespace USBRecoveryCreator.ViewModel
         /// <summary>
         /// Copy speed assumed for the first remaining-time estimate, in bytes per second.
         /// </summary>
-        private long Buffer = Constants.BufferSize * 1024L * 1024L;
+        private long copyBytesPerSecond = Constants.BufferSize * 1024L * 1024L;
 
         /// <summary>
         /// Exit code of a command-line operation.
@@ -651,7 +651,7 @@ namespace USBRecoveryCreator.ViewModel
         /// Ticks every second while copying and updates TimeElapsed and TimeRemaining.
         /// </summary>
         private DispatcherTimer timer;
-        private TimeSpan timeSpan;
+        private TimeSpan estimatedCopyTime;
         private TimeSpan timeSpanElapsed;
         private DateTime start;
 
@@ -1105,7 +1105,7 @@ namespace USBRecoveryCreator.ViewModel
                 {
                     USBComponentManager.ChangeActivePartition(usb.DriveID, 1, partitionList.Count);
                 }
-                currentActivePartition = partitionList[0].Format;
+                currentPartitionFormat = partitionList[0].Format;
             }
             catch (Exception ex)
             {
@@ -1334,7 +1334,7 @@ namespace USBRecoveryCreator.ViewModel
             TimeElapsed = App.LanguageInfo["txtElapsed"] + string.Format("{0:00}:{1:00}:{2:00}", timeSpanElapsed.Hours, timeSpanElapsed.Minutes, timeSpanElapsed.Seconds);
             double seconds = totalBytesRead > 0
                 ? timeSpanElapsed.TotalSeconds * (maxBytes - totalBytesRead) / totalBytesRead
-                : (timeSpan - timeSpanElapsed).TotalSeconds;
+                : (estimatedCopyTime - timeSpanElapsed).TotalSeconds;
             TimeRemaining = App.LanguageInfo["txtRemaining"] + TimeSpan.FromSeconds(Math.Max(0, Math.Round(seconds))).ToString();
             if (maxBytes > 0 && totalBytesRead >= maxBytes)
             {
