@@ -30,7 +30,7 @@ namespace USBRecoveryCreator.Utilities
         /// <returns>Four upper-case hex digits.</returns>
         public string GenerateCRCHash(string path)
         {
-            return USBComponentManager.GenerateFileInformation(path, false).ToString("X", CultureInfo.InvariantCulture).PadLeft(4, '0');
+            return USBComponentManager.GenerateFileInformation(path, false).ToString("X", CultureInfo.InvariantCulture).PadLeft(Constants.CRCLength, '0');
         }
 
         /// <summary>

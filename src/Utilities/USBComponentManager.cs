@@ -16,7 +16,7 @@ namespace USBRecoveryCreator.Utilities
     {
         #region Constants
         private const int SectorSize = 512;
-        private const long SectorsPerMB = 1048576 / SectorSize;
+        private const long SectorsPerMB = Constants.MB / SectorSize;
         private const int FirstPartitionSector = 63;
         private const int MaxPartitions = 4;
         private const int PartitionTableOffset = 446;

@@ -81,13 +81,13 @@ namespace USBRecoveryCreator.ViewModel
 											byteSize = 0L;
 											if (fileContent.SType == "KB")
 											{
-												byteSize = (long)fileContent.Size * 1024L;
-												this.maxBytes += (long)fileContent.Size * 1024L;
+												byteSize = (long)fileContent.Size * Constants.KB;
+												this.maxBytes += (long)fileContent.Size * Constants.KB;
 											}
 											else if (fileContent.SType == "MB")
 											{
-												byteSize = (long)fileContent.Size * 1024L * 1024L;
-												this.maxBytes += (long)fileContent.Size * 1024L * 1024L;
+												byteSize = (long)fileContent.Size * Constants.MB;
+												this.maxBytes += (long)fileContent.Size * Constants.MB;
 											}
 											if (byteSize > (long)UInt32.MaxValue && partitionList[j].Format == "FAT32")
 											{
@@ -113,7 +113,7 @@ namespace USBRecoveryCreator.ViewModel
 												Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 												{
 													this.MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FileSizeExceededwithFAT32"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-													this.SendProgresstoDDS(6, Constants.FileSizeExceededwithFAT32, "Copy file");
+													this.SendProgresstoDDS(Constants.Copyfile, Constants.FileSizeExceededwithFAT32, "Copy file");
 													this.IsCreateUSBEnable = true;
 													this.mainVM.IsLoaderVisible = "Hidden";
 													this.mainVM.IsMessageFlyoutVisible = true;
@@ -155,7 +155,7 @@ namespace USBRecoveryCreator.ViewModel
 										Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 										{
 											this.MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FileSizeExceededwithFAT32"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-											this.SendProgresstoDDS(6, Constants.FileSizeExceededwithFAT32, "Copy file");
+											this.SendProgresstoDDS(Constants.Copyfile, Constants.FileSizeExceededwithFAT32, "Copy file");
 											Logger.Log(Constants.FileSizeExceededwithFAT32);
 											this.IsCreateUSBEnable = true;
 											this.mainVM.IsLoaderVisible = "Hidden";
@@ -188,7 +188,7 @@ namespace USBRecoveryCreator.ViewModel
 										Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 										{
 											this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["InvalidISOFile"], file.Name), string.Empty, Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, string.Empty, App.LanguageInfo["txtExit"]);
-											this.SendProgresstoDDS(6, string.Format("{0} {1} {2}", new object[]
+											this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", new object[]
 											{
 												"Recovery file",
 												file.Name,
@@ -217,7 +217,7 @@ namespace USBRecoveryCreator.ViewModel
 									Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 									{
 										this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], file.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-										this.SendProgresstoDDS(6, ex.StackTrace, "Copy file");
+										this.SendProgresstoDDS(Constants.Copyfile, ex.StackTrace, "Copy file");
 										Logger.Log("Recovery file " + file.Name + " does not exist in the same location as the META file.");
 										this.IsCreateUSBEnable = true;
 										this.mainVM.IsLoaderVisible = "Hidden";
@@ -256,7 +256,7 @@ namespace USBRecoveryCreator.ViewModel
 									Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 									{
 										this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["FailedToExtractISO"], this.fileName), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], "");
-										this.SendProgresstoDDS(6, ex.StackTrace, "Copy file");
+										this.SendProgresstoDDS(Constants.Copyfile, ex.StackTrace, "Copy file");
 										this.IsCreateUSBEnable = true;
 										this.mainVM.IsLoaderVisible = "Hidden";
 										this.mainVM.IsMessageFlyoutVisible = true;
@@ -331,7 +331,7 @@ namespace USBRecoveryCreator.ViewModel
 								string sourceFilePath = Path.Combine(this.drivePath, file.Name);
 								string targetPath = this.SelectedUSB.DriveLetter + "\\";
 								string extension = Path.GetExtension(this.filesList[m].Name);
-								int bufferSize = 16777216;
+								int bufferSize = 16 * Constants.MB;
 								try
 								{
 									if (extension.ToLower() != ".iso")
@@ -423,7 +423,7 @@ namespace USBRecoveryCreator.ViewModel
 															Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 															{
 																this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], file.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-																this.SendProgresstoDDS(6, string.Format("{0} {1} {2}", new object[]
+																this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", new object[]
 																{
 																	"Recovery file",
 																	file.Name,
@@ -508,7 +508,7 @@ namespace USBRecoveryCreator.ViewModel
 															Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 															{
 																this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], file.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-																this.SendProgresstoDDS(6, string.Format("{0} {1} {2}", new object[]
+																this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", new object[]
 																{
 																	"Recovery file",
 																	file.Name,
@@ -583,7 +583,7 @@ namespace USBRecoveryCreator.ViewModel
 												Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 												{
 													this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], file.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-													this.SendProgresstoDDS(6, string.Format("{0} {1} {2}", new object[]
+													this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", new object[]
 													{
 														"Recovery file",
 														file.Name,
@@ -634,7 +634,7 @@ namespace USBRecoveryCreator.ViewModel
 										Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 										{
 											this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["FailedToExtractZip"], this.fileName), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], "");
-											this.SendProgresstoDDS(6, ex.StackTrace, "Copy file");
+											this.SendProgresstoDDS(Constants.Copyfile, ex.StackTrace, "Copy file");
 											Logger.Log("Failed to extract " + this.fileName + " file");
 											this.IsCreateUSBEnable = true;
 											this.mainVM.IsLoaderVisible = "Hidden";
@@ -686,7 +686,7 @@ namespace USBRecoveryCreator.ViewModel
 											Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 											{
 												this.MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-												this.SendProgresstoDDS(6, ex.StackTrace, "Copy file");
+												this.SendProgresstoDDS(Constants.Copyfile, ex.StackTrace, "Copy file");
 												Logger.Log("An error occurred while copying files to USB key. Please restart the Copy process.");
 												this.IsCreateUSBEnable = true;
 												this.mainVM.IsLoaderVisible = "Hidden";
@@ -820,7 +820,7 @@ namespace USBRecoveryCreator.ViewModel
 						Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 						{
 							this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], this.fileName), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-							this.SendProgresstoDDS(6, ex.StackTrace, "Copy file");
+							this.SendProgresstoDDS(Constants.Copyfile, ex.StackTrace, "Copy file");
 							Logger.Log("Recovery file " + this.fileName + " does not exist in the same location as the META file.");
 							this.IsCreateUSBEnable = true;
 							this.mainVM.IsLoaderVisible = "Hidden";
@@ -855,7 +855,7 @@ namespace USBRecoveryCreator.ViewModel
 						{
 							this.MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
 							Logger.Log("An error occurred while copying files to USB key. Please restart the Copy process.");
-							this.SendProgresstoDDS(6, ex.StackTrace, "Copy file");
+							this.SendProgresstoDDS(Constants.Copyfile, ex.StackTrace, "Copy file");
 							this.IsCreateUSBEnable = true;
 							this.mainVM.IsLoaderVisible = "Hidden";
 							this.mainVM.IsMessageFlyoutVisible = true;

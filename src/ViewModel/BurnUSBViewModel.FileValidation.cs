@@ -259,7 +259,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                         Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush",
                                                                         false, true, "", App.LanguageInfo["txtExit"]);
 
-                                                                    SendProgresstoDDS(7, string.Format("Recovery META file could not be validated. Please try another file.",
+                                                                    SendProgresstoDDS(Constants.USBcreationfinished, string.Format("Recovery META file could not be validated. Please try another file.",
                                                                        fileName), "USB creation finished");
 
                                                                     Logger.Log(string.Format("Recovery META file could not be validated. Please try another file.",
@@ -299,7 +299,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush",
                                                                     false, true, "", App.LanguageInfo["txtExit"]);
 
-                                                                SendProgresstoDDS(7, string.Format("Recovery META file could not be validated. Please try another file.",
+                                                                SendProgresstoDDS(Constants.USBcreationfinished, string.Format("Recovery META file could not be validated. Please try another file.",
                                                                    fileName), "USB creation finished");
 
                                                                 Logger.Log(string.Format("Recovery META file could not be validated. Please try another file.",
@@ -416,7 +416,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                         Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush",
                                                                         false, true, "", App.LanguageInfo["txtExit"]);
 
-                                                                    SendProgresstoDDS(7, string.Format("Recovery META file could not be validated. Please try another file.",
+                                                                    SendProgresstoDDS(Constants.USBcreationfinished, string.Format("Recovery META file could not be validated. Please try another file.",
                                                                        fileName), "USB creation finished");
 
                                                                     Logger.Log(string.Format("Recovery META file could not be validated. Please try another file.",
@@ -521,7 +521,7 @@ namespace USBRecoveryCreator.ViewModel
                                                             {
                                                                 ulong fileHashValue = USBComponentManager.GenerateFileInformation(tempFilePath, false);
                                                                 string hexfileHashValue = fileHashValue.ToString("X");
-                                                                hexfileHashValue = hexfileHashValue.PadLeft(4, '0');
+                                                                hexfileHashValue = hexfileHashValue.PadLeft(Constants.CRCLength, '0');
                                                                 if (hexfileHashValue == manualFileList[j].ISOLevelMD5)
                                                                 {
                                                                     if (!isCommandline)
@@ -905,7 +905,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 false);
 
                                                                                     var fileHash = fileHashValue.ToString("X");
-                                                                                    fileHash = fileHash.PadLeft(4, '0');
+                                                                                    fileHash = fileHash.PadLeft(Constants.CRCLength, '0');
 
                                                                                     if (fileHash ==
                                                                                         fileContent.MD5)
@@ -1254,7 +1254,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                                 false);
 
                                                                                     var fileHash = fileHashValue.ToString("X");
-                                                                                    fileHash = fileHash.PadLeft(4, '0');
+                                                                                    fileHash = fileHash.PadLeft(Constants.CRCLength, '0');
 
                                                                                     if (fileHash ==
                                                                                         fileContent.MD5)
@@ -1548,7 +1548,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush",
                                                                                 false, true, "", App.LanguageInfo["txtExit"]);
 
-                                                                            SendProgresstoDDS(7, string.Format("Recovery META file could not be validated. Please try another file.",
+                                                                            SendProgresstoDDS(Constants.USBcreationfinished, string.Format("Recovery META file could not be validated. Please try another file.",
                                                                                fileName), "USB creation finished");
 
                                                                             Logger.Log(string.Format("Recovery META file could not be validated. Please try another file.",
@@ -1788,7 +1788,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                         ulong fileHashValue = USBComponentManager
                                                                                 .GenerateFileInformation(path, false);
                                                                         var fileHash = fileHashValue.ToString("X");
-                                                                        fileHash = fileHash.PadLeft(4, '0');
+                                                                        fileHash = fileHash.PadLeft(Constants.CRCLength, '0');
 
                                                                         if (fileHash == fileInfo.ISOLevelMD5)
                                                                         {
@@ -2141,7 +2141,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                 ulong fileHashValue = USBComponentManager
                                                                     .GenerateFileInformation(path, false);
                                                                 var fileHash = fileHashValue.ToString("X");
-                                                                fileHash = fileHash.PadLeft(4, '0');
+                                                                fileHash = fileHash.PadLeft(Constants.CRCLength, '0');
 
                                                                 if (fileHash == fileInfo.ISOLevelMD5)
                                                                 {
@@ -2426,7 +2426,7 @@ namespace USBRecoveryCreator.ViewModel
                                         "FailureMessageBoxBackgroundColorBrush", false, true,
                                         "", App.LanguageInfo["txtExit"]);
 
-                                    SendProgresstoDDS(7, string.Format("LST files does not exist in the location.",
+                                    SendProgresstoDDS(Constants.USBcreationfinished, string.Format("LST files does not exist in the location.",
                                                                           isoFileName + ".lst"), "USB creation finished");
 
                                     Logger.Log(string.Format("LST files does not exist in the location.",
@@ -2481,7 +2481,7 @@ namespace USBRecoveryCreator.ViewModel
                                 "FailureMessageBoxBackgroundColorBrush", false, true,
                                 "", App.LanguageInfo["txtExit"]);
 
-                            SendProgresstoDDS(7, fnf.StackTrace, "USB creation finished");
+                            SendProgresstoDDS(Constants.USBcreationfinished, fnf.StackTrace, "USB creation finished");
 
                             Logger.Log(string.Format(App.LanguageInfo["ISOFilenotFoundwithEXE"],
                                                               fileName));

@@ -77,11 +77,11 @@ namespace USBRecoveryCreator.ViewModel
                     }
 
                     // Set the buffer to 16MB
-                    int bufferSize = 16 * 1024 * 1024;
+                    int bufferSize = 16 * Constants.MB;
                     byte[] buffer = new byte[bufferSize];
                     int read = 0;
 
-                    if (finfo.Length > 4294967295 && currentPartitionFormat.ToUpper() == "FAT32")
+                    if (finfo.Length > UInt32.MaxValue && currentPartitionFormat.ToUpper() == "FAT32")
                     {
 
                         if (copyBackgroundWorker.CancellationPending == true)
@@ -104,7 +104,7 @@ namespace USBRecoveryCreator.ViewModel
                             System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                              {
                                  MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FileSizeExceededwithFAT32"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, false, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-                                 SendProgresstoDDS(6, Constants.FileSizeExceededwithFAT32, "Copy file");
+                                 SendProgresstoDDS(Constants.Copyfile, Constants.FileSizeExceededwithFAT32, "Copy file");
                                  Logger.Log(Constants.FileSizeExceededwithFAT32);
                                  IsCreateUSBEnable = true;
                                  mainVM.IsLoaderVisible = "Hidden";
@@ -170,7 +170,7 @@ namespace USBRecoveryCreator.ViewModel
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
                      {
                          MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-                         SendProgresstoDDS(6, e1.StackTrace, "Copy file");
+                         SendProgresstoDDS(Constants.Copyfile, e1.StackTrace, "Copy file");
                          Logger.Log("An error occurred while copying files to USB key. Please restart the Copy process.");
                          IsCreateUSBEnable = true;
                          mainVM.IsLoaderVisible = "Hidden";

@@ -247,7 +247,7 @@ namespace USBRecoveryCreator.ViewModel
     {
      MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FileNotFound"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
 
-     SendProgresstoDDS(7, "You have confirmed to delete the files. But the files are not present in expected location. They may have been manually deleted or moved to different location.", "USB creation finished");
+     SendProgresstoDDS(Constants.USBcreationfinished, "You have confirmed to delete the files. But the files are not present in expected location. They may have been manually deleted or moved to different location.", "USB creation finished");
      Logger.Log("You have confirmed to delete the files. But the files are not present in expected location. They may have been manually deleted or moved to different location.");
      MessageStatus = Constants.ISOnotfoundforDelete;
      IsCreateUSBEnable = true;
@@ -277,7 +277,7 @@ namespace USBRecoveryCreator.ViewModel
     {
      try
      {
-      SendProgresstoDDS(1, "", "Decryption Started");
+      SendProgresstoDDS(Constants.Decryptioncomplete, "", "Decryption Started");
       decryptedString = AESCryptography.DecryptContent(FilePath);
       flag = true;
 
@@ -310,7 +310,7 @@ namespace USBRecoveryCreator.ViewModel
           Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
           {
            MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-           SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
+           SendProgresstoDDS(Constants.Decryptioncomplete, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
            Logger.Log("Recovery META file could not be validated. Please try another file.");
            mainVM.IsLoaderVisible = "Hidden";
            mainVM.IsMessageFlyoutVisible = true;
@@ -345,7 +345,7 @@ namespace USBRecoveryCreator.ViewModel
          Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
          {
           MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-          SendProgresstoDDS(1, ex.StackTrace, "Decryption complete");
+          SendProgresstoDDS(Constants.Decryptioncomplete, ex.StackTrace, "Decryption complete");
           Logger.Log("Recovery META file could not be validated. Please try another file.");
           mainVM.IsLoaderVisible = "Hidden";
           mainVM.IsMessageFlyoutVisible = true;
@@ -365,7 +365,7 @@ namespace USBRecoveryCreator.ViewModel
         Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
         {
          MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-         SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
+         SendProgresstoDDS(Constants.Decryptioncomplete, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
          Logger.Log("Recovery META file could not be validated. Please try another file.");
          mainVM.IsLoaderVisible = "Hidden";
          mainVM.IsMessageFlyoutVisible = true;
@@ -394,7 +394,7 @@ namespace USBRecoveryCreator.ViewModel
           Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
           {
            MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-           SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
+           SendProgresstoDDS(Constants.Decryptioncomplete, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
            Logger.Log("Recovery META file could not be validated. Please try another file.");
            IsCreateUSBEnable = true;
            mainVM.IsLoaderVisible = "Hidden";
@@ -413,7 +413,7 @@ namespace USBRecoveryCreator.ViewModel
          Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
          {
           MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-          SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
+          SendProgresstoDDS(Constants.Decryptioncomplete, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
           Logger.Log("Recovery META file could not be validated. Please try another file.");
           IsCreateUSBEnable = true;
           mainVM.IsLoaderVisible = "Hidden";
@@ -433,7 +433,7 @@ namespace USBRecoveryCreator.ViewModel
        Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
        {
         MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFile"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-        SendProgresstoDDS(1, ex.StackTrace, "Decryption complete");
+        SendProgresstoDDS(Constants.Decryptioncomplete, ex.StackTrace, "Decryption complete");
         Logger.Log("Recovery META file could not be validated. Please try another file.");
         IsCreateUSBEnable = true;
         mainVM.IsLoaderVisible = "Hidden";
@@ -460,7 +460,7 @@ namespace USBRecoveryCreator.ViewModel
      Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
      {
       MessageProperties(App.LanguageInfo["METAValidationHeading"], App.LanguageInfo["InvalidMETAFileType"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-      SendProgresstoDDS(1, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
+      SendProgresstoDDS(Constants.Decryptioncomplete, "Recovery META file could not be validated. Please try another file.", "Decryption complete");
       Logger.Log("Recovery META file could not be validated. Please try another file.");
       mainVM.IsLoaderVisible = "Hidden";
       mainVM.IsMessageFlyoutVisible = true;

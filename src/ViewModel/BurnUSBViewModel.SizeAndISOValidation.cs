@@ -24,7 +24,7 @@ namespace USBRecoveryCreator.ViewModel
             double driveSize = 0.0;
             try
             {
-                driveSize = (drivebyteSize) / (1024 * 1024 * 1024);
+                driveSize = drivebyteSize / Constants.GB;
             }
             catch (Exception ex)
             {
@@ -89,7 +89,7 @@ namespace USBRecoveryCreator.ViewModel
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                     {
                         MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["NoRemovableDrive"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtExit"]);
-                        SendProgresstoDDS(3, "Please connect a Removable USB drive.", "USB key size or brand");
+                        SendProgresstoDDS(Constants.USBkeysizeOrbrand, "Please connect a Removable USB drive.", "USB key size or brand");
                     }));
                     mainVM.IsMessageFlyoutVisible = true;
                     USBSelectedIndex = -1;
@@ -339,7 +339,7 @@ namespace USBRecoveryCreator.ViewModel
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                                 {
                                     MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["InvalidISOFile"], objFile.Name), string.Empty, Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, string.Empty, App.LanguageInfo["txtExit"]);
-                                    SendProgresstoDDS(7, string.Format("Recovery file {0} has been corrupted.  Therefore, the recovery-media creation process is being canceled.", objFile.Name), "USB creation finished");
+                                    SendProgresstoDDS(Constants.USBcreationfinished, string.Format("Recovery file {0} has been corrupted.  Therefore, the recovery-media creation process is being canceled.", objFile.Name), "USB creation finished");
                                     Logger.Log(string.Format("Recovery file {0} has been corrupted.  Therefore, the recovery-media creation process is being canceled.", objFile.Name));
                                     mainVM.IsLoaderVisible = "Hidden";
                                     mainVM.IsMessageFlyoutVisible = true;
@@ -364,8 +364,8 @@ namespace USBRecoveryCreator.ViewModel
                             continue;
                         }
 
-                        long mbrBytesToBeCopied = (long)partitionList.Where(x => x.ID == objFile.Partition).Select(y => y.Size * 1048576).FirstOrDefault();
-                        long fileBytesToBeCopied = (long)(fileList.Where(x => x.Partition == objFile.Partition).ToList()).Sum(y => y.Size * 1048576);
+                        long mbrBytesToBeCopied = (long)partitionList.Where(x => x.ID == objFile.Partition).Select(y => y.Size * Constants.MB).FirstOrDefault();
+                        long fileBytesToBeCopied = (long)(fileList.Where(x => x.Partition == objFile.Partition).ToList()).Sum(y => y.Size * Constants.MB);
 
                         if (isCommandline)
                         {
@@ -405,7 +405,7 @@ namespace USBRecoveryCreator.ViewModel
                                 {
                                     MessageProperties(App.LanguageInfo["InvalidUSBHeading"], App.LanguageInfo["InsufficientPartitionStorage"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush",
                                                                          false, true, "", App.LanguageInfo["txtExit"]);
-                                    SendProgresstoDDS(7, "The specified partition size does not match the requirements.", "USB creation finished");
+                                    SendProgresstoDDS(Constants.USBcreationfinished, "The specified partition size does not match the requirements.", "USB creation finished");
                                     Logger.Log("The specified partition size does not match the requirements.");
                                     mainVM.IsLoaderVisible = "Hidden";
                                     mainVM.IsMessageFlyoutVisible = true;
@@ -430,7 +430,7 @@ namespace USBRecoveryCreator.ViewModel
                             {
                                 MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], objFile.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush",
                                                                      false, true, "", App.LanguageInfo["txtExit"]);
-                                SendProgresstoDDS(7, string.Format("Recovery file {0} does not exist in the same location as the META file.", objFile.Name), string.Format("Recovery file {0} does not exist in the same location as the META file.", objFile.Name));
+                                SendProgresstoDDS(Constants.USBcreationfinished, string.Format("Recovery file {0} does not exist in the same location as the META file.", objFile.Name), string.Format("Recovery file {0} does not exist in the same location as the META file.", objFile.Name));
                                 Logger.Log(string.Format("Recovery file {0} does not exist in the same location as the META file.", objFile.Name));
                                 IsCreateUSBEnable = true;
                                 mainVM.IsLoaderVisible = "Hidden";
@@ -488,7 +488,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             MessageProperties(App.LanguageInfo["SuccessfullyCreated"], App.LanguageInfo["DeleteZipInformation"], App.LanguageInfo["Confirmation"], Constants.QuestionSymbol, "ConfirmMessageBoxBackgroundColorBrush",
                                   true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
-            SendProgresstoDDS(7, "", Constants.DeleteZIPInformation);
+            SendProgresstoDDS(Constants.USBcreationfinished, "", Constants.DeleteZIPInformation);
             Logger.Log(Constants.DeleteZIPInformation);
             MessageStatus = Constants.DeleteISOInformation;
             IsCreateUSBEnable = true;

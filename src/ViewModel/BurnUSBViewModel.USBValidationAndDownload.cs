@@ -760,7 +760,7 @@ namespace USBRecoveryCreator.ViewModel
                                 saveFileStream.Write(buffer, 0, read);
 
                                 var mydiff = (DateTime.Now - before).TotalSeconds;
-                                double progress = ((totalDownloaded) / (objFile.Size * 1024.0));
+                                double progress = ((totalDownloaded) / (objFile.Size * Constants.KB));
                             }
                             else
                             {
@@ -793,7 +793,7 @@ namespace USBRecoveryCreator.ViewModel
                             });
                             var LogMessage = string.Format("Recovery file {0} is Invalid", objFile.Name);
                             Logger.Log(LogMessage);
-                            SendProgresstoDDS(2, LogMessage, LogMessage);
+                            SendProgresstoDDS(Constants.ValidationDone, LogMessage, LogMessage);
                         }
                         else if (RenameTempFile(destfileloc, tmppath))
                         {

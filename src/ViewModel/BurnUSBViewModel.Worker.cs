@@ -193,14 +193,14 @@ namespace USBRecoveryCreator.ViewModel
                 else if (isPartitioningCompleted && !IsFormattingCompleted)
                 {
                     ISByteProgressVisible = false;
-                    SendProgresstoDDS(4, "", "Partitioning Completed");
+                    SendProgresstoDDS(Constants.USBpartitioning, "", "Partitioning Completed");
                     createUSBWorker.RunWorkerAsync(Constants.ExecutionStateFormating);
                 }
                 else if (IsFormattingCompleted && !IsBurningCompleted && isSizeValid)
                 {
                     ISByteProgressVisible = true;
-                    SendProgresstoDDS(5, "", "Formatting Completed");
-                    SendProgresstoDDS(6, "", "Copying Started");
+                    SendProgresstoDDS(Constants.USBformatting, "", "Formatting Completed");
+                    SendProgresstoDDS(Constants.Copyfile, "", "Copying Started");
                     createUSBWorker.RunWorkerAsync("Copying");
                 }
                 else if (IsNewMetaFile)
@@ -208,8 +208,8 @@ namespace USBRecoveryCreator.ViewModel
                     ISByteProgressVisible = false;
                     if (IsFormattingCompleted && IsBurningCompleted && isSizeValid && !IsUSBValidationCompleted)
                     {
-                        SendProgresstoDDS(6, "", "Copying Completed");
-                        SendProgresstoDDS(6, "", "Validation Started");
+                        SendProgresstoDDS(Constants.Copyfile, "", "Copying Completed");
+                        SendProgresstoDDS(Constants.Copyfile, "", "Validation Started");
                         createUSBWorker.RunWorkerAsync(Constants.ExecutionStateValidatingUSBKey);
                     }
                 }
@@ -232,7 +232,7 @@ namespace USBRecoveryCreator.ViewModel
                         else
                         {
                             MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-                            SendProgresstoDDS(6, Constants.CopyFailed, Constants.CopyFailed);
+                            SendProgresstoDDS(Constants.Copyfile, Constants.CopyFailed, Constants.CopyFailed);
                             Logger.Log("An error occurred while copying files to USB key. Please restart the Copy process.");
                             MessageStatus = Constants.CopyFailed;
                             mainVM.IsMessageFlyoutVisible = true;
@@ -267,7 +267,7 @@ namespace USBRecoveryCreator.ViewModel
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                                 {
                                     MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["MD5orCRCValidationFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-                                    SendProgresstoDDS(6, "Recovery files validation failed. ->" + invalidFileLog, "Recovery files validation failed. ");
+                                    SendProgresstoDDS(Constants.Copyfile, "Recovery files validation failed. ->" + invalidFileLog, "Recovery files validation failed. ");
                                     Logger.Log("Recovery files validation failed. ");
                                     MessageStatus = "USB validation failed.\nList of files that failed MD5 check are displayed below:";
                                     mainVM.IsMessageFlyoutVisible = true;
@@ -277,7 +277,7 @@ namespace USBRecoveryCreator.ViewModel
                             {
                                 if (isShowHideUSBWindow)
                                 {
-                                    SendProgresstoDDS(7, "", "Validation Completed");
+                                    SendProgresstoDDS(Constants.USBcreationfinished, "", "Validation Completed");
                                     RenameTempFile(FilePath);
                                     MessageStatus = Constants.SuccessfullyCreated;
                                     MessageProperties(App.LanguageInfo["SuccessfullyCreated"], "", App.LanguageInfo["DeleteZipConfirmation"], Constants.CheckSymbol, "SuccessMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
@@ -292,7 +292,7 @@ namespace USBRecoveryCreator.ViewModel
                                 {
                                     MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
                                     Logger.Log("An error occurred while copying files to USB key. Please restart the Copy process.");
-                                    SendProgresstoDDS(6, Constants.CopyFailed, Constants.CopyFailed);
+                                    SendProgresstoDDS(Constants.Copyfile, Constants.CopyFailed, Constants.CopyFailed);
                                     MessageStatus = Constants.CopyFailed;
                                     mainVM.IsMessageFlyoutVisible = true;
                                 }
@@ -320,7 +320,7 @@ namespace USBRecoveryCreator.ViewModel
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
                                 {
                                     MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["MD5orCRCValidationFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-                                    SendProgresstoDDS(6, "Recovery files validation failed.  -> " + invalidFileLog, "Recovery files validation failed. ");
+                                    SendProgresstoDDS(Constants.Copyfile, "Recovery files validation failed.  -> " + invalidFileLog, "Recovery files validation failed. ");
                                     Logger.Log("Recovery files validation failed. ");
                                     MessageStatus = "USB validation failed.\nList of files that failed MD5 check are displayed below:";
                                     mainVM.IsMessageFlyoutVisible = true;
@@ -336,7 +336,7 @@ namespace USBRecoveryCreator.ViewModel
                             RenameTempFile(FilePath);
                             MessageStatus = Constants.SuccessfullyCreated;
                             MessageProperties(App.LanguageInfo["SuccessfullyCreated"], "", App.LanguageInfo["DeleteZipConfirmation"], Constants.CheckSymbol, "SuccessMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
-                            SendProgresstoDDS(7, "", "Validation Completed");
+                            SendProgresstoDDS(Constants.USBcreationfinished, "", "Validation Completed");
                             Logger.Log("USB Key created successfully");
                             mainVM.IsMessageFlyoutVisible = true;
                             if (Constants.IsDMT)
@@ -348,7 +348,7 @@ namespace USBRecoveryCreator.ViewModel
                         {
                             MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
                             Logger.Log("An error occurred while copying files to USB key. Please restart the Copy process.");
-                            SendProgresstoDDS(6, Constants.CopyFailed, Constants.CopyFailed);
+                            SendProgresstoDDS(Constants.Copyfile, Constants.CopyFailed, Constants.CopyFailed);
                             MessageStatus = Constants.CopyFailed;
                             mainVM.IsMessageFlyoutVisible = true;
                         }
@@ -359,7 +359,7 @@ namespace USBRecoveryCreator.ViewModel
             {
                 ISByteProgressVisible = false;
                 MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-                SendProgresstoDDS(6, ex.StackTrace, ex.Message);
+                SendProgresstoDDS(Constants.Copyfile, ex.StackTrace, ex.Message);
                 MessageStatus = Constants.CopyFailed;
                 mainVM.IsMessageFlyoutVisible = true;
                 if (Constants.IsExtensiveLog)
@@ -509,7 +509,7 @@ namespace USBRecoveryCreator.ViewModel
         private void ShowStageFailedMessage(Exception ex)
         {
             MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["CopyFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-            SendProgresstoDDS(6, ex.StackTrace, ex.Message);
+            SendProgresstoDDS(Constants.Copyfile, ex.StackTrace, ex.Message);
             IsCreateUSBEnable = true;
             mainVM.IsLoaderVisible = "Hidden";
             mainVM.IsMessageFlyoutVisible = true;
@@ -519,7 +519,7 @@ namespace USBRecoveryCreator.ViewModel
         private void ShowInsufficientPartitionStorageMessage()
         {
             MessageProperties(App.LanguageInfo["InvalidUSBHeading"], App.LanguageInfo["InsufficientPartitionStorage"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-            SendProgresstoDDS(3, "The specified partition size does not match the requirements.", "USB key size or brand");
+            SendProgresstoDDS(Constants.USBkeysizeOrbrand, "The specified partition size does not match the requirements.", "USB key size or brand");
             Logger.Log("The specified partition size does not match the requirements.");
             IsCreateUSBEnable = true;
             mainVM.IsLoaderVisible = "Hidden";
@@ -530,7 +530,7 @@ namespace USBRecoveryCreator.ViewModel
         private void ShowInsufficientUSBStorageMessage()
         {
             MessageProperties(App.LanguageInfo["InvalidUSBHeading"], string.Format(App.LanguageInfo["InsufficientUSBStorage"], partitionSizeTotal.ToString() + " GB"), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-            SendProgresstoDDS(3, string.Format(Constants.InsufficientUSBStorage, partitionSizeTotal.ToString() + " GB"), "USB key size or brand");
+            SendProgresstoDDS(Constants.USBkeysizeOrbrand, string.Format(Constants.InsufficientUSBStorage, partitionSizeTotal.ToString() + " GB"), "USB key size or brand");
             Logger.Log(string.Format(Constants.InsufficientUSBStorage, partitionSizeTotal.ToString() + " GB"));
             IsCreateUSBEnable = true;
             mainVM.IsLoaderVisible = "Hidden";

@@ -101,7 +101,7 @@ namespace USBRecoveryCreator.ViewModel
                             Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                             {
                                 MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["Driveisinuse"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
-                                SendProgresstoDDS(4, Constants.Driveisinuse, "USB partitioning");
+                                SendProgresstoDDS(Constants.USBpartitioning, Constants.Driveisinuse, "USB partitioning");
                                 Logger.Log(Constants.Driveisinuse);
                                 IsCreateUSBEnable = true;
                                 mainVM.IsLoaderVisible = "Hidden";
@@ -126,7 +126,7 @@ namespace USBRecoveryCreator.ViewModel
                             Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                             {
                                 MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["PartitionFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtOK"], App.LanguageInfo["txtNO"]);
-                                SendProgresstoDDS(4, Constants.PartitionFailed, "USB partitioning");
+                                SendProgresstoDDS(Constants.USBpartitioning, Constants.PartitionFailed, "USB partitioning");
                                 Logger.Log("Partition Failed");
                                 IsCreateUSBEnable = true;
                                 mainVM.IsLoaderVisible = "Hidden";
@@ -155,7 +155,7 @@ namespace USBRecoveryCreator.ViewModel
                             Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                             {
                                 MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["PartitionFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
-                                SendProgresstoDDS(4, ex.StackTrace, "USB partitioning");
+                                SendProgresstoDDS(Constants.USBpartitioning, ex.StackTrace, "USB partitioning");
                                 Logger.Log("Partition Failed");
                                 IsCreateUSBEnable = true;
                                 mainVM.IsLoaderVisible = "Hidden";
@@ -186,7 +186,7 @@ namespace USBRecoveryCreator.ViewModel
                         Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                         {
                             MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["PartitionFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
-                            SendProgresstoDDS(4, ex.StackTrace, "USB partitioning");
+                            SendProgresstoDDS(Constants.USBpartitioning, ex.StackTrace, "USB partitioning");
                             IsCreateUSBEnable = true;
                             mainVM.IsLoaderVisible = "Hidden";
                             mainVM.IsMessageFlyoutVisible = true;
@@ -228,7 +228,7 @@ namespace USBRecoveryCreator.ViewModel
                 if (File.Exists(FilePath))
                 {
                     FileInfo fi = new FileInfo(FilePath);
-                    long filesizeInBytes = Convert.ToInt64(totalSize) * 1024 * 1024;
+                    long filesizeInBytes = Convert.ToInt64(totalSize) * Constants.MB;
                     if (fi.Length <= filesizeInBytes)
                     {
                         try
@@ -410,7 +410,7 @@ namespace USBRecoveryCreator.ViewModel
                         Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                         {
                             MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["Driveisinuse"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
-                            SendProgresstoDDS(5, Constants.Driveisinuse, "USB formatting");
+                            SendProgresstoDDS(Constants.USBformatting, Constants.Driveisinuse, "USB formatting");
                             Logger.Log(Constants.Driveisinuse);
                             IsCreateUSBEnable = true;
                             mainVM.IsLoaderVisible = "Hidden";
@@ -517,7 +517,7 @@ namespace USBRecoveryCreator.ViewModel
                     Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(delegate ()
                     {
                         MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FormattingFailed"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", true, true, App.LanguageInfo["txtYes"], App.LanguageInfo["txtNO"]);
-                        SendProgresstoDDS(5, ex.StackTrace, "USB formatting");
+                        SendProgresstoDDS(Constants.USBformatting, ex.StackTrace, "USB formatting");
                         IsCreateUSBEnable = true;
                         mainVM.IsLoaderVisible = "Hidden";
                         mainVM.IsMessageFlyoutVisible = true;

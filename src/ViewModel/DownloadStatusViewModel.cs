@@ -200,7 +200,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             BackgroundWorker worker = (BackgroundWorker)sender;
             List<File> fileList = objDdm.DownloadResponse.Recovery.FileList;
-            double totalBytes = fileList.Sum(x => x.Size * 1024.0);
+            double totalBytes = fileList.Sum(x => x.Size * Constants.KB);
             double doneBytes = 0;
             try
             {
@@ -232,12 +232,12 @@ namespace USBRecoveryCreator.ViewModel
                         }
                         System.IO.File.Move(tmppath, path);
                         Logger.Log("Download completed: " + file.Name);
-                        doneBytes += file.Size * 1024.0;
+                        doneBytes += file.Size * Constants.KB;
                         WebServices.PostStart("4", "Download Completed", ((int)(doneBytes * 100 / totalBytes)).ToString(), file.Source, Constants.FinalSourceSpeed, Constants.DownloadProgressRequestDownloadComplete, file.Name, "");
                     }
                     else
                     {
-                        doneBytes += file.Size * 1024.0;
+                        doneBytes += file.Size * Constants.KB;
                     }
                     Constants.FinalSource = file.Source;
                     Constants.FinalSourceName = file.Name;
