@@ -22,10 +22,10 @@ namespace USBRecoveryCreator.ViewModel
         /// <summary>
         /// Partitioning and burning files into USB drive directly through Command Prompt
         /// </summary>
-        /// <param name="caseBlock">type of request from command prompt</param>
+        /// <param name="operation">type of request from command prompt</param>
         /// <param name="args">Command prompt input parameters</param>
         /// <param name="e">DoWorkEventArgs type of event arg</param>
-        public void BurnUSBCommandLine (string caseBlock, string[] args, DoWorkEventArgs e)
+        public void BurnUSBCommandLine (string operation, string[] args, DoWorkEventArgs e)
         {
             try
             {
@@ -34,24 +34,24 @@ namespace USBRecoveryCreator.ViewModel
                 assemblyPath = Assembly.GetExecutingAssembly().Location;
                 assemblyPath = assemblyPath.Substring(0, assemblyPath.LastIndexOf('\\'));
 
-                int indexLocationFromBIN = 0;
-                int index = 0;
+                int workFolderArgIndex = 0;
+                int logArgIndex = 0;
 
-                indexLocationFromBIN = Array.FindIndex(args, x => x.ToLower().Contains("/w:"));
+                workFolderArgIndex = Array.FindIndex(args, x => x.ToLower().Contains("/w:"));
 
-                if (indexLocationFromBIN >= 0)
+                if (workFolderArgIndex >= 0)
                 {
-                    var locationFromBIN = args[indexLocationFromBIN].ToLower().Split(new string[] { "/w:" }, StringSplitOptions.RemoveEmptyEntries);
-                    assemblyPath = locationFromBIN[0];
+                    var workFolderParts = args[workFolderArgIndex].ToLower().Split(new string[] { "/w:" }, StringSplitOptions.RemoveEmptyEntries);
+                    assemblyPath = workFolderParts[0];
                 }
 
-                index = Array.FindIndex(args, x => x.ToLower().Contains("/l:"));
+                logArgIndex = Array.FindIndex(args, x => x.ToLower().Contains("/l:"));
 
-                if (index >= 0)
+                if (logArgIndex >= 0)
                 {
                     createLog = true;
 
-                    var logPath = args[index].ToLower().Split(new string[] { "/l:" }, StringSplitOptions.RemoveEmptyEntries);
+                    var logPath = args[logArgIndex].ToLower().Split(new string[] { "/l:" }, StringSplitOptions.RemoveEmptyEntries);
 
                     if (logPath[0].LastIndexOf('\\') > -1)
                     {
@@ -68,11 +68,9 @@ namespace USBRecoveryCreator.ViewModel
                     Logger.LogCommandStatements("================================", logAssemblyPath, logFileName, true);
                 }
 
-                Assembly asbly = Assembly.GetExecutingAssembly();
-                FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(asbly.Location);
-                string version = fileVersionInfo.FileVersion;
+                string version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
 
-                if (caseBlock == "ValidateUSB")
+                if (operation == "ValidateUSB")
                     Console.WriteLine("Validating Recovery USB key process started" + "\n");
                 else
                     Console.WriteLine("Evritra USB Recovery Creator process started" + "\n");
@@ -80,7 +78,7 @@ namespace USBRecoveryCreator.ViewModel
                 if (createLog)
                     Logger.LogCommandStatements("EVRITRA USB Recovery Creator:v" + version, logAssemblyPath, logFileName, false);
 
-                switch (caseBlock)
+                switch (operation)
                 {
                     case "FullMETA":
 
@@ -297,11 +295,11 @@ namespace USBRecoveryCreator.ViewModel
                                                     }
                                                     foreach (var item in ErrorFileList)
                                                     {
-                                                        string errorList = item.Name + " - " + item.IsFileLevelMD5Valid;
+                                                        string errorLine = item.Name + " - " + item.IsFileLevelMD5Valid;
 
-                                                        Console.WriteLine(errorList);
+                                                        Console.WriteLine(errorLine);
                                                         if (createLog)
-                                                            Logger.LogCommandStatements(errorList, logAssemblyPath, logFileName, false);
+                                                            Logger.LogCommandStatements(errorLine, logAssemblyPath, logFileName, false);
                                                     }
                                                 }
                                                 else
@@ -673,11 +671,11 @@ namespace USBRecoveryCreator.ViewModel
                                             }
                                             foreach (var item in ErrorFileList)
                                             {
-                                                string errorList = item.Name + " - " + item.IsFileLevelMD5Valid;
+                                                string errorLine = item.Name + " - " + item.IsFileLevelMD5Valid;
 
-                                                Console.WriteLine(errorList);
+                                                Console.WriteLine(errorLine);
                                                 if (createLog)
-                                                    Logger.LogCommandStatements(errorList, logAssemblyPath, logFileName, false);
+                                                    Logger.LogCommandStatements(errorLine, logAssemblyPath, logFileName, false);
                                             }
                                         }
                                         else
@@ -867,12 +865,12 @@ namespace USBRecoveryCreator.ViewModel
 
                         if (File.Exists(FilePath))
                         {
-                            var SingleMETAusbId = args[1].ToLower().Split(new string[] { "/t:" }, StringSplitOptions.RemoveEmptyEntries);
+                            var usbId = args[1].ToLower().Split(new string[] { "/t:" }, StringSplitOptions.RemoveEmptyEntries);
 
-                            var SingleMETAusbInfo = new USBDeviceInfo(SingleMETAusbId[0] + Constants.COLON);
+                            var usbInfo = new USBDeviceInfo(usbId[0] + Constants.COLON);
 
-                            cmdDriveLetter = SingleMETAusbId[0];
-                            GetDiskInformation(SingleMETAusbInfo);
+                            cmdDriveLetter = usbId[0];
+                            GetDiskInformation(usbInfo);
 
                             if (ConsoleSelectedUSB != null && ConsoleSelectedUSB.DriveID != null)
                             {
@@ -1221,11 +1219,11 @@ namespace USBRecoveryCreator.ViewModel
                                                     }
                                                     foreach (var item in ErrorFileList)
                                                     {
-                                                        string errorList = item.Name + " - " + item.IsFileLevelMD5Valid;
+                                                        string errorLine = item.Name + " - " + item.IsFileLevelMD5Valid;
 
-                                                        Console.WriteLine(errorList);
+                                                        Console.WriteLine(errorLine);
                                                         if (createLog)
-                                                            Logger.LogCommandStatements(errorList, logAssemblyPath, logFileName, false);
+                                                            Logger.LogCommandStatements(errorLine, logAssemblyPath, logFileName, false);
                                                     }
                                                 }
                                                 else
@@ -1593,11 +1591,11 @@ namespace USBRecoveryCreator.ViewModel
                                         }
                                         foreach (var item in ErrorFileList)
                                         {
-                                            string errorList = item.Name + " - " + item.IsFileLevelMD5Valid;
+                                            string errorLine = item.Name + " - " + item.IsFileLevelMD5Valid;
 
-                                            Console.WriteLine(errorList);
+                                            Console.WriteLine(errorLine);
                                             if (createLog)
-                                                Logger.LogCommandStatements(errorList, logAssemblyPath, logFileName, false);
+                                                Logger.LogCommandStatements(errorLine, logAssemblyPath, logFileName, false);
                                         }
                                     }
                                     else
@@ -1842,11 +1840,11 @@ namespace USBRecoveryCreator.ViewModel
                         }
                         else
                         {
-                            var usbIdINI = args[1].ToLower().Split(new string[] { "/t:" }, StringSplitOptions.RemoveEmptyEntries);
+                            var usbId = args[1].ToLower().Split(new string[] { "/t:" }, StringSplitOptions.RemoveEmptyEntries);
 
-                            var usbInfo = new USBDeviceInfo(usbIdINI[0] + Constants.COLON);
+                            var usbInfo = new USBDeviceInfo(usbId[0] + Constants.COLON);
 
-                            cmdDriveLetter = usbIdINI[0];
+                            cmdDriveLetter = usbId[0];
                             GetDiskInformation(usbInfo);
 
                             if (ConsoleSelectedUSB != null && ConsoleSelectedUSB.DriveID != null)
@@ -1922,11 +1920,11 @@ namespace USBRecoveryCreator.ViewModel
                                             }
                                             foreach (var item in ErrorFileList)
                                             {
-                                                string errorList = item.Name + " - " + item.IsFileLevelMD5Valid;
+                                                string errorLine = item.Name + " - " + item.IsFileLevelMD5Valid;
 
-                                                Console.WriteLine(errorList);
+                                                Console.WriteLine(errorLine);
                                                 if (createLog)
-                                                    Logger.LogCommandStatements(errorList, logAssemblyPath, logFileName, false);
+                                                    Logger.LogCommandStatements(errorLine, logAssemblyPath, logFileName, false);
                                             }
                                         }
                                         else
