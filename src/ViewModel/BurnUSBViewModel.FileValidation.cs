@@ -32,14 +32,14 @@ namespace USBRecoveryCreator.ViewModel
         {
             try
             {
-                string metaFilePath;
+                string sourceRootPath;
                 if (IsMETAFileValidation)
                 {
-                    metaFilePath = FilePath.Substring(0, FilePath.LastIndexOf('\\'));
+                    sourceRootPath = FilePath.Substring(0, FilePath.LastIndexOf('\\'));
                 }
                 else
                 {
-                    metaFilePath = SelectedUSB.DriveLetter;
+                    sourceRootPath = SelectedUSB.DriveLetter;
                 }
                 if (isCommandline == true && IsMETAFileValidation == false)
                 {
@@ -50,8 +50,8 @@ namespace USBRecoveryCreator.ViewModel
                         MessageStatus = Constants.USBUnplugged;
                         return;
                     }
-                    int IsPartitionActive = USBComponentManager.IsAnyPartitionActive(SelectedUSB.DriveID);
-                    if (IsPartitionActive == 0)
+                    int activePartitionCount = USBComponentManager.IsAnyPartitionActive(SelectedUSB.DriveID);
+                    if (activePartitionCount == 0)
                     {
                         isPartitioningCompleted = false;
                         MessageStatus = Constants.NoActivePartition;
@@ -78,7 +78,7 @@ namespace USBRecoveryCreator.ViewModel
                 {
                     GetDuplicateFileList();
 
-                    ArrayList al = new ArrayList();
+                    ArrayList partitionFileCounts = new ArrayList();
 
                     loopCounter = 0;
                     for (int i = 0; i < objDDM.Recovery.PartitionList.Count; i++)
@@ -105,7 +105,7 @@ namespace USBRecoveryCreator.ViewModel
                             currentPartitionIndex = i;
                         }
 
-                        al.Add(_counter);
+                        partitionFileCounts.Add(_counter);
                         if (objDDM.Recovery.PartitionList.Count > 1)
                             USBComponentManager.ChangeActivePartition(SelectedUSB.DriveID, 1, objDDM.Recovery.PartitionList.Count);
                     }
@@ -162,19 +162,19 @@ namespace USBRecoveryCreator.ViewModel
 
                                         if (objDDM.Recovery.PartitionList[i].ID == manualFileList[j].Partition)
                                         {
-                                            string metaFilePathp = string.Empty;
+                                            string relativeFilePath = string.Empty;
 
                                             string tempFilePath = string.Empty;
 
                                             if (IsMETAFileValidation)
                                             {
-                                                tempFilePath = CreateTempFile(manualFileList[j], metaFilePath);
-                                                metaFilePathp = manualFileList[j].Name;
+                                                tempFilePath = CreateTempFile(manualFileList[j], sourceRootPath);
+                                                relativeFilePath = manualFileList[j].Name;
                                             }
                                             else
                                             {
-                                                metaFilePathp = manualFileList[j].Copypath + "\\" + manualFileList[j].Name;
-                                                tempFilePath = metaFilePath + manualFileList[j].Copypath +
+                                                relativeFilePath = manualFileList[j].Copypath + "\\" + manualFileList[j].Name;
+                                                tempFilePath = sourceRootPath + manualFileList[j].Copypath +
                                                                "\\" + manualFileList[j].Name;
                                             }
 
@@ -186,8 +186,7 @@ namespace USBRecoveryCreator.ViewModel
                                                     {
                                                         if (manualFileList[j].CheckSha.Length == Constants.SHA256Length)
                                                         {
-                                                            string fileHashValue = string.Empty;
-                                                            fileHashValue = sha256.sha256_hash(tempFilePath);
+                                                            string fileHashValue = sha256.sha256_hash(tempFilePath);
                                                             fileName = tempFilePath;
                                                             if (fileHashValue == manualFileList[j].CheckSha)
                                                             {
@@ -208,7 +207,7 @@ namespace USBRecoveryCreator.ViewModel
                                                             else
                                                             {
                                                                 //Check if this is already detected as duplicate
-                                                                if (ValidateDuplicateEntry(metaFilePathp, metaFilePath))
+                                                                if (ValidateDuplicateEntry(relativeFilePath, sourceRootPath))
                                                                 {
                                                                     if (worker.WorkerReportsProgress)
                                                                     {
@@ -222,12 +221,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                         " is " + manualFileList[j].CheckSha + " for " + manualFileList[j].Name +
                                                                            ". The generated SHA-2/MD5 value is " + fileHashValue);
 
-                                                                if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                 {
                                                                     DistinctLSTList.Add(new LST
                                                                     {
-                                                                        Name = metaFilePathp,
-                                                                        CopyPath = metaFilePathp,
+                                                                        Name = relativeFilePath,
+                                                                        CopyPath = relativeFilePath,
                                                                         FileLevelMD5 = manualFileList[j].ISOLevelMD5,
                                                                         IsFileLevelMD5Valid = "Invalid"
                                                                     });
@@ -321,8 +320,7 @@ namespace USBRecoveryCreator.ViewModel
                                                     {
                                                         if (manualFileList[j].CheckSha.Length == Constants.SHA256Length)
                                                         {
-                                                            string fileHashValue = string.Empty;
-                                                            fileHashValue = sha256.sha256_hash(tempFilePath);
+                                                            string fileHashValue = sha256.sha256_hash(tempFilePath);
                                                             fileName = tempFilePath;
 
                                                             if (fileHashValue == manualFileList[j].CheckSha)
@@ -346,7 +344,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                 if (!IsMETAFileValidation)
                                                                 {
                                                                     // User tries to generate lst/metafile and burn it without validation.
-                                                                    if (ValidateDuplicateEntry(metaFilePathp, metaFilePath))
+                                                                    if (ValidateDuplicateEntry(relativeFilePath, sourceRootPath))
                                                                     {
                                                                         if (!isCommandline)
                                                                         {
@@ -368,12 +366,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                                " is " + manualFileList[j].ISOLevelMD5 + " for " + manualFileList[j].Name +
                                                                                ". The generated SHA-2/MD5 value is " + fileHashValue);
 
-                                                                    if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                    if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                     {
                                                                         DistinctLSTList.Add(new LST
                                                                         {
-                                                                            Name = metaFilePathp,
-                                                                            CopyPath = metaFilePathp,
+                                                                            Name = relativeFilePath,
+                                                                            CopyPath = relativeFilePath,
                                                                             FileLevelMD5 = manualFileList[j].ISOLevelMD5,
                                                                             IsFileLevelMD5Valid = "Invalid"
                                                                         });
@@ -381,10 +379,10 @@ namespace USBRecoveryCreator.ViewModel
                                                                 }
                                                                 else
                                                                 {
-                                                                    metaFilePathp = manualFileList[j].Copypath + "\\" + manualFileList[j].Name;
+                                                                    relativeFilePath = manualFileList[j].Copypath + "\\" + manualFileList[j].Name;
                                                                     DistinctLSTList.Add(new LST
                                                                     {
-                                                                        Name = metaFilePathp,
+                                                                        Name = relativeFilePath,
                                                                         IsFileLevelMD5Valid = "Invalid"
                                                                     });
                                                                 }
@@ -435,8 +433,7 @@ namespace USBRecoveryCreator.ViewModel
                                                     {
                                                         if (manualFileList[j].ISOLevelMD5.Length == Constants.MD5Length)
                                                         {
-                                                            string fileHashValue = string.Empty;
-                                                            fileHashValue = md5Cyrpto.GetFileMD5Hash(tempFilePath);
+                                                            string fileHashValue = md5Cyrpto.GetFileMD5Hash(tempFilePath);
                                                             fileName = tempFilePath;
 
                                                             if (fileHashValue == manualFileList[j].ISOLevelMD5)
@@ -469,7 +466,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                         break;
                                                                     }
                                                                     // User tries to generate lst/metafile and burn it without validation.
-                                                                    if (ValidateDuplicateEntry(metaFilePathp, metaFilePath))
+                                                                    if (ValidateDuplicateEntry(relativeFilePath, sourceRootPath))
                                                                     {
                                                                         if (!isCommandline)
                                                                         {
@@ -492,12 +489,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                                " is " + manualFileList[j].ISOLevelMD5 + " for " + manualFileList[j].Name +
                                                                                ". The generated SHA-2/MD5 value is " + fileHashValue);
 
-                                                                        if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                        if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                         {
                                                                             DistinctLSTList.Add(new LST
                                                                             {
-                                                                                Name = metaFilePathp,
-                                                                                CopyPath = metaFilePathp,
+                                                                                Name = relativeFilePath,
+                                                                                CopyPath = relativeFilePath,
                                                                                 FileLevelMD5 = manualFileList[j].ISOLevelMD5,
                                                                                 IsFileLevelMD5Valid = "Invalid"
                                                                             });
@@ -506,10 +503,10 @@ namespace USBRecoveryCreator.ViewModel
                                                                 }
                                                                 else
                                                                 {
-                                                                    metaFilePathp = manualFileList[j].Copypath + "\\" + manualFileList[j].Name;
+                                                                    relativeFilePath = manualFileList[j].Copypath + "\\" + manualFileList[j].Name;
                                                                     DistinctLSTList.Add(new LST
                                                                     {
-                                                                        Name = metaFilePathp,
+                                                                        Name = relativeFilePath,
                                                                         IsFileLevelMD5Valid = "Invalid"
                                                                     });
                                                                 }
@@ -550,7 +547,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                         break;
                                                                     }
                                                                     // User tries to generate lst/metafile and burn it without validation.
-                                                                    if (ValidateDuplicateEntry(metaFilePathp, metaFilePath))
+                                                                    if (ValidateDuplicateEntry(relativeFilePath, sourceRootPath))
                                                                     {
                                                                         if (!isCommandline)
                                                                         {
@@ -572,12 +569,12 @@ namespace USBRecoveryCreator.ViewModel
                                                                         Logger.Log("SHA-2/MD5 Value for " + Constants.OrderNo +
                                                                         " is " + manualFileList[j].ISOLevelMD5 + " for " + manualFileList[j].Name +
                                                                         ". The generated SHA-2/MD5 value is " + fileHashValue);
-                                                                        if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                        if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                         {
                                                                             DistinctLSTList.Add(new LST
                                                                             {
-                                                                                Name = metaFilePathp,
-                                                                                CopyPath = metaFilePathp,
+                                                                                Name = relativeFilePath,
+                                                                                CopyPath = relativeFilePath,
                                                                                 FileLevelMD5 = manualFileList[j].ISOLevelMD5,
                                                                                 IsFileLevelMD5Valid = "Invalid"
                                                                             });
@@ -586,17 +583,17 @@ namespace USBRecoveryCreator.ViewModel
                                                                 }
                                                                 else
                                                                 {
-                                                                    metaFilePathp = manualFileList[j].Copypath + "\\" + manualFileList[j].Name;
+                                                                    relativeFilePath = manualFileList[j].Copypath + "\\" + manualFileList[j].Name;
                                                                     DistinctLSTList.Add(new LST
                                                                     {
-                                                                        Name = metaFilePathp,
+                                                                        Name = relativeFilePath,
                                                                         IsFileLevelMD5Valid = "Invalid"
                                                                     });
                                                                 }
                                                             }
                                                             catch (Exception er)
                                                             {
-                                                                if ((Constants.IsExtensiveLog))
+                                                                if (Constants.IsExtensiveLog)
                                                                 {
                                                                     Logger.LogException("There was an exception while generating CRC/MD5",
                                                                         er);
@@ -604,7 +601,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                 Logger.Log("There was an exception while generating CRC/MD5");
                                                                 DistinctLSTList.Add(new LST
                                                                 {
-                                                                    Name = metaFilePathp,
+                                                                    Name = relativeFilePath,
                                                                     IsFileLevelMD5Valid = "Invalid"
                                                                 });
                                                             }
@@ -616,7 +613,7 @@ namespace USBRecoveryCreator.ViewModel
                                             {
                                                 DistinctLSTList.Add(new LST
                                                 {
-                                                    Name = metaFilePathp,
+                                                    Name = relativeFilePath,
                                                     IsFileLevelMD5Valid = "Missing"
                                                 });
                                             }
@@ -655,24 +652,23 @@ namespace USBRecoveryCreator.ViewModel
                                                 break;
                                             }
                                         }
-                                        USBRecoveryCreator.Model.File fileInfo = fileList[j];
-                                        if (objDDM.Recovery.PartitionList[i].ID == fileInfo.Partition)
+                                        USBRecoveryCreator.Model.File recoveryFile = fileList[j];
+                                        if (objDDM.Recovery.PartitionList[i].ID == recoveryFile.Partition)
                                         {
                                             drivePath = Path.GetDirectoryName(FilePath);
-                                            Path.Combine(drivePath, fileInfo.Name);
+                                            Path.Combine(drivePath, recoveryFile.Name);
                                             string drv = SelectedUSB.DriveLetter + @"\";
-                                            Path.Combine(drivePath, fileInfo.Name);
-                                            fileName = fileInfo.Name;
+                                            Path.Combine(drivePath, recoveryFile.Name);
+                                            fileName = recoveryFile.Name;
                                             string ext = Path.GetExtension(fileList[j].Name);
 
                                             if (ext.ToLower() != ".iso")
                                             {
                                                 if (IsMETAFileValidation == false)
                                                 {
-                                                    if (fileInfo.Copy == 0)
+                                                    if (recoveryFile.Copy == 0)
                                                     {
-                                                        List<FileContent> fileContentList = new List<FileContent>();
-                                                        fileContentList = fileInfo.FileContentList;
+                                                        List<FileContent> fileContentList = recoveryFile.FileContentList;
 
                                                         if (fileContentList.Count > 0)
                                                         {
@@ -700,7 +696,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     if (fPath.StartsWith("."))
                                                                         fPath = fPath.Substring(1);
 
-                                                                    string path = metaFilePath + "\\" + fPath;
+                                                                    string path = sourceRootPath + "\\" + fPath;
 
                                                                     fileName = path;
 
@@ -742,7 +738,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                         }
                                                                                         if (ValidateDuplicateEntry(
                                                                                             fileContent.Path,
-                                                                                            metaFilePath))
+                                                                                            sourceRootPath))
                                                                                         {
                                                                                             if (!isCommandline)
                                                                                             {
@@ -828,7 +824,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                         break;
                                                                                     }
                                                                                     if (ValidateDuplicateEntry(
-                                                                                        fileContent.Path, metaFilePath))
+                                                                                        fileContent.Path, sourceRootPath))
                                                                                     {
                                                                                         if (!isCommandline)
                                                                                         {
@@ -944,7 +940,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                             break;
                                                                                         }
                                                                                         if (ValidateDuplicateEntry(
-                                                                                            fileContent.Path, metaFilePath))
+                                                                                            fileContent.Path, sourceRootPath))
                                                                                         {
                                                                                             if (!isCommandline)
                                                                                             {
@@ -1077,7 +1073,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                             break;
                                                                                         }
                                                                                         if (ValidateDuplicateEntry(
-                                                                                            fileContent.Path, metaFilePath))
+                                                                                            fileContent.Path, sourceRootPath))
                                                                                         {
                                                                                             if (!isCommandline)
                                                                                             {
@@ -1178,7 +1174,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                         break;
                                                                                     }
                                                                                     if (ValidateDuplicateEntry(
-                                                                                        fileContent.Path, metaFilePath))
+                                                                                        fileContent.Path, sourceRootPath))
                                                                                     {
                                                                                         if (!isCommandline)
                                                                                         {
@@ -1293,7 +1289,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                             break;
                                                                                         }
                                                                                         if (ValidateDuplicateEntry(
-                                                                                            fileContent.Path, metaFilePath))
+                                                                                            fileContent.Path, sourceRootPath))
                                                                                         {
                                                                                             if (!isCommandline)
                                                                                             {
@@ -1399,21 +1395,21 @@ namespace USBRecoveryCreator.ViewModel
                                                             loopCounter++;
                                                         }
 
-                                                        var metaFilePathp = fileInfo.CopyPath + "\\" + fileInfo.Name;
+                                                        var relativeFilePath = recoveryFile.CopyPath + "\\" + recoveryFile.Name;
 
-                                                        string path = metaFilePath + fileInfo.CopyPath + "\\" + fileInfo.Name;
+                                                        string path = sourceRootPath + recoveryFile.CopyPath + "\\" + recoveryFile.Name;
                                                         fileName = path;
                                                         if (System.IO.File.Exists(path))
                                                         {
                                                             if (!isCommandline)
                                                             {
-                                                                if (fileInfo.CheckSHA.Length == Constants.SHA256Length)
+                                                                if (recoveryFile.CheckSHA.Length == Constants.SHA256Length)
                                                                 {
                                                                     if (System.IO.File.Exists(path))
                                                                     {
                                                                         string fileHashValue = sha256.sha256_hash(path);
                                                                         if (fileHashValue ==
-                                                                            fileInfo.CheckSHA)
+                                                                            recoveryFile.CheckSHA)
                                                                         {
                                                                             if (!isCommandline)
                                                                             {
@@ -1447,8 +1443,8 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 break;
                                                                             }
                                                                             if (ValidateDuplicateEntry(
-                                                                                metaFilePathp,
-                                                                                metaFilePath))
+                                                                                relativeFilePath,
+                                                                                sourceRootPath))
                                                                             {
                                                                                 if (!isCommandline)
                                                                                 {
@@ -1485,18 +1481,18 @@ namespace USBRecoveryCreator.ViewModel
 
                                                                                 Logger.Log("SHA-2/MD5 Value for " +
                                                                                        Constants.OrderNo +
-                                                                                           " is " + fileInfo.CheckSHA +
-                                                                                           " for " + fileInfo.Name +
+                                                                                           " is " + recoveryFile.CheckSHA +
+                                                                                           " for " + recoveryFile.Name +
                                                                                         ". The generated SHA-2/MD5 value is " + fileHashValue);
 
-                                                                                if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                                if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                                 {
                                                                                     DistinctLSTList.Add(
                                                                                         new LST
                                                                                         {
-                                                                                            Name = metaFilePathp,
+                                                                                            Name = relativeFilePath,
                                                                                             CopyPath =
-                                                                                                metaFilePathp,
+                                                                                                relativeFilePath,
                                                                                             IsFileLevelMD5Valid
                                                                                                 = "Invalid"
                                                                                         });
@@ -1508,7 +1504,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     {
                                                                         DistinctLSTList.Add(new LST
                                                                         {
-                                                                            Name = metaFilePathp,
+                                                                            Name = relativeFilePath,
                                                                             IsFileLevelMD5Valid = "Invalid"
                                                                         });
                                                                     }
@@ -1574,15 +1570,15 @@ namespace USBRecoveryCreator.ViewModel
                                                                     break;
                                                                 }
 
-                                                                if (fileInfo.CheckSHA != null && fileInfo.CheckSHA.Length > 0)
+                                                                if (recoveryFile.CheckSHA != null && recoveryFile.CheckSHA.Length > 0)
                                                                 {
-                                                                    if (fileInfo.CheckSHA.Length == Constants.SHA256Length)
+                                                                    if (recoveryFile.CheckSHA.Length == Constants.SHA256Length)
                                                                     {
                                                                         if (System.IO.File.Exists(path))
                                                                         {
                                                                             string fileHashValue = sha256.sha256_hash(path);
                                                                             if (fileHashValue ==
-                                                                                fileInfo.CheckSHA)
+                                                                                recoveryFile.CheckSHA)
                                                                             {
                                                                                 if (!isCommandline)
                                                                                 {
@@ -1616,8 +1612,8 @@ namespace USBRecoveryCreator.ViewModel
                                                                                     break;
                                                                                 }
                                                                                 if (ValidateDuplicateEntry(
-                                                                                    metaFilePathp,
-                                                                                    metaFilePath))
+                                                                                    relativeFilePath,
+                                                                                    sourceRootPath))
                                                                                 {
                                                                                     if (!isCommandline)
                                                                                     {
@@ -1645,18 +1641,18 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 {
                                                                                     Logger.Log("SHA-2/MD5 Value for " +
                                                                                            Constants.OrderNo +
-                                                                                               " is " + fileInfo.CheckSHA +
-                                                                                               " for " + fileInfo.Name +
+                                                                                               " is " + recoveryFile.CheckSHA +
+                                                                                               " for " + recoveryFile.Name +
                                                                                             ". The generated SHA-2/MD5 value is " + fileHashValue);
 
-                                                                                    if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                                    if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                                     {
                                                                                         DistinctLSTList.Add(
                                                                                             new LST
                                                                                             {
-                                                                                                Name = metaFilePathp,
+                                                                                                Name = relativeFilePath,
                                                                                                 CopyPath =
-                                                                                                    metaFilePathp,
+                                                                                                    relativeFilePath,
                                                                                                 IsFileLevelMD5Valid
                                                                                                     = "Invalid"
                                                                                             });
@@ -1668,13 +1664,13 @@ namespace USBRecoveryCreator.ViewModel
                                                                         {
                                                                             DistinctLSTList.Add(new LST
                                                                             {
-                                                                                Name = metaFilePathp,
+                                                                                Name = relativeFilePath,
                                                                                 IsFileLevelMD5Valid = "Invalid"
                                                                             });
                                                                         }
                                                                     }
                                                                 }
-                                                                else if (fileInfo.ISOLevelMD5.Length == Constants.MD5Length)
+                                                                else if (recoveryFile.ISOLevelMD5.Length == Constants.MD5Length)
                                                                 {
                                                                     if (worker.CancellationPending)
                                                                     {
@@ -1686,7 +1682,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     }
                                                                     string fileHashValue =
                                                                         md5Cyrpto.GetFileMD5Hash(path);
-                                                                    if (fileHashValue == fileInfo.ISOLevelMD5)
+                                                                    if (fileHashValue == recoveryFile.ISOLevelMD5)
                                                                     {
                                                                         if (!isCommandline)
                                                                         {
@@ -1717,7 +1713,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                             break;
                                                                         }
                                                                         if (ValidateDuplicateEntry(
-                                                                            metaFilePathp, metaFilePath))
+                                                                            relativeFilePath, sourceRootPath))
                                                                         {
                                                                             if (!isCommandline)
                                                                             {
@@ -1753,18 +1749,18 @@ namespace USBRecoveryCreator.ViewModel
                                                                             }
                                                                             Logger.Log("SHA-2/MD5 Value for " +
                                                                                        Constants.OrderNo +
-                                                                                           " is " + fileInfo.ISOLevelMD5 +
-                                                                                           " for " + fileInfo.Name +
+                                                                                           " is " + recoveryFile.ISOLevelMD5 +
+                                                                                           " for " + recoveryFile.Name +
                                                                                         ". The generated SHA-2/MD5 value is " + fileHashValue);
 
-                                                                            if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                            if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                             {
                                                                                 DistinctLSTList.Add(
                                                                                     new LST
                                                                                     {
-                                                                                        Name = metaFilePathp,
+                                                                                        Name = relativeFilePath,
                                                                                         CopyPath =
-                                                                                            metaFilePathp,
+                                                                                            relativeFilePath,
                                                                                         IsFileLevelMD5Valid
                                                                                             = "Invalid"
                                                                                     });
@@ -1790,7 +1786,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                         var fileHash = fileHashValue.ToString("X");
                                                                         fileHash = fileHash.PadLeft(Constants.CRCLength, '0');
 
-                                                                        if (fileHash == fileInfo.ISOLevelMD5)
+                                                                        if (fileHash == recoveryFile.ISOLevelMD5)
                                                                         {
                                                                             if (!isCommandline)
                                                                             {
@@ -1821,7 +1817,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                                 break;
                                                                             }
                                                                             if (ValidateDuplicateEntry(
-                                                                                metaFilePathp, metaFilePath))
+                                                                                relativeFilePath, sourceRootPath))
                                                                             {
                                                                                 if (!isCommandline)
                                                                                 {
@@ -1849,18 +1845,18 @@ namespace USBRecoveryCreator.ViewModel
                                                                             {
                                                                                 Logger.Log("SHA-2/MD5 Value for " +
                                                                                        Constants.OrderNo +
-                                                                                           " is " + fileInfo.ISOLevelMD5 +
-                                                                                           " for " + fileInfo.Name +
+                                                                                           " is " + recoveryFile.ISOLevelMD5 +
+                                                                                           " for " + recoveryFile.Name +
                                                                                         ". The generated SHA-2/MD5 value is " + fileHash);
 
-                                                                                if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                                if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                                 {
                                                                                     DistinctLSTList.Add(
                                                                                         new LST
                                                                                         {
-                                                                                            Name = metaFilePathp,
+                                                                                            Name = relativeFilePath,
                                                                                             CopyPath =
-                                                                                                metaFilePathp,
+                                                                                                relativeFilePath,
                                                                                             IsFileLevelMD5Valid
                                                                                                 = "Invalid"
                                                                                         });
@@ -1878,7 +1874,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                             ResetStatusProperties();
                                                                             break;
                                                                         }
-                                                                        if ((Constants.IsExtensiveLog))
+                                                                        if (Constants.IsExtensiveLog)
                                                                         {
                                                                             Logger.LogException(
                                                                                 "There was an exception while generating CRC/MD5",
@@ -1888,7 +1884,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                             "There was an exception while generating CRC/MD5");
                                                                         DistinctLSTList.Add(new LST
                                                                         {
-                                                                            Name = metaFilePathp,
+                                                                            Name = relativeFilePath,
                                                                             IsFileLevelMD5Valid = "Invalid"
                                                                         });
                                                                     }
@@ -1899,7 +1895,7 @@ namespace USBRecoveryCreator.ViewModel
                                                         {
                                                             DistinctLSTList.Add(new LST
                                                             {
-                                                                Name = metaFilePathp,
+                                                                Name = relativeFilePath,
                                                                 IsFileLevelMD5Valid = "Missing"
                                                             });
                                                         }
@@ -1924,23 +1920,23 @@ namespace USBRecoveryCreator.ViewModel
 
                                                     string path = string.Empty;
 
-                                                    var metaFilePathp = fileInfo.CopyPath + "\\" + fileInfo.Name;
+                                                    var relativeFilePath = recoveryFile.CopyPath + "\\" + recoveryFile.Name;
                                                     if (IsMETAFileValidation)
-                                                        path = metaFilePath + "\\" + fileInfo.Name;
+                                                        path = sourceRootPath + "\\" + recoveryFile.Name;
                                                     else
-                                                        path = metaFilePath + fileInfo.CopyPath + "\\" + fileInfo.Name;
+                                                        path = sourceRootPath + recoveryFile.CopyPath + "\\" + recoveryFile.Name;
 
                                                     fileName = path;
 
                                                     if (System.IO.File.Exists(path))
                                                     {
-                                                        if (fileInfo.CheckSHA.Length ==
+                                                        if (recoveryFile.CheckSHA.Length ==
                                                             Constants.SHA256Length)
                                                         {
                                                             string fileHashValue_sha =
                                                                 sha256.sha256_hash(path);
                                                             if (fileHashValue_sha ==
-                                                                fileInfo.CheckSHA)
+                                                                recoveryFile.CheckSHA)
                                                             {
                                                                 if (!isCommandline)
                                                                 {
@@ -1971,7 +1967,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     break;
                                                                 }
                                                                 if (ValidateDuplicateEntry(
-                                                                    "\\" + fileInfo.Name, metaFilePath))
+                                                                    "\\" + recoveryFile.Name, sourceRootPath))
                                                                 {
                                                                     if (!isCommandline)
                                                                     {
@@ -2007,17 +2003,17 @@ namespace USBRecoveryCreator.ViewModel
                                                                     }
                                                                     Logger.Log("SHA-2/MD5 Value for " +
                                                                            Constants.OrderNo +
-                                                                               " is " + fileInfo.CheckSHA +
-                                                                               " for " + fileInfo.Name +
+                                                                               " is " + recoveryFile.CheckSHA +
+                                                                               " for " + recoveryFile.Name +
                                                                             ". The generated SHA-2/MD5 value is " + fileHashValue_sha);
-                                                                    if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                    if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                     {
                                                                         DistinctLSTList.Add(
                                                                             new LST
                                                                             {
-                                                                                Name = metaFilePathp,
+                                                                                Name = relativeFilePath,
                                                                                 CopyPath =
-                                                                                    metaFilePathp,
+                                                                                    relativeFilePath,
                                                                                 IsFileLevelMD5Valid
                                                                                     = "Invalid"
                                                                             });
@@ -2025,7 +2021,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                 }
                                                             }
                                                         }
-                                                        else if (fileInfo.ISOLevelMD5.Length ==
+                                                        else if (recoveryFile.ISOLevelMD5.Length ==
                                                                  Constants.MD5Length)
                                                         {
                                                             if (worker.CancellationPending)
@@ -2038,7 +2034,7 @@ namespace USBRecoveryCreator.ViewModel
                                                             }
                                                             string fileHashValue =
                                                                 md5Cyrpto.GetFileMD5Hash(path);
-                                                            if (fileHashValue == fileInfo.ISOLevelMD5)
+                                                            if (fileHashValue == recoveryFile.ISOLevelMD5)
                                                             {
                                                                 if (!isCommandline)
                                                                 {
@@ -2069,7 +2065,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     break;
                                                                 }
                                                                 if (ValidateDuplicateEntry(
-                                                                    "\\" + fileInfo.Name, metaFilePath))
+                                                                    "\\" + recoveryFile.Name, sourceRootPath))
                                                                 {
                                                                     if (!isCommandline)
                                                                     {
@@ -2106,18 +2102,18 @@ namespace USBRecoveryCreator.ViewModel
 
                                                                     Logger.Log("SHA-2/MD5 Value for " +
                                                                            Constants.OrderNo +
-                                                                               " is " + fileInfo.ISOLevelMD5 +
-                                                                               " for " + fileInfo.Name +
+                                                                               " is " + recoveryFile.ISOLevelMD5 +
+                                                                               " for " + recoveryFile.Name +
                                                                             ". The generated SHA-2/MD5 value is " + fileHashValue);
 
-                                                                    if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                    if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                     {
                                                                         DistinctLSTList.Add(
                                                                             new LST
                                                                             {
-                                                                                Name = metaFilePathp,
+                                                                                Name = relativeFilePath,
                                                                                 CopyPath =
-                                                                                    metaFilePathp,
+                                                                                    relativeFilePath,
                                                                                 IsFileLevelMD5Valid
                                                                                     = "Invalid"
                                                                             });
@@ -2143,7 +2139,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                 var fileHash = fileHashValue.ToString("X");
                                                                 fileHash = fileHash.PadLeft(Constants.CRCLength, '0');
 
-                                                                if (fileHash == fileInfo.ISOLevelMD5)
+                                                                if (fileHash == recoveryFile.ISOLevelMD5)
                                                                 {
                                                                     if (!isCommandline)
                                                                     {
@@ -2176,7 +2172,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     }
 
                                                                     if (ValidateDuplicateEntry(
-                                                                        "\\" + fileInfo.Name, metaFilePath))
+                                                                        "\\" + recoveryFile.Name, sourceRootPath))
                                                                     {
                                                                         if (!isCommandline)
                                                                         {
@@ -2206,19 +2202,19 @@ namespace USBRecoveryCreator.ViewModel
                                                                         Logger.Log(
                                                                         "SHA-2/MD5 Value for " +
                                                                                        Constants.OrderNo +
-                                                                               " is " + fileInfo.ISOLevelMD5 +
-                                                                               " for " + fileInfo.Name +
+                                                                               " is " + recoveryFile.ISOLevelMD5 +
+                                                                               " for " + recoveryFile.Name +
                                                                             ". The generated SHA-2/MD5 value is " +
                                                                         fileHash);
 
-                                                                        if (DistinctLSTList.Where(x => x.CopyPath == metaFilePathp).Count() == 0)
+                                                                        if (DistinctLSTList.Where(x => x.CopyPath == relativeFilePath).Count() == 0)
                                                                         {
                                                                             DistinctLSTList.Add(
                                                                                  new LST
                                                                                  {
-                                                                                     Name = metaFilePathp,
+                                                                                     Name = relativeFilePath,
                                                                                      CopyPath =
-                                                                                         metaFilePathp,
+                                                                                         relativeFilePath,
                                                                                      IsFileLevelMD5Valid
                                                                                          = "Invalid"
                                                                                  });
@@ -2236,7 +2232,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     ResetStatusProperties();
                                                                     break;
                                                                 }
-                                                                if ((Constants.IsExtensiveLog))
+                                                                if (Constants.IsExtensiveLog)
                                                                 {
                                                                     Logger.LogException(
                                                                         "There was an exception while generating CRC/MD5",
@@ -2246,7 +2242,7 @@ namespace USBRecoveryCreator.ViewModel
                                                                     "There was an exception while generating CRC/MD5");
                                                                 DistinctLSTList.Add(new LST
                                                                 {
-                                                                    Name = metaFilePathp,
+                                                                    Name = relativeFilePath,
                                                                     IsFileLevelMD5Valid = "Invalid"
                                                                 });
                                                             }
@@ -2256,7 +2252,7 @@ namespace USBRecoveryCreator.ViewModel
                                                     {
                                                         DistinctLSTList.Add(new LST
                                                         {
-                                                            Name = metaFilePathp,
+                                                            Name = relativeFilePath,
                                                             IsFileLevelMD5Valid = "Missing"
                                                         });
                                                     }
@@ -2268,10 +2264,8 @@ namespace USBRecoveryCreator.ViewModel
                                 }
                                 else
                                 {
-                                    {
                                         TimeElapsed = string.Empty;
                                         TimeRemaining = string.Empty;
-                                    }
                                     break;
                                 }
                             }
@@ -2349,10 +2343,8 @@ namespace USBRecoveryCreator.ViewModel
                                             }
                                             else
                                             {
-                                                {
                                                     TimeElapsed = string.Empty;
                                                     TimeRemaining = string.Empty;
-                                                }
                                                 break;
                                             }
                                         }
@@ -2383,7 +2375,7 @@ namespace USBRecoveryCreator.ViewModel
                             {
                                 SetActivePartition();
 
-                                if ((Constants.IsExtensiveLog))
+                                if (Constants.IsExtensiveLog)
                                 {
                                     Logger.LogException("Unauthorized Access Exception occured", ua);
                                 }
@@ -2395,7 +2387,7 @@ namespace USBRecoveryCreator.ViewModel
 
                                 SetActivePartition();
 
-                                if ((Constants.IsExtensiveLog))
+                                if (Constants.IsExtensiveLog)
                                 {
                                     Logger.LogException("Generic Error occured", ex);
                                 }
@@ -2450,7 +2442,7 @@ namespace USBRecoveryCreator.ViewModel
             {
                 if (e != null)
                     e.Cancel = true;
-                if ((Constants.IsExtensiveLog))
+                if (Constants.IsExtensiveLog)
                 {
                     Logger.LogException("File not found", fnf);
                 }
@@ -2498,7 +2490,7 @@ namespace USBRecoveryCreator.ViewModel
             {
                 IsUSBValidationCompleted = false;
                 MessageStatus = "LST file associated with the usb key is corrupted.";
-                if ((Constants.IsExtensiveLog))
+                if (Constants.IsExtensiveLog)
                 {
                     Logger.LogException("There was an exception during creation of LST list",
                         er);
