@@ -16,17 +16,17 @@ namespace USBRecoveryCreator.ViewModel
 		public void CopyFiles(System.ComponentModel.BackgroundWorker copyBackgroundWorker, System.ComponentModel.DoWorkEventArgs e)
 		{
 			this.ISByteProgressVisible = true;
-			USBRecoveryCreator.Utilities.Cypher cypher = new USBRecoveryCreator.Utilities.Cypher();
+			Cypher cypher = new Cypher();
 			USBRecoveryCreator.Model.File file = null;
 			try
 			{
-				USBRecoveryCreator.Utilities.Logger.Log("Copying Started");
+				Logger.Log("Copying Started");
 				List<USBRecoveryCreator.Model.Partition> partitionList = this.objDDM.Recovery.PartitionList;
 				this.filesList = this.objDDM.Recovery.FileList;
 				List<USBRecoveryCreator.Model.ManualFile> manualFileList = this.objDDM.Recovery.ManualFileList;
 				for (int i = 0; i < manualFileList.Count; i++)
 				{
-					this.maxBytes += (long)manualFileList[i].FContent.Length;
+					this.maxBytes += manualFileList[i].FContent.Length;
 				}
 				for (int j = 0; j < partitionList.Count; j++)
 				{
@@ -63,7 +63,7 @@ namespace USBRecoveryCreator.ViewModel
 							if (!System.IO.File.Exists(sourcePath) && Constants.IsDMT)
 							{
 								List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
-								USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
+								USBRecoveryCreator.Model.File downloadFile = downloadList.Single(x => x.Name == file.Name);
 								downloadFile.Partition = 1;
 								this.MyDownloadFile(downloadFile);
 							}
@@ -72,8 +72,7 @@ namespace USBRecoveryCreator.ViewModel
 								long byteSize = 0L;
 								if (file.Copy == 0)
 								{
-									List<USBRecoveryCreator.Model.FileContent> fileContentList = new List<USBRecoveryCreator.Model.FileContent>();
-									fileContentList = file.FileContentList;
+									List<USBRecoveryCreator.Model.FileContent> fileContentList = file.FileContentList;
 									if (fileContentList.Count > 0)
 									{
 										foreach (USBRecoveryCreator.Model.FileContent fileContent in fileContentList)
@@ -89,7 +88,7 @@ namespace USBRecoveryCreator.ViewModel
 												byteSize = (long)fileContent.Size * Constants.MB;
 												this.maxBytes += (long)fileContent.Size * Constants.MB;
 											}
-											if (byteSize > (long)UInt32.MaxValue && partitionList[j].Format == "FAT32")
+											if (byteSize > UInt32.MaxValue && partitionList[j].Format == "FAT32")
 											{
 												if (copyBackgroundWorker.CancellationPending)
 												{
@@ -131,7 +130,7 @@ namespace USBRecoveryCreator.ViewModel
 								{
 									FileInfo fileInfo = new FileInfo(sourcePath);
 									this.maxBytes += fileInfo.Length;
-									if (fileInfo.Length > (long)UInt32.MaxValue && partitionList[j].Format == "FAT32")
+									if (fileInfo.Length > UInt32.MaxValue && partitionList[j].Format == "FAT32")
 									{
 										if (copyBackgroundWorker.CancellationPending)
 										{
@@ -188,12 +187,7 @@ namespace USBRecoveryCreator.ViewModel
 										Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 										{
 											this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["InvalidISOFile"], file.Name), string.Empty, Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, string.Empty, App.LanguageInfo["txtExit"]);
-											this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", new object[]
-											{
-												"Recovery file",
-												file.Name,
-												"has been corrupted.  Therefore, the recovery-media creation process is being canceled."
-											}), "Copy file");
+											this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", "Recovery file", file.Name, "has been corrupted.  Therefore, the recovery-media creation process is being canceled."), "Copy file");
 											Logger.Log("Recovery file {0} has been corrupted.  Therefore, the recovery-media creation process is being canceled.");
 											this.mainVM.IsLoaderVisible = "Hidden";
 											this.mainVM.IsMessageFlyoutVisible = true;
@@ -295,10 +289,10 @@ namespace USBRecoveryCreator.ViewModel
 					this.TimeRemaining = string.Empty;
 					this.stopWatch.Start();
 					this.timeSpanElapsed = this.stopWatch.Elapsed;
-					this.TimeElapsed = App.LanguageInfo["txtElapsed"].ToString() + string.Format("{0:00}:{1:00}:{2:00}", this.timeSpanElapsed.Hours, this.timeSpanElapsed.Minutes, this.timeSpanElapsed.Seconds);
+					this.TimeElapsed = App.LanguageInfo["txtElapsed"] + string.Format("{0:00}:{1:00}:{2:00}", this.timeSpanElapsed.Hours, this.timeSpanElapsed.Minutes, this.timeSpanElapsed.Seconds);
 					this.estimatedCopyTime = new TimeSpan(0, 0, (int)(this.maxBytes / this.copyBytesPerSecond));
 					this.initTimeRemaining = this.estimatedCopyTime.ToString();
-					this.TimeRemaining = App.LanguageInfo["txtRemaining"].ToString() + this.initTimeRemaining;
+					this.TimeRemaining = App.LanguageInfo["txtRemaining"] + this.initTimeRemaining;
 					this.start = DateTime.Now;
 					this.ElapsedTime(this.maxBytes);
 					for (int l = 0; l < partitionList.Count; l++)
@@ -363,7 +357,7 @@ namespace USBRecoveryCreator.ViewModel
 													{
 														sevenZipExtractor = new SevenZipExtractor(sourceFilePath);
 													}
-													List<ArchiveFileInfo> archiveEntries = sevenZipExtractor.ArchiveFileData.ToList<ArchiveFileInfo>();
+													List<ArchiveFileInfo> archiveEntries = sevenZipExtractor.ArchiveFileData.ToList();
 													foreach (ArchiveFileInfo archiveEntry in archiveEntries)
 													{
 														if (archiveEntry.IsDirectory)
@@ -373,10 +367,9 @@ namespace USBRecoveryCreator.ViewModel
 													}
 													foreach (ArchiveFileInfo archiveEntry in archiveEntries)
 													{
-														FileStream entryStream = null;
 														if (!archiveEntry.IsDirectory)
 														{
-															using (entryStream = System.IO.File.OpenWrite(Path.Combine(targetPath, archiveEntry.FileName)))
+															using (FileStream entryStream = System.IO.File.OpenWrite(Path.Combine(targetPath, archiveEntry.FileName)))
 															{
 																sevenZipExtractor.ExtractFile(archiveEntry.FileName, entryStream);
 																this.totalBytesRead += entryStream.Length;
@@ -390,12 +383,7 @@ namespace USBRecoveryCreator.ViewModel
 															}
 															else
 															{
-																Console.Write("\r{0}{1}{2}      ", new object[]
-																{
-																	"Copying...",
-																	Convert.ToInt32(this.dProgressPercentage),
-																	"%"
-																});
+																Console.Write("\r{0}{1}{2}      ", "Copying...", Convert.ToInt32(this.dProgressPercentage), "%");
 															}
 														}
 													}
@@ -408,7 +396,7 @@ namespace USBRecoveryCreator.ViewModel
 														if (Constants.IsDMT)
 														{
 															List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
-															USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
+															USBRecoveryCreator.Model.File downloadFile = downloadList.Single(x => x.Name == file.Name);
 															downloadFile.Partition = 1;
 															this.MyDownloadFile(downloadFile);
 															m--;
@@ -423,12 +411,7 @@ namespace USBRecoveryCreator.ViewModel
 															Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 															{
 																this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], file.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-																this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", new object[]
-																{
-																	"Recovery file",
-																	file.Name,
-																	"does not exist in the same location as the META file."
-																}), "Copy file");
+																this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", "Recovery file", file.Name, "does not exist in the same location as the META file."), "Copy file");
 																Logger.Log("Recovery file {0} does not exist in the same location as the META file.");
 																this.IsCreateUSBEnable = true;
 																this.mainVM.IsLoaderVisible = "Hidden";
@@ -464,7 +447,7 @@ namespace USBRecoveryCreator.ViewModel
 																	break;
 																}
 																targetStream.Write(buffer, 0, bytesRead);
-																this.totalBytesRead += (long)bytesRead;
+																this.totalBytesRead += bytesRead;
 																this.dProgressPercentage = this.totalBytesRead * 100L / this.maxBytes;
 																Logger.Log(string.Format("Copying Progress {0} and current file {1}", this.dProgressPercentage, this.fileName));
 																if (!this.isCommandline)
@@ -473,12 +456,7 @@ namespace USBRecoveryCreator.ViewModel
 																}
 																else
 																{
-																	Console.Write("\r{0}{1}{2}      ", new object[]
-																	{
-																		"Copying...",
-																		Convert.ToInt32(this.dProgressPercentage),
-																		"%"
-																	});
+																	Console.Write("\r{0}{1}{2}      ", "Copying...", Convert.ToInt32(this.dProgressPercentage), "%");
 																}
 															}
 															while (bytesRead > 0);
@@ -493,7 +471,7 @@ namespace USBRecoveryCreator.ViewModel
 														if (Constants.IsDMT)
 														{
 															List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
-															USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
+															USBRecoveryCreator.Model.File downloadFile = downloadList.Single(x => x.Name == file.Name);
 															downloadFile.Partition = 1;
 															this.MyDownloadFile(downloadFile);
 															m--;
@@ -508,12 +486,7 @@ namespace USBRecoveryCreator.ViewModel
 															Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 															{
 																this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], file.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-																this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", new object[]
-																{
-																	"Recovery file",
-																	file.Name,
-																	"does not exist in the same location as the META file."
-																}), "Copy file");
+																this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", "Recovery file", file.Name, "does not exist in the same location as the META file."), "Copy file");
 																Logger.Log("Recovery file {0} does not exist in the same location as the META file.");
 																this.IsCreateUSBEnable = true;
 																this.mainVM.IsLoaderVisible = "Hidden";
@@ -530,7 +503,7 @@ namespace USBRecoveryCreator.ViewModel
 											if (Constants.IsDMT)
 											{
 												List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
-												USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
+												USBRecoveryCreator.Model.File downloadFile = downloadList.Single(x => x.Name == file.Name);
 												downloadFile.Partition = 1;
 												this.MyDownloadFile(downloadFile);
 												m--;
@@ -583,12 +556,7 @@ namespace USBRecoveryCreator.ViewModel
 												Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate ()
 												{
 													this.MessageProperties(App.LanguageInfo["USBKeyHeading"], string.Format(App.LanguageInfo["ISOFileNotExist"], file.Name), "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
-													this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", new object[]
-													{
-														"Recovery file",
-														file.Name,
-														"does not exist in the same location as the META file."
-													}), "Copy file");
+													this.SendProgresstoDDS(Constants.Copyfile, string.Format("{0} {1} {2}", "Recovery file", file.Name, "does not exist in the same location as the META file."), "Copy file");
 													Logger.Log("Recovery file {0} does not exist in the same location as the META file.");
 													this.IsCreateUSBEnable = true;
 													this.mainVM.IsLoaderVisible = "Hidden";
@@ -737,10 +705,10 @@ namespace USBRecoveryCreator.ViewModel
 								manualFilePath = selectedDrvLetter + "\\" + manualFilePath;
 								using (FileStream manualFileStream = System.IO.File.Create(manualFilePath))
 								{
-									byte[] bytes2 = Encoding.UTF8.GetBytes(fcontent);
-									manualFileStream.Write(bytes2, 0, bytes2.Length);
+									byte[] contentBytes = Encoding.UTF8.GetBytes(fcontent);
+									manualFileStream.Write(contentBytes, 0, contentBytes.Length);
 								}
-								this.totalBytesRead += (long)fcontent.Length;
+								this.totalBytesRead += fcontent.Length;
 								this.dProgressPercentage = this.totalBytesRead * 100L / this.maxBytes;
 								if (!this.isCommandline)
 								{
@@ -748,12 +716,7 @@ namespace USBRecoveryCreator.ViewModel
 								}
 								else
 								{
-									Console.Write("\r{0}{1}{2}      ", new object[]
-									{
-										"Copying...",
-										Convert.ToInt32(this.dProgressPercentage),
-										"%"
-									});
+									Console.Write("\r{0}{1}{2}      ", "Copying...", Convert.ToInt32(this.dProgressPercentage), "%");
 								}
 							}
 						}
@@ -800,7 +763,7 @@ namespace USBRecoveryCreator.ViewModel
 				if (Constants.IsDMT)
 				{
 					List<USBRecoveryCreator.Model.File> downloadList = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList;
-					USBRecoveryCreator.Model.File downloadFile = downloadList.Single((USBRecoveryCreator.Model.File x) => x.Name == file.Name);
+					USBRecoveryCreator.Model.File downloadFile = downloadList.Single(x => x.Name == file.Name);
 					downloadFile.Partition = 1;
 					this.MyDownloadFile(downloadFile);
 				}

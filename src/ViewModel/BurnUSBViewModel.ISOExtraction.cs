@@ -20,11 +20,11 @@ namespace USBRecoveryCreator.ViewModel
         /// <summary>
         /// Method to extract the ISO to the given path
         /// </summary>
-        private void ExtractISO(string ISOName, string ExtractionPath, BackgroundWorker copyBackgroundworker, DoWorkEventArgs e)
+        private void ExtractISO(string isoPath, string ExtractionPath, BackgroundWorker copyBackgroundworker, DoWorkEventArgs e)
         {
             try
             {
-                using (FileStream fs = System.IO.File.Open(ISOName, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (FileStream fs = System.IO.File.Open(isoPath, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
                     UdfReader reader = new UdfReader(fs, 2048);
                     percentPerFile = 100 / (double)_counter;
@@ -45,27 +45,27 @@ namespace USBRecoveryCreator.ViewModel
         /// <summary>
         /// Method to extract directory and then take action to copy each file from within the iso
         /// </summary>
-        private void ExtractDirectory(DiscDirectoryInfo Dinfo, string RootPath, string PathinISO, BackgroundWorker copyBackgroundWorker, DoWorkEventArgs e)
+        private void ExtractDirectory(DiscDirectoryInfo directory, string RootPath, string PathinISO, BackgroundWorker copyBackgroundWorker, DoWorkEventArgs e)
         {
 
             try
             {
                 if (PathinISO != null)
                 {
-                    PathinISO = PathinISO + "\\" + Dinfo.Name;
+                    PathinISO = PathinISO + "\\" + directory.Name;
                 }
-                RootPath = RootPath + "\\" + Dinfo.Name;
+                RootPath = RootPath + "\\" + directory.Name;
 
                 AppendDirectory(RootPath);
-                foreach (var dinfo in Dinfo.GetDirectories())
+                foreach (var subDirectory in directory.GetDirectories())
                 {
                     if (MessageStatus != Constants.USBUnplugged && MessageStatus != Constants.CopyFailed)
                     {
-                        ExtractDirectory(dinfo, RootPath, PathinISO, copyBackgroundWorker, e);
+                        ExtractDirectory(subDirectory, RootPath, PathinISO, copyBackgroundWorker, e);
                     }
                 }
 
-                foreach (var finfo in Dinfo.GetFiles())
+                foreach (var finfo in directory.GetFiles())
                 {
                     loopCounter++;
                     if (copyBackgroundWorker.CancellationPending == true)
@@ -225,18 +225,18 @@ namespace USBRecoveryCreator.ViewModel
         {
             try
             {
-                if (!(isFileCount))
+                if (!isFileCount)
                 {
                     _counter = Directory.GetFiles(sDir).Count();
                     isFileCount = true;
                 }
                 foreach (string d in Directory.GetDirectories(sDir))
                 {
-                    if (!(d.Contains("System Volume Information")))
+                    if (!d.Contains("System Volume Information"))
                     {
                         foreach (string f in Directory.GetFiles(d, "*"))
                         {
-                            if (!(f.Contains("System Volume Information")))
+                            if (!f.Contains("System Volume Information"))
                             {
                                 _counter = _counter + 1;
                             }
@@ -262,20 +262,17 @@ namespace USBRecoveryCreator.ViewModel
         {
             Recovery = new Recovery();
             Recovery = objDDM.Recovery;
-            List<File> filelist = Recovery.FileList.GroupBy(i => new { i.Name, i.CopyPath }).Select(g => g.First()).ToList();
-            List<File> flist = filelist.Where(x => x.FileContentList.Count == 0).ToList().Select(m => new File { Name = System.IO.Path.Combine(m.CopyPath, m.Name), CopyPath = System.IO.Path.Combine(m.CopyPath, m.Name), ISOLevelMD5 = m.ISOLevelMD5, CheckSHA = m.CheckSHA }).ToList();
-            List<File> nlist = Recovery.FileList.Where(x => x.FileContentList.Count > 0).ToList();
-            List<FileContent> fc = new List<FileContent>();
-            foreach (File item in nlist)
+            List<File> distinctFiles = Recovery.FileList.GroupBy(i => new { i.Name, i.CopyPath }).Select(g => g.First()).ToList();
+            List<File> checkEntries = distinctFiles.Where(x => x.FileContentList.Count == 0).ToList().Select(m => new File { Name = System.IO.Path.Combine(m.CopyPath, m.Name), CopyPath = System.IO.Path.Combine(m.CopyPath, m.Name), ISOLevelMD5 = m.ISOLevelMD5, CheckSHA = m.CheckSHA }).ToList();
+            List<File> filesWithContents = Recovery.FileList.Where(x => x.FileContentList.Count > 0).ToList();
+            foreach (File item in filesWithContents)
             {
-                fc.AddRange(item.FileContentList);
-                flist.AddRange(item.FileContentList.Select(p => new File { Name = p.Path, CopyPath = p.Path.StartsWith(".") ? p.Path.Substring(1) : p.Path, ISOLevelMD5 = p.MD5, CheckSHA = p.CheckSHA }));
+                checkEntries.AddRange(item.FileContentList.Select(p => new File { Name = p.Path, CopyPath = p.Path.StartsWith(".") ? p.Path.Substring(1) : p.Path, ISOLevelMD5 = p.MD5, CheckSHA = p.CheckSHA }));
 
             }
 
-            flist.AddRange(Recovery.ManualFileList.Select(m => new File { Name = System.IO.Path.Combine(m.Copypath, m.Name), CopyPath = System.IO.Path.Combine(m.Copypath, m.Name), ISOLevelMD5 = m.ISOLevelMD5, CheckSHA = m.CheckSha }));
-            int n = flist.ToList().GroupBy(m => m.CopyPath).ToList().Count;
-            DuplicateList = flist.ToList().GroupBy(m => m.CopyPath).Where(x => x.Skip(1).Any()).SelectMany(g => g).ToList();
+            checkEntries.AddRange(Recovery.ManualFileList.Select(m => new File { Name = System.IO.Path.Combine(m.Copypath, m.Name), CopyPath = System.IO.Path.Combine(m.Copypath, m.Name), ISOLevelMD5 = m.ISOLevelMD5, CheckSHA = m.CheckSha }));
+            DuplicateList = checkEntries.ToList().GroupBy(m => m.CopyPath).Where(x => x.Skip(1).Any()).SelectMany(g => g).ToList();
         }
 
         /// <summary>
@@ -283,12 +280,11 @@ namespace USBRecoveryCreator.ViewModel
         /// </summary>
         private bool ValidateDuplicateEntry(string path, string ValidateSource)
         {
-            string TargetPath = string.Empty;
-            string md5value = string.Empty;
+            string hashValue = string.Empty;
             bool IsValidationSuccess = false;
             USBRecoveryCreator.Model.File fileItem = null;
 
-            TargetPath = ValidateSource + path;
+            string TargetPath = ValidateSource + path;
 
             if (IsMETAFileValidation == false)
             {
@@ -299,9 +295,9 @@ namespace USBRecoveryCreator.ViewModel
                     {
                         if (DuplicateList[i].IsSelected == false)
                         {
-                            md5value = md5Cyrpto.GetFileMD5Hash(TargetPath);
+                            hashValue = md5Cyrpto.GetFileMD5Hash(TargetPath);
 
-                            if (md5value == fileItem.ISOLevelMD5)
+                            if (hashValue == fileItem.ISOLevelMD5)
                             {
                                 DuplicateList.Where(x => x.CopyPath == path).ToList().ForEach(y => y.IsSelected = true);
                                 IsValidationSuccess = true;
@@ -309,8 +305,8 @@ namespace USBRecoveryCreator.ViewModel
                             }
                             else
                             {
-                                md5value = sha256.sha256_hash(TargetPath);
-                                if (md5value == fileItem.ISOLevelMD5)
+                                hashValue = sha256.sha256_hash(TargetPath);
+                                if (hashValue == fileItem.ISOLevelMD5)
                                 {
                                     DuplicateList.Where(x => x.CopyPath == path).ToList().ForEach(y => y.IsSelected = true);
                                     IsValidationSuccess = true;
@@ -318,8 +314,8 @@ namespace USBRecoveryCreator.ViewModel
                                 }
                                 else
                                 {
-                                    md5value = md5Cyrpto.GenerateCRCHash(TargetPath);
-                                    if (md5value == fileItem.ISOLevelMD5)
+                                    hashValue = md5Cyrpto.GenerateCRCHash(TargetPath);
+                                    if (hashValue == fileItem.ISOLevelMD5)
                                     {
                                         DuplicateList.Where(x => x.CopyPath == path).ToList().ForEach(y => y.IsSelected = true);
                                         IsValidationSuccess = true;
@@ -327,7 +323,7 @@ namespace USBRecoveryCreator.ViewModel
                                     }
                                     else
                                     {
-                                        Logger.Log("Validataion failed for " + md5value);
+                                        Logger.Log("Validataion failed for " + hashValue);
 
                                     }
                                 }
@@ -344,9 +340,8 @@ namespace USBRecoveryCreator.ViewModel
 
             else
             {
-                md5value = md5Cyrpto.GetFileMD5Hash(TargetPath);
-                File filematch = DuplicateList.Where(m => m.ISOLevelMD5 == md5value).FirstOrDefault();
-                if (filematch != null)
+                hashValue = md5Cyrpto.GetFileMD5Hash(TargetPath);
+                if (DuplicateList.Where(m => m.ISOLevelMD5 == hashValue).FirstOrDefault() != null)
                 {
                     DuplicateList.RemoveAll(m => m.CopyPath.Contains(path));
                     IsValidationSuccess = true;
@@ -354,9 +349,8 @@ namespace USBRecoveryCreator.ViewModel
                 }
                 else
                 {
-                    md5value = sha256.sha256_hash(TargetPath);
-                    File filematch1 = DuplicateList.Where(m => m.ISOLevelMD5 == md5value).FirstOrDefault();
-                    if (filematch1 != null)
+                    hashValue = sha256.sha256_hash(TargetPath);
+                    if (DuplicateList.Where(m => m.ISOLevelMD5 == hashValue).FirstOrDefault() != null)
                     {
                         DuplicateList.RemoveAll(m => m.CopyPath.Contains(path));
                         IsValidationSuccess = true;
@@ -364,9 +358,8 @@ namespace USBRecoveryCreator.ViewModel
                     }
                     else
                     {
-                        md5value = md5Cyrpto.GenerateCRCHash(TargetPath);
-                        File filematch2 = DuplicateList.Where(m => m.ISOLevelMD5 == md5value).FirstOrDefault();
-                        if (filematch2 != null)
+                        hashValue = md5Cyrpto.GenerateCRCHash(TargetPath);
+                        if (DuplicateList.Where(m => m.ISOLevelMD5 == hashValue).FirstOrDefault() != null)
                         {
                             DuplicateList.RemoveAll(m => m.CopyPath.Contains(path));
                             IsValidationSuccess = true;
@@ -374,7 +367,7 @@ namespace USBRecoveryCreator.ViewModel
                         }
                         else
                         {
-                            Logger.Log("Validataion failed for " + md5value);
+                            Logger.Log("Validataion failed for " + hashValue);
 
                         }
 

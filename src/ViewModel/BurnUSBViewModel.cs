@@ -28,7 +28,6 @@ namespace USBRecoveryCreator.ViewModel
             {
                 Logger.Log("Partition Started");
                 int partialsize = 0;
-                int actualSize = 0;
                 var partitionInfo = objDDM.Recovery.PartitionList;
                 int[] partsize = new int[partitionInfo.Count];
                 int[] filesystem = new int[partitionInfo.Count];
@@ -72,8 +71,7 @@ namespace USBRecoveryCreator.ViewModel
 
                     if (partsize[i] == 0)
                     {
-                        actualSize = GetZeroPartitionsize(partialsize);
-                        partsize[i] = actualSize;
+                        partsize[i] = GetZeroPartitionsize(partialsize);
                         break;
                     }
 
@@ -88,8 +86,7 @@ namespace USBRecoveryCreator.ViewModel
                 string driveId = SelectedUSB.DriveID;
                 try
                 {
-                    bool driveStatus = USBComponentManager.CheckDriveStatus(driveId);
-                    if(driveStatus == false)
+                    if(!USBComponentManager.CheckDriveStatus(driveId))
                     {
                         // The command line checks PartitionFailed; the message flyout checks Driveisinuse.
                         MessageStatus = isCommandline ? Constants.PartitionFailed : Constants.Driveisinuse;
@@ -113,8 +110,7 @@ namespace USBRecoveryCreator.ViewModel
                     //Clean existing partitions
                     USBComponentManager.DeletePartitions(driveId);
                     //Set Partitions
-                    int partition = USBComponentManager.SetPartitions(partsize, filesystem, has_mbr, part_num, driveId);
-                    if (partition == 0)
+                    if (USBComponentManager.SetPartitions(partsize, filesystem, has_mbr, part_num, driveId) == 0)
                     {
                         isPartitioningCompleted = false;
                         MessageStatus = Constants.PartitionFailed;
@@ -228,8 +224,8 @@ namespace USBRecoveryCreator.ViewModel
                 if (File.Exists(FilePath))
                 {
                     FileInfo fi = new FileInfo(FilePath);
-                    long filesizeInBytes = Convert.ToInt64(totalSize) * Constants.MB;
-                    if (fi.Length <= filesizeInBytes)
+                    long usbSizeInBytes = Convert.ToInt64(totalSize) * Constants.MB;
+                    if (fi.Length <= usbSizeInBytes)
                     {
                         try
                         {
@@ -238,8 +234,7 @@ namespace USBRecoveryCreator.ViewModel
                             //Clean existing partitions
                             USBComponentManager.DeletePartitions(driveId);
                             //Set Partitions
-                            int partition = USBComponentManager.SetPartitions(size, filesystem, has_mbr, part_num, driveId);
-                            if (partition == 0)
+                            if (USBComponentManager.SetPartitions(size, filesystem, has_mbr, part_num, driveId) == 0)
                             {
                                 MessageStatus = Constants.PartitionFailed;
                                 Logger.Log(Constants.PartitionFailed);
@@ -288,12 +283,10 @@ namespace USBRecoveryCreator.ViewModel
             {
                 Console.Write("\rFormatting....{0}%     ", 10);
                 Thread.Sleep(1000);
-                char letter = new char();
                 Console.Write("\rFormatting....{0}%     ", 50);
                 driveLetter = SelectedUSB.DriveLetter;
-                letter = driveLetter[driveLetter.Length - 2];
-                bool isformatted = USBDriveFormatter.FormatDrive(letter, Constants.SinglePartitionVolumeName, "FAT32", true);
-                if (isformatted)
+                char letter = driveLetter[driveLetter.Length - 2];
+                if (USBDriveFormatter.FormatDrive(letter, Constants.SinglePartitionVolumeName, "FAT32", true))
                 {
                     Console.Write("\rFormatting....{0}%     ", 100);
                 }
@@ -397,8 +390,7 @@ namespace USBRecoveryCreator.ViewModel
                 driveLetter = SelectedUSB.DriveLetter;
                 char letter = driveLetter[driveLetter.Length - 2];
 
-                bool driveStatus = USBComponentManager.CheckDriveStatus(SelectedUSB.DriveID);
-                if (driveStatus == false)
+                if (!USBComponentManager.CheckDriveStatus(SelectedUSB.DriveID))
                 {
                     // The command line checks FormatFailed; the message flyout checks Driveisinuse.
                     MessageStatus = isCommandline ? Constants.FormatFailed : Constants.Driveisinuse;
@@ -443,7 +435,6 @@ namespace USBRecoveryCreator.ViewModel
 
                     if (i == 0)
                     {
-                        var patitionNo = partitionInfo[i].ID;
                         format = partitionInfo[i].Format;
                         label = partitionInfo[i].Label.Replace(" ", "");
                         if (!USBDriveFormatter.FormatDrive(letter, label, format, true))
@@ -451,7 +442,6 @@ namespace USBRecoveryCreator.ViewModel
                     }
                     else
                     {
-                        var patitionNo = partitionInfo[i].ID;
                         format = partitionInfo[i].Format;
                         label = partitionInfo[i].Label;
                         try
