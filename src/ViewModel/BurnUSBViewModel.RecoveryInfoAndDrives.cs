@@ -28,10 +28,10 @@ namespace USBRecoveryCreator.ViewModel
    String tempFilePath = string.Empty;
    try
    {
-    string ProgramDataLocation = Constants.userRomingFolderRootPath;
-    Directory.CreateDirectory(ProgramDataLocation);
-    tempFilePath = Path.Combine(ProgramDataLocation, manualFile.Name);
-    string fileData = manualFile.FContent.ToString().Replace("\r\n", "\n").Replace("\n", "\r\n");
+    string roamingFolderPath = Constants.userRomingFolderRootPath;
+    Directory.CreateDirectory(roamingFolderPath);
+    tempFilePath = Path.Combine(roamingFolderPath, manualFile.Name);
+    string fileData = manualFile.FContent.Replace("\r\n", "\n").Replace("\n", "\r\n");
     if (System.IO.File.Exists(tempFilePath))
     {
 
@@ -69,7 +69,7 @@ namespace USBRecoveryCreator.ViewModel
 
     if (files != null)
     {
-     foreach (System.IO.FileInfo i in files)
+     foreach (System.IO.FileInfo file in files)
      {
       if (worker.CancellationPending)
       {
@@ -82,12 +82,12 @@ namespace USBRecoveryCreator.ViewModel
 
       try
       {
-       if ((i.Attributes & FileAttributes.System) != FileAttributes.System && (i.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden && i.Name != "System Volume Information")
+       if ((file.Attributes & FileAttributes.System) != FileAttributes.System && (file.Attributes & FileAttributes.Hidden) != FileAttributes.Hidden && file.Name != "System Volume Information")
        {
         loopCounter = loopCounter + 1;
-        fileName = i.FullName;
+        fileName = file.FullName;
         fileName = fileName.Substring(2, fileName.Length - 2);
-        string md5value = md5Cyrpto.GetFileMD5Hash(i.FullName);
+        string md5value = md5Cyrpto.GetFileMD5Hash(file.FullName);
 
         fileInfo = DistinctLSTList.Find(x => x.Name.ToUpperInvariant() == fileName.ToUpperInvariant());
 
@@ -200,9 +200,9 @@ namespace USBRecoveryCreator.ViewModel
    if (files != null)
    {
     // Sum file CountCounter
-    foreach (DiscUtils.DiscFileInfo i in files)
+    foreach (DiscUtils.DiscFileInfo file in files)
     {
-     maxBytes += i.Length;
+     maxBytes += file.Length;
      _counter++;
     }
     subDirs = root.GetDirectories();
@@ -220,18 +220,18 @@ namespace USBRecoveryCreator.ViewModel
   public void DeleteISOImages(List<Model.File> fileslist)
   {
 
-   int deletelist = 0;
+   int missingFileCount = 0;
    try
    {
-    foreach (Model.File files in fileslist)
+    foreach (Model.File file in fileslist)
     {
-     if (System.IO.File.Exists(Path.Combine(drivePath, files.Name)) == true)
+     if (System.IO.File.Exists(Path.Combine(drivePath, file.Name)) == true)
      {
-      System.IO.File.Delete(Path.Combine(drivePath, files.Name));
+      System.IO.File.Delete(Path.Combine(drivePath, file.Name));
      }
      else
      {
-      deletelist = deletelist + 1;
+      missingFileCount = missingFileCount + 1;
      }
     }
     mainVM.IsLoaderVisible = "Hidden";
@@ -243,7 +243,7 @@ namespace USBRecoveryCreator.ViewModel
     {
      objMenu.ShowHide(mainVM, "SelectRecovery");
     }
-    if (deletelist > 0)
+    if (missingFileCount > 0)
     {
      MessageProperties(App.LanguageInfo["USBKeyHeading"], App.LanguageInfo["FileNotFound"], "", Constants.CrossSymbol, "FailureMessageBoxBackgroundColorBrush", false, true, "", App.LanguageInfo["txtExit"]);
 
@@ -269,7 +269,7 @@ namespace USBRecoveryCreator.ViewModel
   {
 
    string decryptedString;
-   bool flag;
+   bool isValid;
 
    if (FilePath.ToLower().Contains(".rmf"))
    {
@@ -279,7 +279,7 @@ namespace USBRecoveryCreator.ViewModel
      {
       SendProgresstoDDS(Constants.Decryptioncomplete, "", "Decryption Started");
       decryptedString = AESCryptography.DecryptContent(FilePath);
-      flag = true;
+      isValid = true;
 
       if (decryptedString.Contains("<Signature"))
       {
@@ -299,9 +299,9 @@ namespace USBRecoveryCreator.ViewModel
         // Load the signature node.
         signedXml.LoadXml((XmlElement)nodeList[0]);
         X509Certificate2 certificate = new X509Certificate2(System.Convert.FromBase64String("MIID8jCCAtqgAwIBAgIEViC99jANBgkqhkiG9w0BAQUFADCBuTEhMB8GCSqGSIb3DQEJARYSZ2RpaGVscEBsZW5vdm8uY29tMQswCQYDVQQGEwJVUzEXMBUGA1UECAwOTm9ydGggQ2Fyb2xpbmExFDASBgNVBAcMC01vcnJpc3ZpbGxlMQ8wDQYDVQQKDAZMZW5vdm8xKjAoBgNVBAsMIUdsb2JhbCBEZXZlbG9wbWVudCBJbmZyYXN0cnVjdHVyZTEbMBkGA1UEAwwSTGVub3ZvIChVU0EpLCBJbmMuMCAXDTE1MTAxNjA5MDcxMVoYDzIxMTUxMDE2MDkwNzExWjCBuTEhMB8GCSqGSIb3DQEJARYSZ2RpaGVscEBsZW5vdm8uY29tMQswCQYDVQQGEwJVUzEXMBUGA1UECAwOTm9ydGggQ2Fyb2xpbmExFDASBgNVBAcMC01vcnJpc3ZpbGxlMQ8wDQYDVQQKDAZMZW5vdm8xKjAoBgNVBAsMIUdsb2JhbCBEZXZlbG9wbWVudCBJbmZyYXN0cnVjdHVyZTEbMBkGA1UEAwwSTGVub3ZvIChVU0EpLCBJbmMuMIIBIjANBgkqhkiG9w0BAQEFAAOCAQ8AMIIBCgKCAQEAnJL6jmJoKjnvi3Ri7eiVzm+FbEZy8OZMvx09fpwgNUP0LeK1dY/c14R6SwpgdLAI6tg5IEp0N7gBlvHIZT+mzWkU3JxoGv6i8YlGHZ1VzZK3rjK7LYiqANJnNVtZdz3B1KwUcuzkKJq49+4QM8EMKDhmBYPdsc0asmxeKXI85B6vXl2pE4bg4QK5WaBaI2rvrpm8mxcXdGBjCDiWgWgsREs12HN5fe0+aaJkGOFYUHW5MWRrzc95wN10r+EDqd/VdAsZE8nHkDQmPRTqITgNBFEtpkp01WOaiVgo2VOF9cA4NMi7UTJjju8frOLJVrMknCS/QdfHhr6942HqOV0UuQIDAQABMA0GCSqGSIb3DQEBBQUAA4IBAQB99CLaGVUGvkG4F8/0doMy/cQXkGG5k2Adejvgy7F6cR8zV2EXR9lOFvAn5C9oB9B4i+xit+LA11fqp4VOerhgZez0UvsKNYgsqWL+QOxq71/4sPsYkEhsfPdxweRZn54pcNdqYaJwt0F0GteMaPq0nzWpLyda7QtRnuBAeB2H9zI0K1N6DTom3ySip+nw+5TZTu0CaGRhGOn+lYK+AI3pc9JtWm9s/2k5iIrkpoL7lENWkB93tOOJNY7kPWKZ4Ar841pAnqtXI7pBxbsaZtUz+ytWiJDUV+Tn5YYCyuXieniG19nDZ4zquS3Q90VaZnU7b+IQjyr+HbLgdETG26ih"));
-        flag = signedXml.CheckSignature(certificate, true);
+        isValid = signedXml.CheckSignature(certificate, true);
 
-        if (!flag)
+        if (!isValid)
         {
          MessageStatus = Constants.CorruptedMETAFile;
 
@@ -338,7 +338,7 @@ namespace USBRecoveryCreator.ViewModel
        }
        catch (Exception ex)
        {
-        flag = false;
+        isValid = false;
         MessageStatus = Constants.CorruptedMETAFile;
         if (!isCommandline)
         {
@@ -373,7 +373,7 @@ namespace USBRecoveryCreator.ViewModel
         }));
        }
 
-       else if (decryptedString != null && flag != false)
+       else if (decryptedString != null && isValid)
        {
         objDDM = RecoveryParser.XMLDeserialize<DDM>(decryptedString);
         if (objDDM != null)
@@ -404,7 +404,7 @@ namespace USBRecoveryCreator.ViewModel
         }
        }
 
-       else if (flag)
+       else if (isValid)
        {
         MessageStatus = Constants.CorruptedMETAFile;
 
@@ -476,15 +476,15 @@ namespace USBRecoveryCreator.ViewModel
     try
     {
      USBInfo.Clear();
-     ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("associators of {Win32_LogicalDisk.DeviceID='" +
+     ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher("associators of {Win32_LogicalDisk.DeviceID='" +
          disk.DriveLetter + "'} " +
          "where AssocClass = Win32_LogicalDiskToPartition");
-     foreach (ManagementObject partition in searcher1.Get())
+     foreach (ManagementObject partition in partitionSearcher.Get())
      {
-      ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("associators of {Win32_DiskPartition.DeviceID='" +
+      ManagementObjectSearcher diskDriveSearcher = new ManagementObjectSearcher("associators of {Win32_DiskPartition.DeviceID='" +
           partition["DeviceID"] + "'}  where resultClass = Win32_DiskDrive");
 
-      foreach (ManagementObject result in searcher2.Get())
+      foreach (ManagementObject result in diskDriveSearcher.Get())
       {
        if ((result != null) && (result["InterfaceType"].ToString() == "USB"))
        {
@@ -570,13 +570,13 @@ namespace USBRecoveryCreator.ViewModel
      objUSBDeviceInfo.USBSize = ConvertBytetoGB(Convert.ToDouble(drive["Size"])).ToString();
      objUSBDeviceInfo.DriveID = drive["DeviceID"].ToString();
 
-     using ManagementObjectSearcher searcher1 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + drive["DeviceID"].ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
-     using ManagementObjectCollection partitions = searcher1.Get();
+     using ManagementObjectSearcher partitionSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskDrive.DeviceID='" + drive["DeviceID"].ToString() + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition");
+     using ManagementObjectCollection partitions = partitionSearcher.Get();
 
      foreach (ManagementObject partition in partitions)
      {
-      using ManagementObjectSearcher searcher2 = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"].ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
-      using ManagementObjectCollection logicalDrives = searcher2.Get();
+      using ManagementObjectSearcher logicalDiskSearcher = new ManagementObjectSearcher("ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + partition["DeviceID"].ToString() + "'} WHERE AssocClass = Win32_LogicalDiskToPartition");
+      using ManagementObjectCollection logicalDrives = logicalDiskSearcher.Get();
 
       foreach (ManagementObject logicalDrive in logicalDrives)
       {

@@ -209,9 +209,9 @@ namespace USBRecoveryCreator.ViewModel
             try
             {
                 partitionSizeTotal = ConvertMBtoGB(partitionList.Sum(x => x.Size));
-                int? index = partitionList.Where(x => x.FileSystem == "NTFS" && x.Label != "WINRE").Select(x => x.ID).FirstOrDefault();
+                int? ntfsPartitionId = partitionList.Where(x => x.FileSystem == "NTFS" && x.Label != "WINRE").Select(x => x.ID).FirstOrDefault();
                 double remainingSpace = 0;
-                if (index != null && index > 0)
+                if (ntfsPartitionId != null && ntfsPartitionId > 0)
                 {
                     remainingSpace = GetZeroPartitionsize(Convert.ToInt32(partitionList.Sum(x => x.Size)));
                     if (remainingSpace > 0)
@@ -252,7 +252,7 @@ namespace USBRecoveryCreator.ViewModel
                                 {
                                     e.Cancel = true;
                                 }
-                                if (index != null && index > 0)
+                                if (ntfsPartitionId != null && ntfsPartitionId > 0)
                                 {
                                     partitionList.Where(x => x.FileSystem == "NTFS" && x.Label != "WINRE").ToList().ForEach(x => x.Size -= remainingSpace); // Just to avoid displaying ui changes of partition
                                 }
@@ -364,7 +364,7 @@ namespace USBRecoveryCreator.ViewModel
                             continue;
                         }
 
-                        long mbrBytesToBeCopied = (long)partitionList.Where(x => x.ID == objFile.Partition).Select(y => y.Size * Constants.MB).FirstOrDefault();
+                        long partitionSizeInBytes = (long)partitionList.Where(x => x.ID == objFile.Partition).Select(y => y.Size * Constants.MB).FirstOrDefault();
                         long fileBytesToBeCopied = (long)(fileList.Where(x => x.Partition == objFile.Partition).ToList()).Sum(y => y.Size * Constants.MB);
 
                         if (isCommandline)
@@ -378,7 +378,7 @@ namespace USBRecoveryCreator.ViewModel
                             }
                         }
 
-                        if (fileBytesToBeCopied <= mbrBytesToBeCopied)
+                        if (fileBytesToBeCopied <= partitionSizeInBytes)
                         {
                             MessageStatus = Constants.CreatePartitions;
                             if (isCommandline)
