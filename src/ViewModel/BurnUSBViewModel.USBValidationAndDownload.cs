@@ -37,9 +37,9 @@ namespace USBRecoveryCreator.ViewModel
         /// </summary>
         private void SendEnterToConsole()
         {
-            Process[] pp = Process.GetProcessesByName("cmd");
+            Process[] cmdProcesses = Process.GetProcessesByName("cmd");
 
-            foreach (Process p in pp)
+            foreach (Process p in cmdProcesses)
             {
                 if (p.MainWindowTitle == "Administrator: Command Prompt")
                 {
@@ -196,7 +196,7 @@ namespace USBRecoveryCreator.ViewModel
         /// Gets the LST lists.
         /// </summary>
         /// <returns>The list.</returns>
-        public List<LST> GetLSTList(string filePath)
+        public List<LST> GetLSTList(string lstFolderPath)
         {
             
             try
@@ -205,26 +205,26 @@ namespace USBRecoveryCreator.ViewModel
                 DistinctLSTList.Clear();
                 string path = Assembly.GetExecutingAssembly().Location;
                 path = path.Substring(0, path.LastIndexOf('\\'));
-                if (!string.IsNullOrEmpty(filePath))
+                if (!string.IsNullOrEmpty(lstFolderPath))
                 {
-                    path = filePath;
+                    path = lstFolderPath;
                 }
 
                 foreach (string iso in IsoFileNamesList)
                 {
-                    bool flag = false;
+                    bool lstFound = false;
                     isoFileName = iso.Split('.').FirstOrDefault();
                     foreach (var file in Directory.GetFiles(path, "*.lst"))
                     {
-                        string[] name = file.Split('\\');
-                        var fileName = name.LastOrDefault();
-                        string[] lstFile = fileName.Split('.');
-                        var name1 = lstFile.FirstOrDefault();
-                        if (string.Compare(iso.Split('.').FirstOrDefault(), name1, StringComparison.CurrentCultureIgnoreCase) == 0)
+                        string[] pathParts = file.Split('\\');
+                        var lstFileName = pathParts.LastOrDefault();
+                        string[] nameParts = lstFileName.Split('.');
+                        var lstBaseName = nameParts.FirstOrDefault();
+                        if (string.Compare(iso.Split('.').FirstOrDefault(), lstBaseName, StringComparison.CurrentCultureIgnoreCase) == 0)
                         {
-                            flag = true;
+                            lstFound = true;
                         }
-                        if (flag == true)
+                        if (lstFound)
                         {
                             LSTlist = RecoveryParser.ParseLST(file);
                             if (LSTlist != null && LSTlist.Count > 0)
@@ -252,7 +252,7 @@ namespace USBRecoveryCreator.ViewModel
                             }
                         }//if ends            
                     }//for2 ends
-                    if (flag == false)
+                    if (!lstFound)
                     {
                         DistinctLSTList.Clear();
                         DuplicateLSTList.Clear();
@@ -303,7 +303,7 @@ namespace USBRecoveryCreator.ViewModel
                                 fileName = fi.FullName.ToUpper(CultureInfo.InvariantCulture);
                                 fileName = fileName.Substring(2, fileName.Length - 2);
                                 string md5value = md5Cyrpto.GetFileMD5Hash(fi.FullName);
-                                fileInfo = DistinctLSTList.ToList().Find(x => x.Name.ToUpper(CultureInfo.InvariantCulture) == fileName);
+                                fileInfo = DistinctLSTList.Find(x => x.Name.ToUpper(CultureInfo.InvariantCulture) == fileName);
                                 if (fileInfo != null)
                                 {
                                     if (md5value.ToLower() == fileInfo.FileLevelMD5)
@@ -317,7 +317,7 @@ namespace USBRecoveryCreator.ViewModel
                                 }
                                 else
                                 {
-                                    fileInfo = DuplicateLSTList.ToList().Find(x => x.Name.ToUpper(CultureInfo.InvariantCulture) == fileName && x.FileLevelMD5 == md5value);
+                                    fileInfo = DuplicateLSTList.Find(x => x.Name.ToUpper(CultureInfo.InvariantCulture) == fileName && x.FileLevelMD5 == md5value);
                                     if (fileInfo != null)
                                     {
                                         fileInfo.IsFileLevelMD5Valid = "Valid";
@@ -443,8 +443,7 @@ namespace USBRecoveryCreator.ViewModel
                             USBComponentManager.ChangeActivePartition(SelectedUSB.DriveID, 1, objDDM.Recovery.PartitionList.Count);
                         }
                     }
-                    var v =DuplicateLSTList.ToList();
-                    foreach (var item in v)
+                    foreach (var item in DuplicateLSTList.ToList())
                     {
                         if(item.IsFileLevelMD5Valid == "Valid")
                         {
@@ -474,11 +473,11 @@ namespace USBRecoveryCreator.ViewModel
                             }
                             foreach (LST item in ErrorFileList)
                             {
-                                string filename = item.Name + " - " + item.FileLevelMD5;
-                                Console.WriteLine(filename);
+                                string invalidFileLine = item.Name + " - " + item.FileLevelMD5;
+                                Console.WriteLine(invalidFileLine);
                                 if (createLog)
                                 {
-                                    Logger.LogCommandStatements(filename,logAssemblyPath, logFileName, false);
+                                    Logger.LogCommandStatements(invalidFileLine,logAssemblyPath, logFileName, false);
                                 }
                                 
                             }
@@ -707,8 +706,7 @@ namespace USBRecoveryCreator.ViewModel
 
                     if (System.IO.File.Exists(tmppath))
                     {
-                        System.IO.FileInfo fileinfo1 = new System.IO.FileInfo(tmppath);
-                        existLen = fileinfo1.Length;
+                        existLen = new System.IO.FileInfo(tmppath).Length;
                     }
 
                     if (existLen > 0)
@@ -781,8 +779,7 @@ namespace USBRecoveryCreator.ViewModel
                         httpWebRequest.Abort();
                         httpWebResponse.Close();
 
-                        bool IsValid = ValidateDownloadedFile(objFile, false);
-                        if (!IsValid)
+                        if (!ValidateDownloadedFile(objFile, false))
                         {
                             System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (Action)delegate ()
                             {
@@ -797,29 +794,29 @@ namespace USBRecoveryCreator.ViewModel
                         }
                         else if (RenameTempFile(destfileloc, tmppath))
                         {
-                            var index1 = filesList.FindIndex(x => x.Name == objFile.Name);
-                            var tempfile = new File();
-                            if (index1 != -1)
+                            var fileIndex = filesList.FindIndex(x => x.Name == objFile.Name);
+                            var metaFileEntry = new File();
+                            if (fileIndex != -1)
                             {
-                                tempfile = objDDM.Recovery.FileList[index1];
+                                metaFileEntry = objDDM.Recovery.FileList[fileIndex];
 
                                 var newfile = new File();
-                                newfile.CheckSHA = tempfile.CheckSHA;
-                                newfile.Copy = tempfile.Copy;
-                                newfile.CopyPath = tempfile.CopyPath;
-                                newfile.DownloadStatus = tempfile.DownloadStatus;
-                                newfile.FileContentList = tempfile.FileContentList;
-                                newfile.ISOLevelMD5 = tempfile.ISOLevelMD5;
-                                newfile.IsSelected = tempfile.IsSelected;
-                                newfile.Key = tempfile.Key;
+                                newfile.CheckSHA = metaFileEntry.CheckSHA;
+                                newfile.Copy = metaFileEntry.Copy;
+                                newfile.CopyPath = metaFileEntry.CopyPath;
+                                newfile.DownloadStatus = metaFileEntry.DownloadStatus;
+                                newfile.FileContentList = metaFileEntry.FileContentList;
+                                newfile.ISOLevelMD5 = metaFileEntry.ISOLevelMD5;
+                                newfile.IsSelected = metaFileEntry.IsSelected;
+                                newfile.Key = metaFileEntry.Key;
                                 newfile.Name = objFile.Name;
-                                newfile.Partition = tempfile.Partition;
-                                newfile.Size = tempfile.Size;
+                                newfile.Partition = metaFileEntry.Partition;
+                                newfile.Size = metaFileEntry.Size;
                                 newfile.Source = objFile.Source;
-                                newfile.SType = tempfile.SType;
+                                newfile.SType = metaFileEntry.SType;
 
-                                objDDM.Recovery.FileList[index1] = newfile;
-                                filesList[index1] = newfile;
+                                objDDM.Recovery.FileList[fileIndex] = newfile;
+                                filesList[fileIndex] = newfile;
                             }
                             Logger.Log("ReDownloading missing/corrupted file Completed: " + objFile.Name);
                         }
@@ -847,8 +844,7 @@ namespace USBRecoveryCreator.ViewModel
                     httpWebResponse.Close();
                 if (objFile.Partition > 3)
                     return;
-                var index1 = objFile.Partition + 1;
-                objFile.Partition = index1;
+                objFile.Partition = objFile.Partition + 1;
                 MyDownloadFile(objFile);
             }
             catch (Exception exception)
@@ -879,28 +875,26 @@ namespace USBRecoveryCreator.ViewModel
                     else
                     {
                         Logger.Log("Retried no:" + objFile.Partition + "- Regenerating the missing/corrupted file");
-                        var index1 = objFile.Partition + 1;
-                        objFile.Partition = index1;
+                        var retryNumber = objFile.Partition + 1;
+                        objFile.Partition = retryNumber;
                         if (exception.Message.Contains("403") || exception.Message.Contains("404")) // file not found in the server hence regenerate the url
                         {
-                            var objFile1 = new File();
-                            objFile1 = RegenerateURL(objFile);
-                            if (objFile1 != null)
+                            var regeneratedFile = RegenerateURL(objFile);
+                            if (regeneratedFile != null)
                             {
                                 var index = filesList.IndexOf(objFile);
-                                var FL = new File();
-                                FL = FL = objDDM.Recovery.FileList.Where(x => x.Name == objFile.Name).FirstOrDefault();
-                                objFile1.CheckSHA = FL.CheckSHA;
-                                objFile1.Copy = FL.Copy;
-                                objFile1.DownloadStatus = FL.DownloadStatus;
-                                objFile1.FileContentList = FL.FileContentList;
-                                objFile1.ISOLevelMD5 = FL.ISOLevelMD5;
-                                objFile1.IsSelected = FL.IsSelected;
-                                objFile1.Key = FL.Key;
-                                objFile1.Size = FL.Size;
-                                objFile1.SType = FL.SType;
-                                objFile1.Partition = index1;
-                                MyDownloadFile(objFile1);
+                                var metaFileEntry = objDDM.Recovery.FileList.Where(x => x.Name == objFile.Name).FirstOrDefault();
+                                regeneratedFile.CheckSHA = metaFileEntry.CheckSHA;
+                                regeneratedFile.Copy = metaFileEntry.Copy;
+                                regeneratedFile.DownloadStatus = metaFileEntry.DownloadStatus;
+                                regeneratedFile.FileContentList = metaFileEntry.FileContentList;
+                                regeneratedFile.ISOLevelMD5 = metaFileEntry.ISOLevelMD5;
+                                regeneratedFile.IsSelected = metaFileEntry.IsSelected;
+                                regeneratedFile.Key = metaFileEntry.Key;
+                                regeneratedFile.Size = metaFileEntry.Size;
+                                regeneratedFile.SType = metaFileEntry.SType;
+                                regeneratedFile.Partition = retryNumber;
+                                MyDownloadFile(regeneratedFile);
                             }
                             else {
                                 MyDownloadFile(objFile);

@@ -250,7 +250,7 @@ namespace USBRecoveryCreator.ViewModel
                             ErrorFileList = new ObservableCollection<LST>((DistinctLSTList.Where(x => x.IsFileLevelMD5Valid == "Invalid").ToList()));
                             if (ErrorFileList.Count > 0)
                             {
-                                string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Contoso\\Recovery");
+                                string logFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Contoso\\Recovery");
                                 createLog = true;
                                 StringBuilder sb = new StringBuilder();
 
@@ -261,7 +261,7 @@ namespace USBRecoveryCreator.ViewModel
                                 }
                                 sb.AppendLine("================================================================");
 
-                                File.AppendAllText(filePath + Constants.InvalidMD5CRCLogFile, sb.ToString());
+                                File.AppendAllText(logFolderPath + Constants.InvalidMD5CRCLogFile, sb.ToString());
                                 string invalidFileLog = sb.ToString();
                                 sb.Length = 0;
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
@@ -305,7 +305,7 @@ namespace USBRecoveryCreator.ViewModel
                             ErrorFileList = new ObservableCollection<LST>((DistinctLSTList.Where(x => x.IsFileLevelMD5Valid == "Invalid").ToList()));
                             if (ErrorFileList.Count > 0)
                             {
-                                string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Contoso\\Recovery");
+                                string logFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Contoso\\Recovery");
                                 createLog = true;
                                 StringBuilder sb = new StringBuilder();
                                 sb.AppendLine("================================================================");
@@ -314,7 +314,7 @@ namespace USBRecoveryCreator.ViewModel
                                     sb.AppendLine(DateTime.Now.ToString() + " - " + lst.Name + " - " + lst.FileLevelMD5);
                                 }
                                 sb.AppendLine("================================================================");
-                                File.AppendAllText(filePath + Constants.InvalidMD5CRCLogFile, sb.ToString());
+                                File.AppendAllText(logFolderPath + Constants.InvalidMD5CRCLogFile, sb.ToString());
                                 string invalidFileLog = sb.ToString();
                                 sb.Length = 0;
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
@@ -460,14 +460,12 @@ namespace USBRecoveryCreator.ViewModel
                     zeroSectorBuffer = new byte[stream.Length];
                     stream.Read(zeroSectorBuffer, 0, (int)stream.Length);
                 }
-                {
                     int ret = USBComponentManager.WriteToDisk(zeroSectorBuffer, 0, 512, SelectedUSB.DriveID);
                     if (ret != 0)
                     {
                         Logger.Log("Unable to clean MBR of USB Key");
                         return ret;
                     }
-                }
             }
             catch (Exception ex)
             {
