@@ -107,11 +107,11 @@ namespace USBRecoveryCreator.View
             }
         }
 
-        public void InitiateWorker(Object force1)
+        public void InitiateWorker(Object forceArgument)
         {
             try
             {
-                int force = Convert.ToInt32(force1);
+                int force = Convert.ToInt32(forceArgument);
                 mainViewModel.IsLoaderVisible = "Visible";
                 _orderWorker = new System.ComponentModel.BackgroundWorker();
                 _orderWorker.DoWork += _orderWorker_DoWork;
@@ -235,7 +235,6 @@ namespace USBRecoveryCreator.View
             }
             else
             {
-                string currentThemeLanguage = Thread.CurrentThread.CurrentUICulture.Parent.ToString();
                 resourceDictionary.Source = new Uri("/View/Themes/StandardStyles.xaml", UriKind.Relative);
             }
         }
@@ -253,8 +252,7 @@ namespace USBRecoveryCreator.View
             get
             {
                 string EntitlementFilePath = System.IO.Path.Combine(Constants.userRomingFolderRootPath, "EntitlementResponse.xml");
-                IList<ActiveOrders> Orders = Common.WebServices.GetActiveOrderList(EntitlementFilePath);
-                return Orders;
+                return Common.WebServices.GetActiveOrderList(EntitlementFilePath);
             }
         }
 
@@ -271,8 +269,8 @@ namespace USBRecoveryCreator.View
                     try
                     {
                         mainViewModel.ContentControlView = new View.Login();
-                        _objOptionsViewModel = new LoginViewModel(mainViewModel);
-                        mainViewModel.ContentControlView.DataContext = _objOptionsViewModel;
+                        _objLoginViewModel = new LoginViewModel(mainViewModel);
+                        mainViewModel.ContentControlView.DataContext = _objLoginViewModel;
                     }
 
                     catch (Exception ex)
@@ -293,7 +291,6 @@ namespace USBRecoveryCreator.View
             {
                 return _NextRelayCommand ?? (_NextRelayCommand = new RelayCommand(() =>
                 {
-                    string FailureSource = string.Empty;
                     try
                     {
                         ActiveOrders objActiveOrders = SelectedDataFile;
@@ -351,16 +348,16 @@ namespace USBRecoveryCreator.View
                         string Result = Common.WebServices.PostDownloadRequest(dDM);
                         if (!string.IsNullOrEmpty(Result))
                         {
-                            var obj = Result.Deserialize<DDM>();
+                            var responseDdm = Result.Deserialize<DDM>();
                             mainViewModel.IsLoaderVisible = "Hidden";
-                            if (obj.DownloadResponse.Code == 0)
+                            if (responseDdm.DownloadResponse.Code == 0)
                             {
-                                obj.DownloadResponse.Recovery.FileList.ForEach(x =>
+                                responseDdm.DownloadResponse.Recovery.FileList.ForEach(x =>
                                 {
                                     x.Source = x.Source.Replace("&amp;", "&");
                                 });
                             }
-                            MainViewModel.GlobalDDMObject.DownloadResponse = obj.DownloadResponse;
+                            MainViewModel.GlobalDDMObject.DownloadResponse = responseDdm.DownloadResponse;
                         }
                         else
                         {
@@ -412,7 +409,6 @@ namespace USBRecoveryCreator.View
                     mainViewModel.MessageBoxVM.AlertMessage = message;
                     mainViewModel.MessageBoxVM.AlertSymbol = symbol;
 
-                    BrushConverter converter = new BrushConverter();
                     mainViewModel.MessageBoxVM.BackgroundColor = (Brush)resourceDictionary[color];
                     mainViewModel.MessageBoxVM.IsYesVisible = yesVisible;
                     mainViewModel.MessageBoxVM.YesText = yes;
@@ -433,7 +429,7 @@ namespace USBRecoveryCreator.View
         private DownloadLocationViewModel _objDownloadLocationViewModel;
 
         private ICommand m_RowClickCommand;
-        private LoginViewModel _objOptionsViewModel;
+        private LoginViewModel _objLoginViewModel;
 
         BackgroundWorker _orderWorker;
 

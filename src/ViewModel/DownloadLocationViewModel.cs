@@ -41,7 +41,7 @@ namespace USBRecoveryCreator.ViewModel
         #region Constructor
         public DownloadLocationViewModel(MainViewModel ObjMainViewModel, DDM objDDM)
         {
-            TxtDownloadLocation = "C:\\Downloads";
+            TxtDownloadLocation = Constants.DefaultDownloadLocation;
             Constants.USBSize = string.Empty;
             Constants.USBBrand = string.Empty;
             mainViewModel = ObjMainViewModel;
@@ -55,7 +55,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtSelectDownload"]);
+                return App.LanguageInfo["txtSelectDownload"];
             }
         }
 
@@ -63,7 +63,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtBrowse"]);
+                return App.LanguageInfo["txtBrowse"];
             }
         }
 
@@ -71,7 +71,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtDownload"]);
+                return App.LanguageInfo["txtDownload"];
             }
         }
 
@@ -79,7 +79,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["TxtDownloadLocationSample"]);
+                return App.LanguageInfo["TxtDownloadLocationSample"];
             }
         }
 
@@ -87,7 +87,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtExit"]);
+                return App.LanguageInfo["txtExit"];
             }
         }
 
@@ -95,7 +95,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtBack"]);
+                return App.LanguageInfo["txtBack"];
             }
         }
 
@@ -151,9 +151,7 @@ namespace USBRecoveryCreator.ViewModel
                         DriveInfo info = dlg.SelectedPath.StartsWith(@"\\") ? null : new DriveInfo(dlg.SelectedPath);
                         if (info != null && info.DriveType != DriveType.Removable)
                         {
-                            string _txtDownloadLocation = dlg.SelectedPath;
-
-                            TxtDownloadLocation = _txtDownloadLocation;
+                            TxtDownloadLocation = dlg.SelectedPath;
                         }
                         else
                         {
@@ -297,9 +295,9 @@ namespace USBRecoveryCreator.ViewModel
                 availablesizeinKB = 0;
                 totalsize = GetRecoveryInfoFileSize();
                 ulong FreeBytesAvailableToCaller;
-                ulong FreeExistingSpace;
-                ulong FreeExtendedSpace;
-                success = MainViewModel.GetDiskFreeSpaceEx(TxtDownloadLocation, out FreeBytesAvailableToCaller, out FreeExistingSpace, out FreeExtendedSpace);
+                ulong totalNumberOfBytes;
+                ulong totalNumberOfFreeBytes;
+                success = MainViewModel.GetDiskFreeSpaceEx(TxtDownloadLocation, out FreeBytesAvailableToCaller, out totalNumberOfBytes, out totalNumberOfFreeBytes);
                 if(FreeBytesAvailableToCaller > 0)
                 {
                     availablesizeinKB = (FreeBytesAvailableToCaller / 1024.0);
@@ -326,7 +324,6 @@ namespace USBRecoveryCreator.ViewModel
                 mainViewModel.MessageBoxVM.AlertNote = note;
                 mainViewModel.MessageBoxVM.AlertMessage = message;
                 mainViewModel.MessageBoxVM.AlertSymbol = symbol;
-                System.Windows.Media.BrushConverter converter = new System.Windows.Media.BrushConverter();
                 mainViewModel.MessageBoxVM.BackgroundColor = (Brush)mainViewModel.resourceDictionary[color];
                 mainViewModel.MessageBoxVM.IsYesVisible = yesVisible;
                 mainViewModel.MessageBoxVM.YesText = yes;
@@ -413,7 +410,7 @@ namespace USBRecoveryCreator.ViewModel
 
             try
             {
-                recdownloadsize = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList.Sum(x => Convert.ToDouble(x.Size));
+                recdownloadsize = MainViewModel.GlobalDDMObject.DownloadResponse.Recovery.FileList.Sum(x => x.Size);
             }
             catch (Exception ex)
             {

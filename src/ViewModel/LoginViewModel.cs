@@ -39,14 +39,14 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtLoginID"]);
+                return App.LanguageInfo["txtLoginID"];
             }
         }
         public string PasswordText
         {
             get
             {
-                  return string.Format(App.LanguageInfo["txtPassword"]);
+                  return App.LanguageInfo["txtPassword"];
             }
         }
 
@@ -54,7 +54,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtExit"]);
+                return App.LanguageInfo["txtExit"];
             }
         }
 
@@ -62,7 +62,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtSignIn"]);
+                return App.LanguageInfo["txtSignIn"];
             }
         }
         
@@ -70,7 +70,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["txtBack"]);
+                return App.LanguageInfo["txtBack"];
             }
         }
 
@@ -78,7 +78,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["TxtLogIn"]);
+                return App.LanguageInfo["TxtLogIn"];
             }
         }
 
@@ -86,7 +86,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return string.Format(App.LanguageInfo["TxtPassword"]);
+                return App.LanguageInfo["TxtPassword"];
             }
         }
         #endregion
@@ -142,8 +142,6 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                Action goBack = null;
-
                 return _sighInBtnRelayCommand ?? (_sighInBtnRelayCommand = new RelayCommand(
                                () =>
                                {
@@ -155,7 +153,7 @@ namespace USBRecoveryCreator.ViewModel
 
                                    if (!string.IsNullOrEmpty(TxtEvritraId) && !string.IsNullOrEmpty(TxtPassword))
                                    {
-                                       Application.Current.Dispatcher.Invoke(goBack = new Action(() =>
+                                       Application.Current.Dispatcher.Invoke(new Action(() =>
                                         {
                                             mainViewModel.IsLoaderVisible = "Visible";
                                         }));
@@ -311,7 +309,6 @@ namespace USBRecoveryCreator.ViewModel
         private void _loginWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             SignInEnabled = false;
-            USB UsbObj = new USB();
 
             DDM objDDM = new DDM();
             try
@@ -332,13 +329,13 @@ namespace USBRecoveryCreator.ViewModel
                     objDDM.Metrics = _objMetrics;
 
                     MainViewModel.GlobalDDMObject.EntitlementResponse = null;
-                    string EntitlementResponse = WebServices.PostEntitlement(objDDM);
-                    if (!string.IsNullOrEmpty(EntitlementResponse))
+                    string entitlementResponseXml = WebServices.PostEntitlement(objDDM);
+                    if (!string.IsNullOrEmpty(entitlementResponseXml))
                     {
-                        DDM objDDM1 = Serializer.Deserialize<DDM>(EntitlementResponse);
-                        if (objDDM1 != null)
+                        DDM responseDdm = Serializer.Deserialize<DDM>(entitlementResponseXml);
+                        if (responseDdm != null)
                         {
-                            MainViewModel.GlobalDDMObject.EntitlementResponse = objDDM1.EntitlementResponse;
+                            MainViewModel.GlobalDDMObject.EntitlementResponse = responseDdm.EntitlementResponse;
                         }
                     }
                 }
@@ -450,16 +447,16 @@ namespace USBRecoveryCreator.ViewModel
             }
         }
 
-        private string _txtLoginErrorMsg1;
+        private string _isErrorVisible;
 
         public string IsErrorVisible
         {
-            get { return _txtLoginErrorMsg1; }
+            get { return _isErrorVisible; }
             set
             {
-                if (!string.Equals(_txtLoginErrorMsg1, value))
+                if (!string.Equals(_isErrorVisible, value))
                 {
-                    _txtLoginErrorMsg1 = value;
+                    _isErrorVisible = value;
                     OnPropertyChanged("IsErrorVisible"); //property name, this will call by reflection
                 }
             }

@@ -21,7 +21,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return String.Format(App.LanguageInfo["txtDownloadRecovery"]);
+                return App.LanguageInfo["txtDownloadRecovery"];
             }
         }
 
@@ -29,7 +29,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return String.Format(App.LanguageInfo["txtDigitalOrder"]);
+                return App.LanguageInfo["txtDigitalOrder"];
             }
         }
 
@@ -37,7 +37,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return String.Format(App.LanguageInfo["txtDownloadRecoveryFiles"]);
+                return App.LanguageInfo["txtDownloadRecoveryFiles"];
             }
         }
 
@@ -45,7 +45,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return String.Format(App.LanguageInfo["txtDownloadedRecovery"]);
+                return App.LanguageInfo["txtDownloadedRecovery"];
             }
         }
 
@@ -54,7 +54,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return String.Format(App.LanguageInfo["txtCreateRecovery"]);
+                return App.LanguageInfo["txtCreateRecovery"];
             }
         }
 
@@ -62,7 +62,7 @@ namespace USBRecoveryCreator.ViewModel
         {
             get
             {
-                return String.Format(App.LanguageInfo["txtCreateRecoveryUSB"]);
+                return App.LanguageInfo["txtCreateRecoveryUSB"];
             }
         }
         #endregion
@@ -120,7 +120,6 @@ namespace USBRecoveryCreator.ViewModel
                     mainViewModel.ContentControlView = new View.BurnUSB();
                     Constants.IsDMT = false;
                     mainViewModel.objBurnUSBVM = new BurnUSBViewModel(mainViewModel, objDDM);
-                    mainViewModel.objBurnUSBVM = mainViewModel.objBurnUSBVM;
                     mainViewModel.objBurnUSBVM.StateChanged += DoStateChanged;
                     mainViewModel.ContentControlView.DataContext = mainViewModel.objBurnUSBVM;
                     mainViewModel.CreateMenu("UCT");
@@ -146,7 +145,6 @@ namespace USBRecoveryCreator.ViewModel
             {
                 return _loginBtnRelayCommand ?? (_loginBtnRelayCommand = new RelayCommand(() =>
                 {
-                    string FailureSource = string.Empty;
                     try
                     {
                         mainViewModel.ContentControlView = new View.Login();
@@ -181,7 +179,6 @@ namespace USBRecoveryCreator.ViewModel
             {
                 return _selectRmfRelayCommand ?? (_selectRmfRelayCommand = new RelayCommand(() =>
                 {
-                    string FailureSource = string.Empty;
                     try
                     {                       
                         //--Select_Downloded_RMF
