@@ -12,11 +12,11 @@ namespace USBRecoveryCreator.Common
         {
             XmlDocument resXML = new XmlDocument();
             resXML.Load(fileStream);
-            XmlNodeList listNodeString = resXML.SelectNodes("LocalInfo/String");
+            XmlNodeList stringNodes = resXML.SelectNodes("LocalInfo/String");
             Dictionary<string, string> localinfo = new Dictionary<string, string>();
-            foreach (XmlNode compNode in listNodeString)
+            foreach (XmlNode stringNode in stringNodes)
             {
-                localinfo.Add(compNode.Attributes["Id"].Value, compNode.Attributes["value"].Value);
+                localinfo.Add(stringNode.Attributes["Id"].Value, stringNode.Attributes["value"].Value);
             }
             return localinfo;
         }

@@ -42,15 +42,15 @@ namespace USBRecoveryCreator.Common
             try
             {
 
-                using (var sww = new StringWriter(CultureInfo.InvariantCulture))
+                using (var stringWriter = new StringWriter(CultureInfo.InvariantCulture))
                 {
-                    using (XmlWriter writer = XmlWriter.Create(sww))
+                    using (XmlWriter writer = XmlWriter.Create(stringWriter))
                     {
-                        XmlSerializer xsSubmit = new XmlSerializer(typeof(T));
-                        xsSubmit.Serialize(writer, source);
+                        XmlSerializer serializer = new XmlSerializer(typeof(T));
+                        serializer.Serialize(writer, source);
                         
                     }
-                    xmlData = sww.ToString();
+                    xmlData = stringWriter.ToString();
                 }
             }
             catch (Exception ex)
@@ -73,8 +73,8 @@ namespace USBRecoveryCreator.Common
 
                 lstValues = md5Doc.Descendants("FILE").Select(lst => new LST
                 {
-                    Name = lst.Attribute("PATH").Value.ToString(),
-                    FileLevelMD5 = lst.Attribute("MD5").Value.ToString(),
+                    Name = lst.Attribute("PATH").Value,
+                    FileLevelMD5 = lst.Attribute("MD5").Value,
                     IsFileLevelMD5Valid = "Invalid"
                 }).ToList();
             }

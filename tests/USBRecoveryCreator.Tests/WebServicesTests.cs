@@ -16,7 +16,7 @@ namespace USBRecoveryCreator.Tests
     /// </summary>
     public sealed class SupportSiteFixture : IDisposable
     {
-        private readonly string[] addresses =
+        private readonly string[] originalValues =
         {
             Constants.LocalServiceEntitlement, Constants.LocalServiceDownload, Constants.LocalServiceDownloadProgress,
             Constants.LocalServiceRegenrate, Constants.LocalServiceUsbProgress, Constants.userRomingFolderRootPath
@@ -61,12 +61,12 @@ namespace USBRecoveryCreator.Tests
         public void Dispose()
         {
             site.Stop();
-            Constants.LocalServiceEntitlement = addresses[0];
-            Constants.LocalServiceDownload = addresses[1];
-            Constants.LocalServiceDownloadProgress = addresses[2];
-            Constants.LocalServiceRegenrate = addresses[3];
-            Constants.LocalServiceUsbProgress = addresses[4];
-            Constants.userRomingFolderRootPath = addresses[5];
+            Constants.LocalServiceEntitlement = originalValues[0];
+            Constants.LocalServiceDownload = originalValues[1];
+            Constants.LocalServiceDownloadProgress = originalValues[2];
+            Constants.LocalServiceRegenrate = originalValues[3];
+            Constants.LocalServiceUsbProgress = originalValues[4];
+            Constants.userRomingFolderRootPath = originalValues[5];
             Directory.Delete(Folder, true);
         }
     }

@@ -23,8 +23,7 @@ namespace USBRecoveryCreator.Utilities.Converter
             Color brushAsColor = Colors.Transparent;
             if (value != null && value is SolidColorBrush)
             {
-                SolidColorBrush brush = (SolidColorBrush)value;
-                brushAsColor = brush.Color;
+                brushAsColor = ((SolidColorBrush)value).Color;
             }
             return brushAsColor;
         }
@@ -42,8 +41,7 @@ namespace USBRecoveryCreator.Utilities.Converter
             SolidColorBrush brush = null;
             if (value != null && value is Color)
             {
-                Color color = (Color)value;
-                brush = new SolidColorBrush(color);
+                brush = new SolidColorBrush((Color)value);
             }
             return brush;
         }
