@@ -2264,8 +2264,8 @@ namespace USBRecoveryCreator.ViewModel
                                 }
                                 else
                                 {
-                                        TimeElapsed = string.Empty;
-                                        TimeRemaining = string.Empty;
+                                    TimeElapsed = string.Empty;
+                                    TimeRemaining = string.Empty;
                                     break;
                                 }
                             }
@@ -2343,8 +2343,8 @@ namespace USBRecoveryCreator.ViewModel
                                             }
                                             else
                                             {
-                                                    TimeElapsed = string.Empty;
-                                                    TimeRemaining = string.Empty;
+                                                TimeElapsed = string.Empty;
+                                                TimeRemaining = string.Empty;
                                                 break;
                                             }
                                         }

@@ -460,12 +460,12 @@ namespace USBRecoveryCreator.ViewModel
                     zeroSectorBuffer = new byte[stream.Length];
                     stream.Read(zeroSectorBuffer, 0, (int)stream.Length);
                 }
-                    int ret = USBComponentManager.WriteToDisk(zeroSectorBuffer, 0, 512, SelectedUSB.DriveID);
-                    if (ret != 0)
-                    {
-                        Logger.Log("Unable to clean MBR of USB Key");
-                        return ret;
-                    }
+                int ret = USBComponentManager.WriteToDisk(zeroSectorBuffer, 0, 512, SelectedUSB.DriveID);
+                if (ret != 0)
+                {
+                    Logger.Log("Unable to clean MBR of USB Key");
+                    return ret;
+                }
             }
             catch (Exception ex)
             {
